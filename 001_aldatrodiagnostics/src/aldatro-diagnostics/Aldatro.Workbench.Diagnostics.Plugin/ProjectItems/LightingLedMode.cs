@@ -1,0 +1,9 @@
+namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
+{
+    public enum LightingLedMode
+    {
+        Rgb,
+        Monochrome,
+        OnOff
+    }
+}

@@ -1,0 +1,10 @@
+using Aldatro.Common.Ioc;
+
+// ReSharper disable once CheckNamespace
+namespace Aldatro.Common.PresentationModel.ViewServices
+{
+    public interface IContainerServices
+    {
+        IContainer Container { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Aldatro.Common.Graphics
+{
+    public interface IVertexSerializer
+    {
+        void Write(object vertex, BinaryWriter writer);
+    }
+}

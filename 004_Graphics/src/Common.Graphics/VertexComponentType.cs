@@ -1,0 +1,11 @@
+namespace Aldatro.Common.Graphics
+{
+    public enum VertexComponentType
+    {
+        Float,
+        Vec2,
+        Vec3,
+        Vec4,
+        Color
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aldatro.Common.Graphics
+{
+    public class Constants
+    {
+        public const string ComponentGroup = @"Direct3D9";
+    }
+}

@@ -1,0 +1,10 @@
+namespace Aldatro.Common.Model
+{
+    public enum TouchEvent
+    {
+        Down,
+        Move,
+        Up,
+        Invalid
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace Aldatro.Common.Model.Enums
+{
+    /// <summary>
+    /// Defines type of the device.
+    /// </summary>
+    [Obsolete("Use Aldatro.Common.Model.DeviceModel's descendants instead.")]
+    public enum DeviceType
+    {
+        /// <summary>
+        /// Unknown device.
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
+        /// zForce Core.
+        /// </summary>
+        Core,
+
+        /// <summary>
+        /// zForce Plus.
+        /// </summary>
+        Plus,
+
+        /// <summary>
+        /// zForce AIR.
+        /// </summary>
+        Air,
+
+        /// <summary>
+        /// Lighting.
+        /// </summary>
+        Lighting,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aldatro.Common.Model
+{
+    public interface IChannelInternalOperations
+    {
+        void SetIsActive(bool isActive);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aldatro.Common.Model
+{
+    public interface INamedModel
+    {
+        string Name { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aldatro.Common.Model
+{
+    public interface IRenamableModel
+    {
+        void SetName(string name);
+    }
+}

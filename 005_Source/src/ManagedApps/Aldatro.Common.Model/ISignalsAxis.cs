@@ -1,0 +1,7 @@
+namespace Aldatro.Common.Model
+{
+    public interface ISignalsAxis<out TSample>
+    {
+        TSample[] Samples { get; }
+    }
+}

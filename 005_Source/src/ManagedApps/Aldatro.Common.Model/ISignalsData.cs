@@ -1,0 +1,10 @@
+using Aldatro.Common.Model.Channels;
+using Aldatro.Common.Serialization;
+
+namespace Aldatro.Common.Model
+{
+    public interface ISignalsData : IChannelData, ISerializable
+    {
+        new SignalsFormatDescriptor FormatDescriptor { get; }
+    }
+}

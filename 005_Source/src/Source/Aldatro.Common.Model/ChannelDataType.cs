@@ -1,0 +1,21 @@
+using System;
+
+namespace Aldatro.Common.Model
+{
+    /// <summary>Enumeration of reported data types.</summary>
+    [Flags]
+    public enum ChannelDataType
+    {
+        /// <summary>The channel contains LED levels received from the digitizer.</summary>
+        LedLevels = 1,
+
+        /// <summary>The channel contains PD signals received from the digitizer.</summary>
+        PdSignals = 2,
+
+        /// <summary>The channel contains object detections received from the digitizer.</summary>
+        Detection = 4,
+
+        /// <summary>The channel contains gestures received from the digitizer.</summary>
+        Gestures = 8,
+    }
+}

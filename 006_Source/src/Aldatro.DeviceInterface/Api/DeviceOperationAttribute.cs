@@ -1,0 +1,13 @@
+using System;
+using Aldatro.DeviceInterface.Api.Gadget;
+using Aldatro.DeviceInterface.Api.Payloads;
+
+namespace Aldatro.DeviceInterface.Api {
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class DeviceOperationAttribute : Attribute {
+
+        public ProtocolVersion SinceProtocolVersion { get; set; }
+        public DeviceType ValidForDevices { get; set; }
+    }
+}

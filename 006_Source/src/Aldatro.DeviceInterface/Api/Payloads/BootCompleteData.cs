@@ -1,0 +1,9 @@
+using Aldatro.DeviceInterface.Api.Payloads;
+
+namespace Aldatro.DeviceInterface.Api.Payloads {
+    public class BootCompleteData {
+
+        public BootCompleteData() {
+        }
+    }
+}

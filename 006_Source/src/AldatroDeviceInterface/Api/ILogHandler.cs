@@ -1,0 +1,7 @@
+namespace Aldatro.DeviceInterface.Api
+{
+    public interface ILogHandler
+    {
+        void OnLogMessage(LogLevel logLevel, string message);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Aldatro.DeviceInterface.Api
+{
+    public enum LogLevel
+    {
+        Error,
+        Warning,
+        Info,
+        Debug,
+    }
+}

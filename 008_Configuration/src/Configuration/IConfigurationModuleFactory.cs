@@ -1,0 +1,9 @@
+namespace Aldatro.Common.Configuration
+{
+    public interface IConfigurationModuleFactory
+    {
+        string ModuleId { get; }
+
+        IConfigurationModule CreateModule();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Aldatro.Common.Ioc
+{
+    public class CompositionConstants : Attribute
+    {
+        public const string CompositionGroup = "composition-group";
+    }
+}

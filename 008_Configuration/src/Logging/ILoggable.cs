@@ -1,0 +1,5 @@
+namespace Aldatro.Common.Logging
+{
+	public interface ILoggable
+	{}
+}

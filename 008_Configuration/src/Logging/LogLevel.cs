@@ -1,0 +1,10 @@
+namespace Aldatro.Common.Logging
+{
+    public enum LogLevel
+    {
+        Error,
+        Warning,
+        Info,
+        Debug
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Aldatro.Common
+{
+    public interface IDisposedNotification
+    {
+		event EventHandler Disposed;
+    }
+}

@@ -1,0 +1,4 @@
+namespace Aldatro.Common.Utils
+{
+	public delegate void AsciiTableDelegate(string s);
+}

@@ -1,0 +1,7 @@
+namespace Aldatro.Common.ZForce.Communication
+{
+    public interface IZForceGadgetInternalOperations
+    {
+        void NotifyDisconnected();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aldatro.Common.ZForce.Communication.ErrorInformation
+{
+    public enum VisibleLedDriverInformationErrors
+    {
+        Offline = 0
+    }
+}

@@ -1,0 +1,6 @@
+namespace Aldatro.Common.ZForce.Communication
+{
+    public interface IZForceGadgetInternalOperations
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
+{
+    public enum SignalVisualizationMode
+    {
+        Intensity,
+        Bar
+    }
+}

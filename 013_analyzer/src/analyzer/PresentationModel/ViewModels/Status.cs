@@ -1,0 +1,10 @@
+namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
+{
+    public enum Status
+    {
+        Start,
+        Update,
+        Stop,
+        Invalid
+    }
+}

@@ -1,0 +1,27 @@
+using System.ComponentModel.Composition;
+using Aldatro.Workbench.Diagnostics.Model.ProjectItems;
+using Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections;
+using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
+
+namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Documents
+{
+    [Export]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    public class ErrorSettingsDocumentViewModel : SectionBasedWorkspaceNodeDocumentViewModelBase<ErrorSettingsProjectItem>
+    {
+        public ErrorSettingsDocumentViewModel()
+            : base(null)
+        {
+        }
+
+        protected override void OnInitialized()
+        {
+            base.OnInitialized();
+            AddSectionViewModels(
+                CreateSectionViewModel<ErrorSettingsControlPanelSectionViewModel>(),
+                CreateSectionViewModel<ErrorStatusReportSectionViewModel>(),
+                CreateSectionViewModel<ErrorLogSectionViewModel>()
+                );
+        }
+    }
+}

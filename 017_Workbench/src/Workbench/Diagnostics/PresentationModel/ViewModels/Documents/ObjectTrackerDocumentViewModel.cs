@@ -1,0 +1,25 @@
+using System.ComponentModel.Composition;
+using Aldatro.Workbench.Diagnostics.Model.ProjectItems;
+using Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections;
+using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
+
+namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Documents
+{
+    [Export]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    public class ObjectTrackerDocumentViewModel : SectionBasedWorkspaceNodeDocumentViewModelBase<ObjectTrackerProjectItem>
+    {
+        public ObjectTrackerDocumentViewModel()
+            : base(null)
+        {
+        }
+
+        protected override void OnInitialized()
+        {
+            base.OnInitialized();
+            AddSectionViewModels(
+                CreateSectionViewModel<ObjectTrackerControlPanelSectionViewModel>(),
+                CreateSectionViewModel<ObjectTrackerResultsSectionViewModel>());
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Aldatro.Workbench.Framework.Model
+{
+    public enum CustomDataStreamType
+    { 
+        None,
+        File,
+        Custom
+    }
+}

@@ -1,0 +1,7 @@
+namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
+{
+    public interface IChangableViewModel
+    {
+        bool    HasChanges { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Aldatro.Workbench.ProductionTools.Model
+{
+    public enum AirSensorProductionTestTouchDirection
+    {
+        Increasing,
+
+        Decreasing,
+
+        Unknown,
+    }
+}

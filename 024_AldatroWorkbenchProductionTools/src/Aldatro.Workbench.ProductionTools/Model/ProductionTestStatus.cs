@@ -1,0 +1,13 @@
+namespace Aldatro.Workbench.ProductionTools.Model
+{
+    public enum ProductionTestStatus
+    {
+        Waiting,
+
+        Running,
+
+        Passed,
+
+        Failed,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Aldatro.Workbench.ProductionTools.Model
+{
+    public enum ProductSerialNumberFormat
+    {
+        Lannovia,
+
+        Jallavel,
+    }
+}

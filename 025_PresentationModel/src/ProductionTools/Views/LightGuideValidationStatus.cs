@@ -1,0 +1,10 @@
+namespace Aldatro.Workbench.ProductionTools.PresentationModel
+{
+	public enum LightGuideValidationStatus
+	{
+		Waiting,
+		Running,
+		Passed,
+		Failed
+	}
+}
