@@ -55,3 +55,13 @@ namespace Aldatro.Common.PresentationModel.ViewModels
 		IEnumerable<IViewModel> FlattenHierarchy(bool includeCurrent = true);
 	}
 }
+
+namespace Aldatro.Common.PresentationModel.ViewModels
+{
+	/// <summary>
+	/// A hierarchical view model over a model of the given type.
+	/// </summary>
+	public interface IHierarchicalViewModel<out TModel> : IHierarchicalViewModel, IViewModel<TModel>
+	{
+	}
+}
