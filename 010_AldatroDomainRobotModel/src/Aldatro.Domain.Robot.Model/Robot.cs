@@ -6,14 +6,12 @@ using System.Threading.Tasks;
 using System.Windows.Media.Media3D;
 using Aldatro.Common.IO;
 using Aldatro.Common.Logging;
-using Aldatro.Common.Scheduling;
 
 namespace Aldatro.Domain.Robot.Model
 {
     public class Robot : RobotBase, ILoggable
     {
         private SerialPort serialPort;
-        private readonly WorkSessionManager workSessionManager = new WorkSessionManager(1);
 
         public override bool IsConnected
         {
