@@ -13,11 +13,11 @@ namespace Aldatro.Common.Graphics
         {
             yield return new System.Windows.ResourceDictionary
             {
-                Source = PackUriHelper.CreateUri("Assets/Resources.xaml", GetType().Assembly)
+                Source = PackUriHelper.CreateUri("004_Graphics/src/Assets/Resources.xaml", GetType().Assembly)
             };
             yield return new System.Windows.ResourceDictionary
             {
-                Source = PackUriHelper.CreateUri("Assets/DefaultTemplates/D3DImageControl.xaml", GetType().Assembly)
+                Source = PackUriHelper.CreateUri("004_Graphics/src/Assets/DefaultTemplates/D3DImageControl.xaml", GetType().Assembly)
             };
         }
     }
