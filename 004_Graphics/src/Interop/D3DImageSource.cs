@@ -58,7 +58,7 @@ namespace Aldatro.Common.Graphics.Interop
 
         public void EndRender()
         {
-            AddDirtyRect(new Int32Rect(0, 0, backbufferWidth, backbufferHeight));
+            AddDirtyRect(new Int32Rect(0, 0, PixelWidth, PixelHeight));
 
             Unlock();
         }
