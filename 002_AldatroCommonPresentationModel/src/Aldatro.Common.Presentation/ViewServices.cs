@@ -33,9 +33,9 @@ namespace Aldatro.Common.Presentation
 		/// <summary>
 		/// Finds the nearest element, from this one up, that implements <typeparamref name="T"/>; the main window where none does.
 		/// </summary>
-		public static T Find<T>(DependencyObject element) where T : class
+		public static T Find<T>(this DependencyObject element) where T : class
 		{
-			for (var current = element; current != null; current = VisualTreeHelper.GetParent(current) ?? LogicalTreeHelper.GetParent(current))
+			for (var current = element; current != null; current = (current is Visual ? VisualTreeHelper.GetParent(current) : null) ?? LogicalTreeHelper.GetParent(current))
 			{
 				if (current is T)
 					return (T)(object)current;
