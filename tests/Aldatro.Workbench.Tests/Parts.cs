@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
 
 using Aldatro.Common.Configuration;
+using Aldatro.Common.Ioc;
 
 namespace Aldatro.Workbench.Tests
 {
@@ -12,9 +15,12 @@ namespace Aldatro.Workbench.Tests
 	/// </summary>
 	public sealed class Parts : IDisposable
 	{
-		public Parts(string configurationJson = null)
+		/// <param name="moreTypes">Test-side parts composed along with the program's.</param>
+		public Parts(string configurationJson = null, params Type[] moreTypes)
 		{
-			Container = new CompositionContainer(new TypeCatalog(LoadableTypes()), CompositionOptions.DisableSilentRejection);
+			Container = new CompositionContainer(new TypeCatalog(LoadableTypes().Concat(moreTypes)), CompositionOptions.DisableSilentRejection);
+			// As the program's Container does: it registers itself as the IContainer that factories resolve parts from.
+			Container.ComposeExportedValue<IContainer>(new PartsContainer(Container));
 			if (configurationJson != null)
 				Get<IConfigurationServices>().LoadAsync(configurationJson).Wait();
 		}
@@ -41,6 +47,31 @@ namespace Aldatro.Workbench.Tests
 			catch (ReflectionTypeLoadException e)
 			{
 				return e.Types.Where(t => t != null).ToArray();
+			}
+		}
+
+		private sealed class PartsContainer : IContainer
+		{
+			private readonly CompositionContainer container;
+
+			public PartsContainer(CompositionContainer container)
+			{
+				this.container = container;
+			}
+
+			public void Register<TValue>(TValue value)
+			{
+				container.ComposeExportedValue(value);
+			}
+
+			public TValue Resolve<TValue>()
+			{
+				return container.GetExportedValueOrDefault<TValue>();
+			}
+
+			public IEnumerable<TValue> ResolveAll<TValue>()
+			{
+				return container.GetExportedValues<TValue>();
 			}
 		}
 	}

@@ -107,5 +107,10 @@ namespace Aldatro.Workbench.Framework.Model.Notifications
         /// Error.
         /// </summary>
         Error,
+
+        /// <summary>
+        /// Normal.
+        /// </summary>
+        Normal,
     }
 }

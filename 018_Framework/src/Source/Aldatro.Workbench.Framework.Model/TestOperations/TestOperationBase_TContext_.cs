@@ -8,7 +8,7 @@ using Aldatro.Common.Logging;
 namespace Aldatro.Workbench.Framework.Model.TestOperations
 {
     public abstract class TestOperationBase<TContext> :
-        ObservableBase, ITestOperation
+        ObservableBase, ITestOperation, ILoggable
         where TContext : ITestContext
     {
         #region Data members

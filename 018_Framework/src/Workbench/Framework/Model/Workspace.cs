@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Aldatro.Common.IO;
+using Aldatro.Common.Utils;
 using Aldatro.Workbench.Framework.Model.Contracts;
 
 namespace Aldatro.Workbench.Framework.Model

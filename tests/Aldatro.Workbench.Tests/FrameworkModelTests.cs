@@ -1,0 +1,189 @@
+using System;
+using System.ComponentModel.Composition;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+using Aldatro.Common.Storage;
+using Aldatro.Workbench.Framework.Model;
+using Aldatro.Workbench.Framework.Model.Notifications;
+using Aldatro.Workbench.Framework.Model.Services;
+
+using Xunit;
+
+namespace Aldatro.Workbench.Tests
+{
+	public class FrameworkModelTests : IDisposable
+	{
+		private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+		private readonly Parts parts;
+
+		public FrameworkModelTests()
+		{
+			Directory.CreateDirectory(folder);
+			parts = new Parts(null, typeof(NoteProject), typeof(NoteProject.Factory), typeof(NoteItem), typeof(NoteItem.Factory));
+			parts.Container.ComposeExportedValue<IApplicationStoreServices>(new ApplicationStoreServices(Path.Combine(folder, "store.json")));
+		}
+
+		public void Dispose()
+		{
+			parts.Dispose();
+			Directory.Delete(folder, true);
+		}
+
+		[Fact]
+		public void WorkspaceIsSavedAndLoadedBackWithItsFoldersAndProjects()
+		{
+			var workspaces = parts.Get<IWorkspaceServices>();
+			var projects = parts.Get<IProjectServices>();
+			var workspace = workspaces.CreateWorkspace(folder, "Bench", true, true).Result;
+			var tools = new WorkspaceFolder("Tools") { Parent = workspace };
+			var project = projects.CreateProject(NoteProject.ProjectTypeId, workspace.FileInfo.DirectoryName, "Notes");
+			projects.NotifyReady(project);
+			workspace.AddProject(project, tools);
+			workspaces.SaveWorkspace(workspace);
+
+			var loaded = workspaces.LoadWorkspace(workspace.FileInfo.FullName).Result;
+
+			Assert.Equal("Bench", loaded.Name);
+			Assert.Equal("Tools", loaded.SubFolders.Single().Name);
+			var loadedProject = loaded.Projects.Single();
+			Assert.Equal(project.Id, loadedProject.Id);
+			Assert.Equal("Notes", loadedProject.Name);
+			Assert.Same(loaded.SubFolders.Single(), loadedProject.WorkspaceFolder);
+		}
+
+		[Fact]
+		public void RecentWorkspacesListTheCreatedOnesUntilRemoved()
+		{
+			var workspaces = parts.Get<IWorkspaceServices>();
+			workspaces.CreateWorkspace(folder, "First", true, false).Wait();
+			workspaces.CreateWorkspace(folder, "Second", true, false).Wait();
+
+			var recent = workspaces.GetRecentWorkspaceInfos().ToArray();
+			Assert.Equal(new[] { "Second", "First" }, recent.Select(r => r.Name));
+
+			workspaces.RemoveRecentWorkspace(recent[0]);
+			Assert.Equal("First", workspaces.GetRecentWorkspaceInfos().Single().Name);
+		}
+
+		[Fact]
+		public void WorkspaceLayoutIsTheDefaultOneUntilSaved()
+		{
+			var workspaces = parts.Get<IWorkspaceServices>();
+			var workspace = workspaces.CreateWorkspace(folder, "Bench", false, false).Result;
+			Assert.Null(workspaces.LoadWorkspaceLayout(workspace));
+
+			var layout = XDocument.Load(workspaces.LoadDefaultWorkspaceLayout());
+			Assert.Equal("LayoutRoot", layout.Root.Name.LocalName);
+
+			workspaces.SaveWorkspaceLayout(workspace, new MemoryStream(new byte[] { 1, 2, 3 }));
+			Assert.Equal(new byte[] { 1, 2, 3 }, ((MemoryStream)workspaces.LoadWorkspaceLayout(workspace)).ToArray());
+		}
+
+		[Fact]
+		public void ProjectItemIsSavedAndLoadedBackWithItsContent()
+		{
+			var projects = parts.Get<IProjectServices>();
+			var project = projects.CreateProject(NoteProject.ProjectTypeId, folder, "Notes");
+			var note = (NoteItem)parts.Get<IProjectItemServices>().CreateProjectItem(NoteItem.TypeIdentifier, "Note", project, project);
+			note.Text = "remember";
+			projects.SaveProject(project);
+
+			var loaded = projects.LoadProject(project.FileInfo.FullName);
+
+			var loadedNote = Assert.IsType<NoteItem>(loaded.Items.Single());
+			Assert.Equal("Note", loadedNote.Name);
+			Assert.Equal("remember", loadedNote.Text);
+			Assert.Same(loaded, loadedNote.Parent);
+		}
+
+		[Fact]
+		public void PublishedNotificationReachesSubscriber()
+		{
+			var notifications = parts.Get<INotificationServices>();
+			INotification received = null;
+			notifications.NotificationPublished += (s, e) => received = e.Notification;
+
+			var notification = notifications.CreateBasicNotification(NotificationCategory.Warning, "Title", "Text");
+			notifications.PublishNotification(notification);
+
+			Assert.Same(notification, received);
+			Assert.True(received.IsPublished);
+			Assert.Equal("Title", received.Title);
+			Assert.Same(notification, notifications.GetNotifications().Single());
+		}
+
+		[Fact]
+		public void BrokenWorkspaceFileLoadsNoWorkspace()
+		{
+			var path = Path.Combine(folder, "broken.nww");
+			File.WriteAllText(path, "{ not json");
+
+			Assert.Null(parts.Get<IWorkspaceServices>().LoadWorkspace(path).Result);
+		}
+	}
+
+	/// <summary>
+	/// The simplest project type (no tool's project is in the build yet).
+	/// </summary>
+	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
+	public class NoteProject : ProjectBase<NoteProject.ContractContent, NoteProject.UserStateContractContent>
+	{
+		public const string ProjectTypeId = "test-notes";
+
+		public class ContractContent
+		{
+		}
+
+		public class UserStateContractContent
+		{
+		}
+
+		[Export(typeof(IProjectFactory))]
+		public class Factory : ProjectFactoryBase<NoteProject>
+		{
+			public Factory() : base(NoteProject.ProjectTypeId, "1.0")
+			{
+			}
+		}
+	}
+
+	/// <summary>
+	/// A project item whose text is kept in its project's contract.
+	/// </summary>
+	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
+	public class NoteItem : ProjectItemBase<IProjectItem, NoteItem.Content, NoteItem.UserState>
+	{
+		public const string TypeIdentifier = "test-note";
+
+		public string Text { get; set; }
+
+		protected override Content GetTypedMetadataContractContent()
+		{
+			return new Content { Text = Text };
+		}
+
+		protected override void InitializeFromTypedContractContent(Content content)
+		{
+			Text = content.Text;
+		}
+
+		public class Content
+		{
+			public string Text { get; set; }
+		}
+
+		public class UserState
+		{
+		}
+
+		[Export(typeof(IProjectItemFactory))]
+		public class Factory : ProjectItemFactoryBase<NoteItem>
+		{
+			public Factory() : base(TypeIdentifier, "1.0")
+			{
+			}
+		}
+	}
+}
