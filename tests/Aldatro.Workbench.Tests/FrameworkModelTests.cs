@@ -65,6 +65,10 @@ namespace Aldatro.Workbench.Tests
 
 			workspaces.RemoveRecentWorkspace(recent[0]);
 			Assert.Equal("First", workspaces.GetRecentWorkspaceInfos().Single().Name);
+
+			for (var i = 0; i < 11; i++)
+				workspaces.CreateWorkspace(folder, "More" + i, true, false).Wait();
+			Assert.Equal(10, workspaces.GetRecentWorkspaceInfos().Count());
 		}
 
 		[Fact]

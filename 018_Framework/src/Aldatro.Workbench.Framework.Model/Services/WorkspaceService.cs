@@ -282,8 +282,8 @@ namespace Aldatro.Workbench.Framework.Model.Services
                 };
 
                 var recentWorkspaceInfos = this.GetRecentWorkspaceInfos()
-                    .Take(10) // Only take a maximum of 10 
                     .Where(r => r.Path != newRecentWorkspaceInfo.Path) // Remove workspaces with same path (as this workspace) if already exists
+                    .Take(9) // Only take a maximum of 10 (with this one)
                     .ToList();
 
                 recentWorkspaceInfos.Add(newRecentWorkspaceInfo);
