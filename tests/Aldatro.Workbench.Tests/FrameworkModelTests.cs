@@ -103,6 +103,22 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
+		public void RemovedProjectItemIsGoneAfterSaving()
+		{
+			var projects = parts.Get<IProjectServices>();
+			var project = projects.CreateProject(NoteProject.ProjectTypeId, folder, "Notes");
+			var note = parts.Get<IProjectItemServices>().CreateProjectItem(NoteItem.TypeIdentifier, "Note", project, project);
+			var removed = false;
+			note.Removed += (s, e) => removed = true;
+
+			project.RemoveItem(note.Id);
+			projects.SaveProject(project);
+
+			Assert.True(removed);
+			Assert.Empty(projects.LoadProject(project.FileInfo.FullName).Items);
+		}
+
+		[Fact]
 		public void PublishedNotificationReachesSubscriber()
 		{
 			var notifications = parts.Get<INotificationServices>();
