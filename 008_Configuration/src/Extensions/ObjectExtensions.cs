@@ -44,19 +44,6 @@ namespace System
 			return typeof(T).IsAssignableFrom(self);
 		}
 
-		public static void SafeDispose(this IDisposable self)
-		{
-			if (self == null)
-				return;
-			try
-			{
-				self.Dispose();
-			}
-			catch (ObjectDisposedException)
-			{
-			}
-		}
-
 		public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> self) where T : class
 		{
 			return self.Where(item => item != null);
@@ -148,6 +135,27 @@ namespace System.IO
 		public static FileInfo GetFile(this DirectoryInfo self, params string[] path)
 		{
 			return new FileInfo(Path.Combine(self.FullName, Path.Combine(path)));
+		}
+	}
+}
+
+namespace Aldatro.Common
+{
+	using System;
+
+	public static class DisposableExtensions
+	{
+		public static void SafeDispose(this IDisposable self)
+		{
+			if (self == null)
+				return;
+			try
+			{
+				self.Dispose();
+			}
+			catch (ObjectDisposedException)
+			{
+			}
 		}
 	}
 }
