@@ -1,5 +1,6 @@
 using Aldatro.DeviceInterface.Api.Gadget;
 using Aldatro.DeviceInterface.Api.Payloads;
+using Aldatro.Common.Model.Enums;
 
 namespace Aldatro.DeviceInterface.Api.Device
 {

@@ -32,5 +32,19 @@ namespace Aldatro.Common.Model.Enums
         /// Lighting.
         /// </summary>
         Lighting,
+
+        /// <summary>
+        /// The platform of a gadget.
+        /// </summary>
+        Platform,
+
+        Blob,
+
+        Radius,
+
+        /// <summary>
+        /// Any device (for what all devices support).
+        /// </summary>
+        AllDevices,
     }
 }

@@ -9,9 +9,9 @@ namespace Aldatro.Common.Model.Channels
     /// </summary>
     public class ChannelDataFormatDescriptor : ISerializable
     {
-        public static readonly ChannelDataFormatDescriptor Unknown = new ChannelDataFormatDescriptor(ChannelDataFormatType.FormatUnknown);
+        public static readonly ChannelDataFormatDescriptor Unknown = new ChannelDataFormatDescriptor(ChannelDataFormatType.Unknown);
 
-        public ChannelDataFormatDescriptor() : this(ChannelDataFormatType.FormatUnknown) { }
+        public ChannelDataFormatDescriptor() : this(ChannelDataFormatType.Unknown) { }
 
         public ChannelDataFormatDescriptor(ChannelDataFormatType dataFormatType)
         {

@@ -151,10 +151,10 @@ namespace Aldatro.Common.Model.Channels
         {
             switch (direction)
             {
-                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.down: return HotspotPdDirection.None;
-                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.forward: return HotspotPdDirection.Forward;
-                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.back: return HotspotPdDirection.Back;
-                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.forward | Aldatro.DeviceInterface.Api.Payloads.PdDirection.back: return HotspotPdDirection.Both;
+                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.None: return HotspotPdDirection.None;
+                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.Forward: return HotspotPdDirection.Forward;
+                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.Back: return HotspotPdDirection.Back;
+                case Aldatro.DeviceInterface.Api.Payloads.PdDirection.Forward | Aldatro.DeviceInterface.Api.Payloads.PdDirection.Back: return HotspotPdDirection.Both;
                 default: throw new Exception(string.Format("Unexpected PD Direction {0}.", direction));
             }
         }

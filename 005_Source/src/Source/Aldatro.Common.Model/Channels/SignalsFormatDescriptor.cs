@@ -11,7 +11,7 @@ namespace Aldatro.Common.Model.Channels
         protected SignalsFormatDescriptor() { }
 
         protected SignalsFormatDescriptor(SignalsFormat signalsFormat) :
-            base((ChannelDataFormatType)ChannelDataFormatType.FormatSignals)
+            base((ChannelDataFormatType)ChannelDataFormatType.Signals)
         {
             SignalsFormat = (SignalsFormat) signalsFormat;
         }

@@ -1,3 +1,5 @@
+using AsicType = Aldatro.Products.Configuration.Model.AsicType;
+
 namespace Aldatro.DeviceInterface.Api.Payloads {
 
     public class PlatformInformation {

@@ -1,3 +1,5 @@
+using TouchEvent = Aldatro.Common.Model.TouchEvent;
+
 namespace Aldatro.DeviceInterface.Api.Payloads {
 
     public class Touch {

@@ -1,4 +1,5 @@
 using Aldatro.DeviceInterface.Api.Payloads;
+using Aldatro.Common.Model.Enums;
 
 namespace Aldatro.DeviceInterface.Api.Device
 {

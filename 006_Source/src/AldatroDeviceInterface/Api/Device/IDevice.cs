@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Aldatro.DeviceInterface.Api.Gadget;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Message;
+using Aldatro.Common.Model.Enums;
 
 namespace Aldatro.DeviceInterface.Api.Device
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Aldatro.DeviceInterface.Message;
 using Aldatro.DeviceInterface.Api.Device;
 using Aldatro.DeviceInterface.Api.Payloads;
+using Aldatro.Common.Model.Enums;
 
 namespace Aldatro.DeviceInterface.Serialization
 {

@@ -16,6 +16,8 @@ using Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotifications;
 using Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorThresholds;
 
 using Version = Aldatro.DeviceInterface.Api.Version;
+using ProtocolDeviceType = Aldatro.Common.ZForce.Communication.ZForceDeviceType;
+using AsicType = Aldatro.Products.Configuration.Model.AsicType;
 
 namespace Aldatro.DeviceInterface.Serialization.Asn1 {
     internal static class Asn1SerializerHelper {
@@ -50,7 +52,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
             switch(message.PayloadType) {
                 case PayloadType.Frequency: {
                     TlvIdentifier tlvIdentifer = new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.Frequency);
-                    byte[] data = Frequency.Serialize((FrequencyData) message.Payload);
+                    IEnumerable<Tlv> data = Frequency.Serialize((FrequencyData) message.Payload);
                     return new Tlv(tlvIdentifer, data);
                 }
                 case PayloadType.OpenShort: {
@@ -107,7 +109,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                 }
                 case PayloadType.ErrorThresholds: {
                     TlvIdentifier tlvIdentifer = new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.ErrorThresholds);
-                    byte[] data = ErrorThresholds.Serialize((ErrorThresholdsData) message.Payload);
+                    IEnumerable<Tlv> data = ErrorThresholds.Serialize((ErrorThresholdsData) message.Payload);
                     return new Tlv(tlvIdentifer, data);
                 }
                 case PayloadType.TouchNotifications: {

@@ -5,6 +5,7 @@ namespace Aldatro.DeviceInterface.Api
     using Aldatro.DeviceInterface.Message;
     using Aldatro.DeviceInterface.MessageLayer;
     using Aldatro.DeviceInterface.Serialization.Asn1;
+    using Aldatro.Common.Model.Enums;
 
     public class HexGenerator
     {

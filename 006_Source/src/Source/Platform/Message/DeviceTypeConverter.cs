@@ -3,6 +3,8 @@ namespace Aldatro.DeviceInterface.Message
     using System;
 
     using Aldatro.DeviceInterface.Api.Payloads;
+    using Aldatro.Common.Model.Enums;
+    using ProtocolDeviceType = Aldatro.Common.ZForce.Communication.ZForceDeviceType;
 
     internal static class DeviceTypeConverter
     {

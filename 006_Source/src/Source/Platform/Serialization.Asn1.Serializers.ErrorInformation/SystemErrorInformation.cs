@@ -1,6 +1,7 @@
 namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorInformation
 {
     using Aldatro.DeviceInterface.Message.ErrorInformation;
+    using SystemErrorInformationError = Aldatro.Common.ZForce.Communication.ErrorInformation.SystemErrorInformationErrors;
 
     internal class SystemErrorInformation
     {

@@ -1,5 +1,7 @@
 namespace Aldatro.DeviceInterface.Message.ErrorInformation
 {
+    using SystemErrorInformationError = Aldatro.Common.ZForce.Communication.ErrorInformation.SystemErrorInformationErrors;
+
     public class SystemErrorInformationData
     {
         internal SystemErrorInformationData()

@@ -1,5 +1,7 @@
 namespace Aldatro.DeviceInterface.Message.ErrorNotifications
 {
+    using ResetCause = Aldatro.Common.ZForce.Communication.ErrorNotifications.ResetCauses;
+
     public class ErrorLogData
     {
         internal ErrorLogData()

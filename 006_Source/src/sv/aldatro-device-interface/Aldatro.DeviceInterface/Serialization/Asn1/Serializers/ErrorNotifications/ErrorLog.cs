@@ -1,3 +1,4 @@
+using ResetCause = Aldatro.Common.ZForce.Communication.ErrorNotifications.ResetCauses;
 using Aldatro.DeviceInterface.Message.ErrorNotifications;
 
 namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotifications

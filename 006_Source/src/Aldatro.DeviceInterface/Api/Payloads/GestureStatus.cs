@@ -1,0 +1,9 @@
+namespace Aldatro.DeviceInterface.Api.Payloads {
+
+    public enum GestureStatus {
+        Start,
+        Update,
+        End,
+        Detection
+    }
+}

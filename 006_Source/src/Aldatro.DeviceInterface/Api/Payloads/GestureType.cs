@@ -1,0 +1,8 @@
+namespace Aldatro.DeviceInterface.Api.Payloads {
+
+    public enum GestureType {
+        Tap,
+        FlickLeft,
+        FlickRight
+    }
+}

@@ -1,0 +1,6 @@
+namespace Aldatro.DeviceInterface.Api.Payloads {
+
+    public enum ProtocolVersion {
+        Protocol1_0
+    }
+}

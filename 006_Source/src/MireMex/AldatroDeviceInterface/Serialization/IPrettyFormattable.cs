@@ -1,0 +1,7 @@
+namespace Aldatro.DeviceInterface.Serialization
+{
+    public interface IPrettyFormattable
+    {
+        string ToPrettyFormat(int level = 0);
+    }
+}

@@ -1,0 +1,32 @@
+namespace Aldatro.DeviceInterface.Message
+{
+    public enum PayloadType
+    {
+        Invalid,
+        NotSupported,
+        Ack,
+        AirSignals,
+        BootCompleteNotification,
+        CoreSignals,
+        DeviceConfiguration,
+        DeviceCount,
+        DeviceInformation,
+        DiagnosticsSettings,
+        Enable,
+        ErrorInformation,
+        ErrorLog,
+        ErrorThresholds,
+        Frequency,
+        GestureNotifications,
+        LedLevels,
+        Lighting,
+        OpenShort,
+        OperationMode,
+        Resolution,
+        SignalsLayout,
+        StatusNotification,
+        StorageOperation,
+        TouchFormat,
+        TouchNotifications
+    }
+}
