@@ -5,6 +5,8 @@ namespace Aldatro.Common.Model
         Down,
         Move,
         Up,
-        Invalid
+        Invalid,
+        Cancel,
+        Error
     }
 }

@@ -17,5 +17,43 @@ namespace Aldatro.Common.Model
 
         /// <summary>The channel contains gestures received from the digitizer.</summary>
         Gestures = 8,
+
+        Gesture = Gestures,
+
+        Signals = 16,
+
+        SignalsFormat = 32,
+
+        Air = 64,
+
+        BaseLine = 128,
+
+        ServiceData = 256,
+
+        Tracking = 512,
+
+        TrackingData = 1024,
+
+        SecondaryTrackingData = 2048,
+
+        GestureData = 4096,
+
+        RawTouchData = 8192,
+
+        Telltale = 16384,
+
+        Coordinates = 32768,
+
+        VirtualCoordinates = 65536,
+
+        ImageMetadata = 131072,
+
+        VirtualImageMetadata = 262144,
+
+        Int32 = 524288,
+
+        String = 1048576,
+
+        HexString = 2097152,
     }
 }

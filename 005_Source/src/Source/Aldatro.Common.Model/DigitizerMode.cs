@@ -20,5 +20,23 @@ namespace Aldatro.Common.Model
 
         /// <summary>Digitizer runs HID mode emitting standard and touch HID reports.</summary>
         DetectionHid = 0x04,
+
+        Gesture = Gestures,
+
+        None = 0x05,
+
+        PositionDetection = 0x06,
+
+        HidPositionDetection = 0x07,
+
+        GestureDetection = 0x08,
+
+        Tracking = 0x09,
+
+        Points = 0x0A,
+
+        VirtualPoints = 0x0B,
+
+        Image = 0x0C,
     }
 }

@@ -24,5 +24,12 @@ namespace Aldatro.Common.Model.Channels
         /// Refers to both.
         /// </summary>
         Both = Forward | Back,
+
+        /// <summary>
+        /// The 1st of both (<see cref="Forward"/>).
+        /// </summary>
+        Pd1 = Forward,
+
+        Backward = Back,
     }
 }

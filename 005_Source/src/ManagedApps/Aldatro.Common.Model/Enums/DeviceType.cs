@@ -46,5 +46,21 @@ namespace Aldatro.Common.Model.Enums
         /// Any device (for what all devices support).
         /// </summary>
         AllDevices,
+
+        All = AllDevices,
+
+        None,
+
+        Zforce,
+
+        ZforceTc,
+
+        ZforceAir,
+
+        Hover,
+
+        GestureDevice,
+
+        Duo,
     }
 }

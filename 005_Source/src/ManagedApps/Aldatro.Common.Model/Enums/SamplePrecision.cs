@@ -11,5 +11,7 @@ namespace Aldatro.Common.Model
         Precision12Bits = 12,
 
         Precision16Bits = 16,
+
+        TwelveBits = Precision12Bits,
     }
 }

@@ -57,7 +57,7 @@ namespace Aldatro.DeviceInterface.Api.Device
                     messageLayer.SendRequest<StorageOperationData>(
                         new Message<StorageOperationData>(MessageType.Request, PayloadType.StorageOperation,
                                                           writeRequestPayload, DeviceDescriptor.Address)).ConfigureAwait(false)).Payload;            
-            if (response.StatusCode != StatusCode.Success)
+            if (response.StatusCode != StorageOperationStatusCode.Success)
             {
                 throw new DeviceInterfaceStorageException(string.Format("ReadStorage failed with error {0}", response.StatusCode), response.StatusCode);
             }
@@ -71,7 +71,7 @@ namespace Aldatro.DeviceInterface.Api.Device
                 (StorageOperationData)(await messageLayer.SendRequest<StorageOperationData>(
                         new Message<StorageOperationData>(MessageType.Request, PayloadType.StorageOperation,
                                                           readRequestPayload, DeviceDescriptor.Address)).ConfigureAwait(false)).Payload;            
-            if (response.StatusCode != StatusCode.Success)
+            if (response.StatusCode != StorageOperationStatusCode.Success)
             {                
                 throw new DeviceInterfaceStorageException(string.Format("ReadStorage failed with error {0}", response.StatusCode), response.StatusCode);            
             }
@@ -87,7 +87,7 @@ namespace Aldatro.DeviceInterface.Api.Device
                     messageLayer.SendRequest<StorageOperationData>(
                         new Message<StorageOperationData>(MessageType.Request, PayloadType.StorageOperation,
                                                           deleteRequestPayload, DeviceDescriptor.Address)).ConfigureAwait(false)).Payload;
-            if (response.StatusCode != StatusCode.Success)
+            if (response.StatusCode != StorageOperationStatusCode.Success)
             {
                 throw new DeviceInterfaceStorageException(
                     string.Format("ReadStorage failed with error {0}", response.StatusCode), response.StatusCode);
