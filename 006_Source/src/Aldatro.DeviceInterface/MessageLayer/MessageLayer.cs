@@ -67,19 +67,24 @@ namespace Aldatro.DeviceInterface.MessageLayer
                 this.pendingRequests.Add(pending);
             }
 
-            this.Send(this.GetHex(message));
+            try
+            {
+                this.Send(this.GetHex(message));
 
-            if (await Task.WhenAny(pending.Response.Task, Task.Delay(timeoutMs)).ConfigureAwait(false) != pending.Response.Task)
+                if (await Task.WhenAny(pending.Response.Task, Task.Delay(timeoutMs)).ConfigureAwait(false) != pending.Response.Task)
+                {
+                    throw new DeviceInterfaceException($"No response to {message} within {timeoutMs} ms");
+                }
+
+                return await pending.Response.Task.ConfigureAwait(false);
+            }
+            finally
             {
                 lock (this.pendingRequests)
                 {
                     this.pendingRequests.Remove(pending);
                 }
-
-                throw new DeviceInterfaceException($"No response to {message} within {timeoutMs} ms");
             }
-
-            return await pending.Response.Task.ConfigureAwait(false);
         }
 
         /// <summary>
