@@ -67,7 +67,7 @@ namespace Aldatro.Workbench.Helpers.Model
         public class Factory : ProjectFactoryBase<HelperProject>
 		{
             public Factory()
-                : base(ProjectTypeId, CurrentVersion, false)
+                : base(HelperProject.ProjectTypeId, HelperProject.CurrentVersion, false)
             {
             }
 		}

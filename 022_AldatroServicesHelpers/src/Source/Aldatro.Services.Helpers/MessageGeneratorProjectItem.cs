@@ -215,7 +215,7 @@ namespace Aldatro.Workbench.Helpers.Model
         public class Factory : ProjectItemFactoryBase<MessageGeneratorProjectItem>
 		{
             public Factory()
-                : base(ProjectItemTypeId, CurrentVersion)
+                : base(MessageGeneratorProjectItem.ProjectItemTypeId, MessageGeneratorProjectItem.CurrentVersion)
             {
             }
 		}
