@@ -1,10 +1,7 @@
-using System;
-using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
-using Aldatro.Common.Storage;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.Notifications;
 using Aldatro.Workbench.Framework.Model.Services;
@@ -13,24 +10,8 @@ using Xunit;
 
 namespace Aldatro.Workbench.Tests
 {
-	public class FrameworkModelTests : IDisposable
+	public class FrameworkModelTests : NoteWorkspaceTestBase
 	{
-		private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-		private readonly Parts parts;
-
-		public FrameworkModelTests()
-		{
-			Directory.CreateDirectory(folder);
-			parts = new Parts(null, typeof(NoteProject), typeof(NoteProject.Factory), typeof(NoteItem), typeof(NoteItem.Factory));
-			parts.Container.ComposeExportedValue<IApplicationStoreServices>(new ApplicationStoreServices(Path.Combine(folder, "store.json")));
-		}
-
-		public void Dispose()
-		{
-			parts.Dispose();
-			Directory.Delete(folder, true);
-		}
-
 		[Fact]
 		public void WorkspaceIsSavedAndLoadedBackWithItsFoldersAndProjects()
 		{
@@ -141,69 +122,6 @@ namespace Aldatro.Workbench.Tests
 			File.WriteAllText(path, "{ not json");
 
 			Assert.Null(parts.Get<IWorkspaceServices>().LoadWorkspace(path).Result);
-		}
-	}
-
-	/// <summary>
-	/// The simplest project type (no tool's project is in the build yet).
-	/// </summary>
-	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
-	public class NoteProject : ProjectBase<NoteProject.ContractContent, NoteProject.UserStateContractContent>
-	{
-		public const string ProjectTypeId = "test-notes";
-
-		public class ContractContent
-		{
-		}
-
-		public class UserStateContractContent
-		{
-		}
-
-		[Export(typeof(IProjectFactory))]
-		public class Factory : ProjectFactoryBase<NoteProject>
-		{
-			public Factory() : base(NoteProject.ProjectTypeId, "1.0")
-			{
-			}
-		}
-	}
-
-	/// <summary>
-	/// A project item whose text is kept in its project's contract.
-	/// </summary>
-	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
-	public class NoteItem : ProjectItemBase<IProjectItem, NoteItem.Content, NoteItem.UserState>
-	{
-		public const string TypeIdentifier = "test-note";
-
-		public string Text { get; set; }
-
-		protected override Content GetTypedMetadataContractContent()
-		{
-			return new Content { Text = Text };
-		}
-
-		protected override void InitializeFromTypedContractContent(Content content)
-		{
-			Text = content.Text;
-		}
-
-		public class Content
-		{
-			public string Text { get; set; }
-		}
-
-		public class UserState
-		{
-		}
-
-		[Export(typeof(IProjectItemFactory))]
-		public class Factory : ProjectItemFactoryBase<NoteItem>
-		{
-			public Factory() : base(TypeIdentifier, "1.0")
-			{
-			}
 		}
 	}
 }

@@ -5,7 +5,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
     using Aldatro.Common;
     using Aldatro.Common.PresentationModel.ViewModels;
 
-    public interface IDocumentViewModel : IViewModel, IDisposedNotification
+    public interface IDocumentViewModel : IViewModel, IDisposedNotification, IDisposable
     {
         string                      DocumentId { get; }
         string                      Caption { get; }

@@ -3,11 +3,12 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
     using Aldatro.Common;
     using Aldatro.Common.PresentationModel.ViewModels;
     using Aldatro.Workbench.Framework.Model;
+    using Aldatro.Workbench.Framework.PresentationModel.Attributes;
 
     public interface IToolViewModel : IDocumentViewModel, IViewModel, IDisposedNotification
     {
         void                        Initialize( string instanceId );
-        ProjectId                   ProjectId { get; }
+        ProjectIdAttribute          ProjectId { get; }
         void                        LoadRecent( ToolRecentItem recentItem );
     }
 }

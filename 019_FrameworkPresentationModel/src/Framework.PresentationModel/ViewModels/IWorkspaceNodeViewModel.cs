@@ -1,4 +1,5 @@
 using System;
+using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 
 namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
@@ -7,5 +8,9 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
     {
         Uri                             SmallIconUri { get; }
         IDocumentViewModel              GetDocumentViewModel( bool createIfNotExists = true );
+    }
+
+    public interface IWorkspaceNodeViewModel<out TModel> : IWorkspaceNodeViewModel, IHierarchicalViewModel<TModel>
+    {
     }
 }

@@ -55,13 +55,13 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
                     continue;
                 }
 
-                var projectViewModel = projectViewModelFactory.CreateProjectViewModel(project, this);
+                var folderViewModel = this.FindFolderViewModel(project.WorkspaceFolder.Path) ?? this;
+                var projectViewModel = projectViewModelFactory.CreateProjectViewModel(project, folderViewModel);
                 if (projectViewModel == null)
                 {
                     continue;
                 }
 
-                var folderViewModel = this.FindFolderViewModel(projectViewModel.Model.WorkspaceFolder.Path) ?? this;
                 folderViewModel.AddProjectViewModel(projectViewModel);
             }
         }

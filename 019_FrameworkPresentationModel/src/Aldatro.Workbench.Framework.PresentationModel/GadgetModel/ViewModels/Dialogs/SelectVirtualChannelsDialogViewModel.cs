@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using Aldatro.Common;
-using Aldatro.Common.IoC;
 using Aldatro.Common.Model;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Common.Storage;

@@ -1,0 +1,6 @@
+namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels.ContextMenu
+{
+    public interface IContextMenuBuilder : IContextMenuCategoryManager
+    {
+    }
+}
