@@ -11,6 +11,11 @@ using Aldatro.Workbench.Framework.PresentationModel;
 using Aldatro.Workbench.Framework.PresentationModel.Attributes;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels.ContextMenu;
+using Aldatro.Workbench.Helpers.Model;
+using Aldatro.Workbench.Helpers.PresentationModel;
+using Aldatro.Workbench.Helpers.PresentationModel.ViewModels;
+using Aldatro.DeviceInterface.Api;
+using Aldatro.DeviceInterface.Message;
 
 using Xunit;
 
@@ -20,20 +25,19 @@ namespace Aldatro.Workbench.Tests
 	{
 		private readonly TestWorkbench workbench = new TestWorkbench();
 		private readonly IWorkspace workspace;
-		private readonly NoteProject project;
-		private readonly IProjectItem note;
+		private readonly HelperProject project;
+		private readonly IProjectItem generator;
 
 		public FrameworkViewModelTests()
-			: base(typeof(NoteProjectViewModel), typeof(NoteProjectViewModel.Factory), typeof(NoteItemViewModel), typeof(NoteItemViewModel.Factory), typeof(NoteDocumentViewModel), typeof(NoteSectionViewModel))
 		{
 			parts.Container.ComposeExportedValue<IWorkbenchServices>(workbench);
 			workspace = parts.Get<IWorkspaceServices>().CreateWorkspace(folder, "Bench", true, true).Result;
 			var tools = new WorkspaceFolder("Tools") { Parent = workspace };
 			var projects = parts.Get<IProjectServices>();
-			project = (NoteProject)projects.CreateProject(NoteProject.ProjectTypeId, folder, "Notes");
+			project = (HelperProject)projects.CreateProject(HelperProject.ProjectTypeId, folder, "Helpers");
 			projects.NotifyReady(project);
 			workspace.AddProject(project, tools);
-			note = parts.Get<IProjectItemServices>().CreateProjectItem(NoteItem.TypeIdentifier, "Note", project, project);
+			generator = parts.Get<IProjectItemServices>().CreateProjectItem(MessageGeneratorProjectItem.ProjectItemTypeId, "Generator", project, project);
 		}
 
 		[Fact]
@@ -43,13 +47,13 @@ namespace Aldatro.Workbench.Tests
 
 			var tools = Assert.Single(tree.SubFolderViewModels);
 			Assert.Equal("Tools", tools.Caption);
-			var notes = Assert.Single(tools.ProjectViewModels);
-			Assert.Same(project, notes.Model);
-			Assert.Equal("Notes", notes.Caption);
-			Assert.Same(notes, Assert.Single(tree.ProjectViewModels));
-			var noteNode = Assert.IsType<NoteItemViewModel>(Assert.Single(notes.ChildNodeViewModels));
-			Assert.Equal("Note", noteNode.Caption);
-			Assert.Same(noteNode, tree.FindNodeViewModel(note.Id));
+			var helpers = Assert.Single(tools.ProjectViewModels);
+			Assert.Same(project, helpers.Model);
+			Assert.Equal("Helpers", helpers.Caption);
+			Assert.Same(helpers, Assert.Single(tree.ProjectViewModels));
+			var generatorNode = Assert.IsType<MessageGeneratorProjectItemViewModel>(Assert.Single(helpers.ChildNodeViewModels));
+			Assert.Equal("Generator", generatorNode.Caption);
+			Assert.Same(generatorNode, tree.FindNodeViewModel(generator.Id));
 		}
 
 		[Fact]
@@ -71,20 +75,31 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
-		public async Task ProjectContextMenuOffersItsItemsAndCreatesOne()
+		public async Task HelperToolsMenuCreatesAMessageGeneratorThatShowsTheRequestHex()
 		{
-			var notes = (NoteProjectViewModel)OpenWorkspace().ProjectViewModels.Single();
-			((IViewServicesTarget)notes).ViewServicesProvider = new TestViewServices();
+			var helpers = (HelperProjectViewModel)OpenWorkspace().ProjectViewModels.Single();
+			((IViewServicesTarget)helpers).ViewServicesProvider = new TestViewServices();
 
-			var add = notes.ContextMenuItemViewModels.First(m => m?.Caption == "Add");
-			var newNote = Assert.Single(add.Cast<IContextMenuItemViewModel>());
-			Assert.Equal("New Note", newNote.Caption);
-			newNote.SelectCommand.Execute(null);
+			var add = helpers.ContextMenuItemViewModels.First(m => m?.Caption == "Add");
+			var newGenerator = Assert.Single(add.Cast<IContextMenuItemViewModel>());
+			Assert.Equal("New Message Generator", newGenerator.Caption);
+			newGenerator.SelectCommand.Execute(null);
 
-			var created = project.Items.Single(i => i != note);
-			Assert.Equal(NoteItem.TypeIdentifier, created.TypeId);
-			Assert.Contains(notes.ChildNodeViewModels, n => n.Id == created.Id);
+			var created = project.Items.Single(i => i != generator);
+			Assert.Equal(MessageGeneratorProjectItem.ProjectItemTypeId, created.TypeId);
 			Assert.Equal(created.Id, await workbench.SelectedNodeId.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+			var node = (MessageGeneratorProjectItemViewModel)helpers.ChildNodeViewModels.Single(n => n.Id == created.Id);
+			var section = (MessageGeneratorSectionViewModel)Assert.Single(((MessageGeneratorDocumentViewModel)node.GetDocumentViewModel(true)).SectionViewModels);
+
+			section.SelectedMessage = Helpers.PresentationModel.MessageType.Enable;
+			var enable = (Enable)section.Data;
+			enable.SelectedEnable = MessageGeneratorProjectItem.EnableMessage.Enable;
+			enable.Samples = 5;
+
+			var bytes = new HexGenerator().GetEnableMessage(EnableOptions.Enable, 5);
+			Assert.Equal(string.Join(" ", bytes.Select(b => b.ToString("X2"))), section.Message);
+			section.EnableCodeFormat = true;
+			Assert.Equal(string.Join(", ", bytes.Select(b => "0x" + b.ToString("X2"))), section.Message);
 		}
 
 		[Fact]
@@ -92,33 +107,33 @@ namespace Aldatro.Workbench.Tests
 		{
 			// The confirmation before (ShowYesNoMessageBox with a MessageBoxImage) needs WPF: this is what its Yes runs.
 			var tree = OpenWorkspace();
-			var notes = tree.ProjectViewModels.Single();
-			var noteNode = (NoteItemViewModel)notes.ChildNodeViewModels.Single();
+			var helpers = tree.ProjectViewModels.Single();
+			var generatorNode = (MessageGeneratorProjectItemViewModel)helpers.ChildNodeViewModels.Single();
 
-			noteNode.Remove();
+			generatorNode.Remove();
 
-			Assert.Empty(notes.ChildNodeViewModels);
-			Assert.Null(tree.FindNodeViewModel(note.Id));
+			Assert.Empty(helpers.ChildNodeViewModels);
+			Assert.Null(tree.FindNodeViewModel(generator.Id));
 			Assert.Empty(project.Items);
-			Assert.True(noteNode.IsDisposed);
+			Assert.True(generatorNode.IsDisposed);
 		}
 
 		[Fact]
-		public void OpeningANoteShowsItsDocumentWithItsSectionUntilClosed()
+		public void OpeningAnItemShowsItsDocumentWithItsSectionUntilClosed()
 		{
-			var noteNode = (NoteItemViewModel)OpenWorkspace().FindNodeViewModel(note.Id);
+			var generatorNode = (MessageGeneratorProjectItemViewModel)OpenWorkspace().FindNodeViewModel(generator.Id);
 
-			var document = Assert.IsType<NoteDocumentViewModel>(noteNode.GetDocumentViewModel(true));
-			Assert.Equal(note.Id, document.DocumentId);
-			Assert.Equal("Note", document.Caption);
-			var section = Assert.IsType<NoteSectionViewModel>(Assert.Single(document.SectionViewModels));
-			Assert.Same(note, section.Model);
-			Assert.Same(document, noteNode.GetDocumentViewModel(false));
+			var document = Assert.IsType<MessageGeneratorDocumentViewModel>(generatorNode.GetDocumentViewModel(true));
+			Assert.Equal(generator.Id, document.DocumentId);
+			Assert.Equal("Generator", document.Caption);
+			var section = Assert.IsType<MessageGeneratorSectionViewModel>(Assert.Single(document.SectionViewModels));
+			Assert.Same(generator, section.Model);
+			Assert.Same(document, generatorNode.GetDocumentViewModel(false));
 
 			document.Close();
 
 			Assert.True(document.IsClosed);
-			Assert.Null(noteNode.GetDocumentViewModel(false));
+			Assert.Null(generatorNode.GetDocumentViewModel(false));
 		}
 
 		private WorkspaceViewModel OpenWorkspace()
@@ -165,69 +180,6 @@ namespace Aldatro.Workbench.Tests
 			{
 				SelectedNodeId.TrySetResult(nodeId);
 			}
-		}
-	}
-
-	/// <summary>
-	/// The note project in the workspace tree, with the create entry of its items in its context menu.
-	/// </summary>
-	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
-	[ProjectId(NoteProject.ProjectTypeId)]
-	public class NoteProjectViewModel : ProjectViewModelBase<NoteProject>
-	{
-		protected override void OnPopulateContextMenu(IContextMenuBuilder contextMenu)
-		{
-			contextMenu.ForCategory("add", ContextMenuCategoryArea.Top, addCategory =>
-				addCategory.AddMenuItem("Add", subMenu => subMenu.AddMenuItem("New Note", OnAddNote)));
-			base.OnPopulateContextMenu(contextMenu);
-		}
-
-		private void OnAddNote()
-		{
-			CreateProjectItemAndViewModel(NoteItem.TypeIdentifier, "Note");
-		}
-
-		[Export(typeof(IProjectViewModelFactory))]
-		public class Factory : ProjectViewModelFactoryBase<NoteProjectViewModel>
-		{
-			public override string ProjectTypeId => NoteProject.ProjectTypeId;
-		}
-	}
-
-	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
-	public class NoteItemViewModel : ProjectItemViewModelBase<NoteItem, NoteProject>
-	{
-		protected override IDocumentViewModel CreateDocumentViewModel()
-		{
-			return CreateDocumentViewModel<NoteDocumentViewModel>();
-		}
-
-		[Export(typeof(IProjectItemViewModelFactory))]
-		public class Factory : ProjectItemViewModelFactoryBase<NoteItemViewModel>
-		{
-			public Factory()
-				: base(NoteItem.TypeIdentifier)
-			{
-			}
-		}
-	}
-
-	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
-	public class NoteDocumentViewModel : SectionBasedWorkspaceNodeDocumentViewModelBase<NoteItem>
-	{
-		protected override void OnInitialized()
-		{
-			base.OnInitialized();
-			AddSectionViewModels(CreateSectionViewModel<NoteSectionViewModel>());
-		}
-	}
-
-	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
-	public class NoteSectionViewModel : SectionViewModelBase<NoteItem>
-	{
-		public NoteSectionViewModel()
-			: base(null, null, "Text")
-		{
 		}
 	}
 }

@@ -33,16 +33,14 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
-		public void MessageGeneratorWritesTheCodeFormat()
+		public void FrequencyMessageLeavesAnEmptyFieldOut()
 		{
 			using (var parts = new Parts())
 			{
-				var generator = parts.Get<Generator>();
-				var plain = generator.GenerateFrequencyMessage(100, 10);
+				var frequency = (FrequencyData)Decode(parts.Get<Generator>().GenerateFrequencyMessage(null, 10)).Payload;
 
-				generator.CodeFormat = true;
-
-				Assert.Equal(string.Join(", ", plain.Split(' ').Select(b => "0x" + b)), generator.GenerateFrequencyMessage(100, 10));
+				Assert.Null(frequency.Finger);
+				Assert.Equal(10, frequency.Idle);
 			}
 		}
 

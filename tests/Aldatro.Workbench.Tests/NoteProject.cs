@@ -32,7 +32,7 @@ namespace Aldatro.Workbench.Tests
 	}
 
 	/// <summary>
-	/// The simplest project type (no tool's project is in the build yet).
+	/// The simplest project type whose item keeps content in its contract.
 	/// </summary>
 	[Export, PartCreationPolicy(CreationPolicy.NonShared)]
 	public class NoteProject : ProjectBase<NoteProject.ContractContent, NoteProject.UserStateContractContent>

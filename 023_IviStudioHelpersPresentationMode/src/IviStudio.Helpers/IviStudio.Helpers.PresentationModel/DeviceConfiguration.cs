@@ -1,6 +1,6 @@
 using Aldatro.Common.PresentationModel;
 using Aldatro.Workbench.Helpers.Model;
-using Aldatro.Workbench.Helpers.Model.MessageGeneratorProjectItem;
+using static Aldatro.Workbench.Helpers.Model.MessageGeneratorProjectItem;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using Aldatro.Common.PresentationModel;
-using Aldatro.Workbench.Helpers.Model.MessageGeneratorProjectItem;
+using static Aldatro.Workbench.Helpers.Model.MessageGeneratorProjectItem;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,7 @@ using Aldatro.Common.PresentationModel;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.Helpers.Model;
-using Aldatro.Workbench.Helpers.Model.MessageGeneratorProjectItem;
+using static Aldatro.Workbench.Helpers.Model.MessageGeneratorProjectItem;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -114,9 +114,9 @@ namespace Aldatro.Workbench.Helpers.PresentationModel.ViewModels
                     {
                         Message = Model.GenerateEnableMessage(
                             enable.SelectedEnable,
-                            enable.SelectedEnable == EnableMessage.SamplingRate ? enable.Samples ?? 0 : (int?)null);
+                            enable.SelectedEnable == EnableMessage.Enable ? enable.Samples ?? 0 : (int?)null);
 
-                        EnableSamplesSetting = enable.SelectedEnable == EnableMessage.SamplingRate;
+                        EnableSamplesSetting = enable.SelectedEnable == EnableMessage.Enable;
                     }
                     break;
                 case MessageType.OperationMode:
@@ -125,7 +125,7 @@ namespace Aldatro.Workbench.Helpers.PresentationModel.ViewModels
                     {
 
                         Message = Model.GenerateOperationModeMessage(
-                        opMode.OpMode);
+                        opMode.OpMode, true);
                     }
                     break;
                 case MessageType.Frequency:
@@ -168,14 +168,14 @@ namespace Aldatro.Workbench.Helpers.PresentationModel.ViewModels
             {
                 Message = Model.GenerateEnableMessage(
                           enable.SelectedEnable,
-                          enable.SelectedEnable == EnableMessage.SamplingRate ? enable.Samples ?? 0 : (int?)null);
+                          enable.SelectedEnable == EnableMessage.Enable ? enable.Samples ?? 0 : (int?)null);
 
-                EnableSamplesSetting = enable.SelectedEnable == EnableMessage.SamplingRate;
+                EnableSamplesSetting = enable.SelectedEnable == EnableMessage.Enable;
             }
             else if (Data is OperationMode opMode)
             {
                 Message = Model.GenerateOperationModeMessage(
-                          opMode.OpMode);
+                          opMode.OpMode, true);
             }
             else if (Data is Frequency frequency)
             {
