@@ -2,6 +2,7 @@ using System;
 using Aldatro.DeviceInterface.Api.Device;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Message;
+using TouchEvent = Aldatro.Common.Model.TouchEvent;
 
 namespace Aldatro.DeviceInterface.Simulator
 {

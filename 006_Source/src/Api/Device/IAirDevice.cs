@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Aldatro.DeviceInterface.Api.Gadget;
 using Aldatro.DeviceInterface.Api.Payloads;
+using Aldatro.Common.Model.Enums;
 
 namespace Aldatro.DeviceInterface.Api.Device
 {

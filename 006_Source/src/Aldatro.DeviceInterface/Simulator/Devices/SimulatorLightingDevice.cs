@@ -1,6 +1,7 @@
 using Aldatro.DeviceInterface.Api.Device;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Message;
+using Aldatro.Common.Model.Enums;
 
 namespace Aldatro.DeviceInterface.Simulator
 {

@@ -2,6 +2,8 @@ using System.Linq;
 using Aldatro.DeviceInterface.Api.Device;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Message;
+using Aldatro.Common.Model.Enums;
+using AsicType = Aldatro.Products.Configuration.Model.AsicType;
 
 namespace Aldatro.DeviceInterface.Simulator
 {
@@ -30,6 +32,10 @@ namespace Aldatro.DeviceInterface.Simulator
                 case PayloadType.DeviceCount:
                     responseMsg = GetDeviceCount();
                     break;
+                case PayloadType.I2CAddress:
+                    responseMsg = new Message<I2CAddressData>(MessageType.Response, PayloadType.I2CAddress,
+                        new I2CAddressData { Address = 0x50 + Address }, GetDeviceAddress());
+                    break;
                 default:
                     return false;
             }
@@ -47,7 +53,7 @@ namespace Aldatro.DeviceInterface.Simulator
                 {
                     PlatformVersion = new Api.Version(1, 0),
                     ProtocolVersion = new Api.Version(1, 0),
-                    AsicType = AsicType.nn1001,
+                    AsicType = AsicType.NN1001,
                     BuildDate = "xxx",
                     BuildTime = "xxx",
                     FirmwareVersion = new Api.Version(1, 0),

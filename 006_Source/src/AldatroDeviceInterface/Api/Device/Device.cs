@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Aldatro.Common;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Common;
 using Aldatro.DeviceInterface.Message;

@@ -83,6 +83,16 @@ namespace Aldatro.DeviceInterface.Api.Device
             return (OpenShortInformationData)response.Payload;
         }
 
+        public async Task<I2CAddressData> GetI2CAddressAsync()
+        {
+            var response =
+                await
+                    messageLayer.SendRequest<I2CAddressData>(new Message<I2CAddressData>(
+                        MessageType.Request, PayloadType.I2CAddress, new I2CAddressData(), DeviceDescriptor.Address)).ConfigureAwait(false);
+
+            return (I2CAddressData)response.Payload;
+        }
+
         /// <summary>
         ///     Handle device specific notifications.
         ///     If the <paramref name="message" /> is intended for the current instance

@@ -4,6 +4,8 @@ using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Message;
 using Aldatro.DeviceInterface.MessageLayer;
 using Aldatro.DeviceInterface.Api.Gadget;
+using Aldatro.Common.Model.Enums;
+using TouchEvent = Aldatro.Common.Model.TouchEvent;
 
 namespace Aldatro.DeviceInterface.Api.Device
 {
@@ -146,7 +148,8 @@ namespace Aldatro.DeviceInterface.Api.Device
                                                       SizeRestriction sizeRestriction = null,
                                                       DetectionMode? detectionMode = null,
                                                       int? numberOfReportedTouches = null,
-                                                      HidDisplaySize hidDisplaySize = null)
+                                                      HidDisplaySize hidDisplaySize = null,
+                                                      FloatingProtection floatingProtection = null)
         {
             var createRequestPayload = new DeviceConfigurationData
             {
@@ -158,6 +161,7 @@ namespace Aldatro.DeviceInterface.Api.Device
                 DetectionMode = detectionMode,
                 NumberOfReportedTouches = numberOfReportedTouches,
                 HidDisplaySize = hidDisplaySize,
+                FloatingProtection = floatingProtection,
             };
 
             await
@@ -295,6 +299,53 @@ namespace Aldatro.DeviceInterface.Api.Device
            
         }
 
+
+        #region Touch Settings
+
+        public Task<TouchModeData> GetTouchModeAsync()
+        {
+            return RequestAsync(PayloadType.TouchMode, new TouchModeData());
+        }
+
+        public Task SetTouchModeAsync(TouchMode? touchMode = null, int? clickOnTouchTime = null, int? clickOnTouchRadius = null)
+        {
+            return RequestAsync(PayloadType.TouchMode,
+                new TouchModeData { CurrentTouchMode = touchMode, ClickOnTouchTime = clickOnTouchTime, ClickOnTouchRadius = clickOnTouchRadius });
+        }
+
+        public Task<DoubleClickPreventionData> GetDoubleClickPreventionAsync()
+        {
+            return RequestAsync(PayloadType.DoubleClickPrevention, new DoubleClickPreventionData());
+        }
+
+        public Task SetDoubleClickPreventionAsync(bool? enabled = null, int? time = null, int? radius = null)
+        {
+            return RequestAsync(PayloadType.DoubleClickPrevention, new DoubleClickPreventionData { Enabled = enabled, Time = time, Radius = radius });
+        }
+
+        public Task<SnappingFilterData> GetSnappingFilterAsync()
+        {
+            return RequestAsync(PayloadType.SnappingFilter, new SnappingFilterData());
+        }
+
+        public Task SetSnappingFilterAsync(bool? enabled = null, SnappingDistance left = null, SnappingDistance right = null,
+                                           SnappingDistance top = null, SnappingDistance bottom = null)
+        {
+            return RequestAsync(PayloadType.SnappingFilter,
+                new SnappingFilterData { Enabled = enabled, Left = left, Right = right, Top = top, Bottom = bottom });
+        }
+
+        /// <summary>
+        /// Sends the request and gives the payload of the response, or null when the response has another payload.
+        /// </summary>
+        private async Task<T> RequestAsync<T>(PayloadType payloadType, T payload) where T : class
+        {
+            var response = await messageLayer.SendRequest<T>(new Message<T>(MessageType.Request, payloadType, payload,
+                                                                             DeviceDescriptor.Address)).ConfigureAwait(false);
+            return response.Payload as T;
+        }
+
+        #endregion
 
         #region Ultra Low Power
 

@@ -138,6 +138,14 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                     TlvIdentifier tlvIdentifier = new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.DeviceConfiguration);
                     return new Tlv(tlvIdentifier, DeviceConfigurationDataToTlvs((DeviceConfigurationData) message.Payload));
                 }
+                case PayloadType.TouchMode:
+                    return new Tlv(new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.TouchMode), DeviceSetData.Serialize((TouchModeData) message.Payload));
+                case PayloadType.DoubleClickPrevention:
+                    return new Tlv(new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.DoubleClickPrevention), DeviceSetData.Serialize((DoubleClickPreventionData) message.Payload));
+                case PayloadType.SnappingFilter:
+                    return new Tlv(new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.SnappingFilter), DeviceSetData.Serialize((SnappingFilterData) message.Payload));
+                case PayloadType.I2CAddress:
+                    return new Tlv(new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.I2CAddress), DeviceSetData.Serialize((I2CAddressData) message.Payload));
                 default:
                     throw new ArgumentOutOfRangeException("PayloadType", message.PayloadType, null);
             }
@@ -234,6 +242,14 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                         DeviceConfigurationData payload = TlvToDeviceConfigurationData(payloadTlv);
                         return new Message<DeviceConfigurationData>(messageType, PayloadType.DeviceConfiguration, payload, deviceAddress, rawData);
                     }
+                    case ProtocolApplicationTag.TouchMode:
+                        return new Message<TouchModeData>(messageType, PayloadType.TouchMode, DeviceSetData.DeserializeTouchMode(payloadTlv), deviceAddress, rawData);
+                    case ProtocolApplicationTag.DoubleClickPrevention:
+                        return new Message<DoubleClickPreventionData>(messageType, PayloadType.DoubleClickPrevention, DeviceSetData.DeserializeDoubleClickPrevention(payloadTlv), deviceAddress, rawData);
+                    case ProtocolApplicationTag.SnappingFilter:
+                        return new Message<SnappingFilterData>(messageType, PayloadType.SnappingFilter, DeviceSetData.DeserializeSnappingFilter(payloadTlv), deviceAddress, rawData);
+                    case ProtocolApplicationTag.I2CAddress:
+                        return new Message<I2CAddressData>(messageType, PayloadType.I2CAddress, DeviceSetData.DeserializeI2CAddress(payloadTlv), deviceAddress, rawData);
                     default:
                         throw new DeviceInterfaceException(string.Format("Got unknown application tag: {0}", applicationTag));
                 }
@@ -714,6 +730,11 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                 list.Add(hidDisplaySizeTlv);
             }
             
+            if (deviceConfiguration.FloatingProtection != null)
+            {
+                list.Add(new Tlv(new TlvIdentifier(Class.Context, (int)ProtocolDeviceConfigurationTag.FloatingProtection), DeviceSetData.Serialize(deviceConfiguration.FloatingProtection)));
+            }
+
             return list;
         }
 
@@ -1324,6 +1345,9 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                                     break;
                             }
                         }
+                        break;
+                    case (int)ProtocolDeviceConfigurationTag.FloatingProtection:
+                        output.FloatingProtection = DeviceSetData.DeserializeFloatingProtection(tlv);
                         break;
                 }
             }

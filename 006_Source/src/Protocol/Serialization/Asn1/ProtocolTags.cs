@@ -24,7 +24,11 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
         ErrorThresholds = 18,
         OpenShort = 19,
         StatusNotification = 20,
-        BootCompleteNotification = 21
+        BootCompleteNotification = 21,
+        TouchMode = 22,
+        DoubleClickPrevention = 23,
+        SnappingFilter = 24,
+        I2CAddress = 25
     }
 
     internal enum ProtocolNotificationContextTag {
@@ -163,7 +167,8 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
         SizeRestriction = 4,
         DetectionMode = 5,
         NumberOfReportedTouches = 6,
-        HidDisplaySize = 7
+        HidDisplaySize = 7,
+        FloatingProtection = 8
     }
 
     internal enum ProtocolSubSliceActiveArea {

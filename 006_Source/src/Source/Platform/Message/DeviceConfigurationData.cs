@@ -21,5 +21,7 @@ namespace Aldatro.DeviceInterface.Message
         public int? NumberOfReportedTouches { get; internal set; }
         
         public HidDisplaySize HidDisplaySize { get; internal set; }
+
+        public FloatingProtection FloatingProtection { get; internal set; }
     }
 }

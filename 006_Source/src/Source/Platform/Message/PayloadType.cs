@@ -27,6 +27,10 @@ namespace Aldatro.DeviceInterface.Message
         StatusNotification,
         StorageOperation,
         TouchFormat,
-        TouchNotifications
+        TouchNotifications,
+        TouchMode,
+        DoubleClickPrevention,
+        SnappingFilter,
+        I2CAddress
     }
 }

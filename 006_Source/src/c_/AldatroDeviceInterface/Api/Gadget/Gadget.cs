@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Aldatro.Common;
 using Aldatro.DeviceInterface.Api.Device;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Common;
@@ -9,6 +10,7 @@ using Aldatro.DeviceInterface.MessageLayer;
 using Aldatro.DeviceInterface.Message;
 using Aldatro.DeviceInterface.Serialization;
 using Aldatro.DeviceInterface.Transport;
+using Aldatro.Common.Model.Enums;
 
 namespace Aldatro.DeviceInterface.Api.Gadget
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Aldatro.Common;
 using Aldatro.DeviceInterface.Common;
 using Aldatro.DeviceInterface.Transport.Can;
 

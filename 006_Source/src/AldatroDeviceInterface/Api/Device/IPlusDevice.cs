@@ -1,0 +1,6 @@
+namespace Aldatro.DeviceInterface.Api.Device
+{
+    public interface IPlusDevice : IZForceDevice
+    {
+    }
+}
