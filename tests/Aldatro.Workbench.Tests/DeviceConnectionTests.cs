@@ -27,9 +27,10 @@ namespace Aldatro.Workbench.Tests
 		public async Task SimulatedGadgetIsListedAndConnectsWithTheDevicesItWasBuiltWith()
 		{
 			var services = new DeviceInterfaceServices();
+			GadgetDescriptor descriptor;
 			using (services.SimulatorConfiguration.CreateSimulator("listed", numCoreDevices: 1, numAirDevices: 2, numLightingDevices: 1))
 			{
-				var descriptor = Assert.Single(services.GetAvailableGadgets(), g => g.Description == "listed");
+				descriptor = Assert.Single(services.GetAvailableGadgets(), g => g.Description == "listed");
 				Assert.True(services.ProbeGadget(descriptor.GadgetConnectionDescriptor));
 
 				using (var gadget = await services.ConnectAsync(descriptor.GadgetConnectionDescriptor))
@@ -48,6 +49,7 @@ namespace Aldatro.Workbench.Tests
 			}
 
 			Assert.DoesNotContain(services.GetAvailableGadgets(), g => g.Description == "listed");
+			Assert.False(services.ProbeGadget(descriptor.GadgetConnectionDescriptor));
 		}
 
 		[Fact]

@@ -10,6 +10,7 @@ using Aldatro.DeviceInterface;
 using Aldatro.DeviceInterface.Api;
 using Aldatro.DeviceInterface.Api.Gadget;
 using Aldatro.DeviceInterface.Api.Gadget.Can;
+using LogLevel = Aldatro.DeviceInterface.Api.LogLevel;
 
 namespace Aldatro.Common.ZForce.Communication
 {

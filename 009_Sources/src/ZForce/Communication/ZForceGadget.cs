@@ -11,6 +11,7 @@ using Aldatro.DeviceInterface.Api.Device;
 using Aldatro.DeviceInterface.Api.Gadget;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Message;
+using IDevice = Aldatro.DeviceInterface.Api.Device.IDevice;
 
 namespace Aldatro.Common.ZForce.Communication
 {

@@ -53,15 +53,15 @@ namespace Aldatro.DeviceInterface.Api.Gadget
                 try
                 {
                     gadget.SetupGadgetAsync().Wait();
+
+                    return gadget.messageLayer.SendRequest<DeviceCountData>
+                        (new Message.Message<DeviceCountData>(MessageType.Request, PayloadType.DeviceCount, new DeviceCountData(), new DeviceAddress(DeviceType.Platform, 0)),
+                            ackRequired: false, timeoutMs: 2000).Result != null;
                 }
                 catch (Exception)
                 {
                     return false;
                 }
-
-                return gadget.messageLayer.SendRequest<DeviceCountData>
-                    (new Message.Message<DeviceCountData>(MessageType.Request, PayloadType.DeviceCount, new DeviceCountData(), new DeviceAddress(DeviceType.Platform, 0)),
-                        ackRequired: false, timeoutMs: 2000).Result != null;
             }
         }
 
