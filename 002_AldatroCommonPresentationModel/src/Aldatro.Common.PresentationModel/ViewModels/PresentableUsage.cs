@@ -1,16 +1,25 @@
 // ReSharper disable once CheckNamespace
 namespace Aldatro.Common.PresentationModel.ViewModels
 {
+	[System.Flags]
 	public enum PresentableUsage
 	{
 		None,
 
-		FilePath,
-		DirectoryPath,
+		FilePath = 1,
+		DirectoryPath = 2,
 
-		ExistingFilePath,
-		ExistingDirectoryPath,
+		ExistingFilePath = 4,
+		ExistingDirectoryPath = 8,
 
-		Browsable
+		Browsable = 16,
+		Browse = Browsable,
+
+		IpAddress = 32,
+		Category = 64,
+		Footer = 128,
+		ReadOnly = 256,
+		Read = ReadOnly,
+		Text = 512
 	}
 }
