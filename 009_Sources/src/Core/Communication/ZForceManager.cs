@@ -10,6 +10,8 @@ using Aldatro.DeviceInterface;
 using Aldatro.DeviceInterface.Api;
 using Aldatro.DeviceInterface.Api.Gadget;
 using Aldatro.DeviceInterface.Api.Gadget.Can;
+using Aldatro.DeviceInterface.Api.Simulator;
+using Aldatro.DeviceInterface.Transport.Can;
 using LogLevel = Aldatro.DeviceInterface.Api.LogLevel;
 
 namespace Aldatro.Common.ZForce.Communication
@@ -27,16 +29,16 @@ namespace Aldatro.Common.ZForce.Communication
 				var msg = "NDI: " + message;
 				switch (logLevel)
 				{
-					case LogLevel.LogLevelError:
+					case LogLevel.Error:
 						this.LogError(msg);
 						break;
-					case LogLevel.LogLevelWarning:
+					case LogLevel.Warning:
 						this.LogWarning(msg);
 						break;
-					case LogLevel.LogLevelInfo:
+					case LogLevel.Info:
 						this.LogInfo(msg);
 						break;
-					case LogLevel.LogLevelDebug:
+					case LogLevel.Debug:
 						this.LogDebug(msg);
 						break;
 					default:
@@ -49,7 +51,7 @@ namespace Aldatro.Common.ZForce.Communication
 		{
 			deviceInterfaceServices = new DeviceInterfaceServices();
 			deviceInterfaceServices.SetLogHandler(new LogWriter());
-			deviceInterfaceServices.SetLogLevel(LogLevel.LogLevelWarning);
+			deviceInterfaceServices.SetLogLevel(LogLevel.Warning);
 		}
 
 		public bool SerialConnectionEnabled { get; set; } = true;
@@ -59,6 +61,7 @@ namespace Aldatro.Common.ZForce.Communication
 		private readonly Dictionary<string, IZForceGadget> gadgets = new Dictionary<string, IZForceGadget>();
 		private readonly List<CanAdapter> canAdapters = new List<CanAdapter>();
 		private readonly DeviceInterfaceServices deviceInterfaceServices;
+		private readonly List<ISimulator> simulators = new List<ISimulator>();
 
 		private Task canScanTask;
 		private CancellationTokenSource canScanTaskCT;
@@ -83,6 +86,9 @@ namespace Aldatro.Common.ZForce.Communication
 		public event EventHandler<ZForceGadgetConnectionEventArgs> GadgetDisconnected;
 		public IEnumerable<CanAdapter> CanAdapters => canAdapters;
 
+		/// <summary>The simulated gadgets started from the configuration; disposing one makes its gadget go away.</summary>
+		internal IEnumerable<ISimulator> Simulators => simulators;
+
 		public void SetErrorNotifier(IDeviceCommErrorNotifier errorNotifier)
 		{
 			deviceCommErrorNotifier = errorNotifier;
@@ -90,10 +96,10 @@ namespace Aldatro.Common.ZForce.Communication
 
 		public event EventHandler CanAdaptersChanged;
 
-		public IEnumerable<IZForceGadget> GetGadgets(bool includeDisabled = false)
+		public IEnumerable<IZForceGadget> GetGadgets(bool exposeOnlyLowLevelEnabled = false)
 		{
 			lock (gadgets)
-				return gadgets.Values.Where(g => g.IsEnabled || includeDisabled).ToArray();
+				return gadgets.Values.Where(g => g.IsEnabled || exposeOnlyLowLevelEnabled).ToArray();
 		}
 
 		public IZForceGadget GetGadgetFromConnectionDescriptor(string connectionDescriptor)
@@ -160,15 +166,26 @@ namespace Aldatro.Common.ZForce.Communication
 			SerialConnectionEnabled = configurationServices.GetModule<ZForceManagerConfiguration>().SerialConnectionEnabled;
 			HidConnectionEnabled = configurationServices.GetModule<ZForceManagerConfiguration>().HidConnectionEnabled;
 			CanConnectionEnabled = configurationServices.GetModule<ZForceManagerConfiguration>().CanConnectionEnabled;
+
+			// the project's own simulated gadgets, where the configuration asks for them
+			if (configurationServices.GetModule<ZForceManagerConfiguration>().CoreSimulator)
+				simulators.Add(deviceInterfaceServices.SimulatorConfiguration.CreateSimulator("zForce Core Simulator", numCoreDevices: 1));
+			if (configurationServices.GetModule<ZForceManagerConfiguration>().AirSimulator)
+				simulators.Add(deviceInterfaceServices.SimulatorConfiguration.CreateSimulator("zForce Air Simulator", numAirDevices: 1));
+
 			IsScanningEnabled = true;
 		}
 
 		protected override void DisposeManaged()
 		{
 			deviceInterfaceServices.GadgetsChanged -= OnGadgetsChanged;
+			deviceInterfaceServices.StopListeningForGadgetEvents();
 
 			foreach (var gadget in gadgets.Values)
 				gadget.Dispose();
+
+			foreach (var simulator in simulators)
+				simulator.Dispose();
 
 			// allow UpdateGadgets() to exit, if hanging at gadgetsChanged.WaitOne
 			gadgetsChanged.Set();

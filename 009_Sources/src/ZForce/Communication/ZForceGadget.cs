@@ -84,6 +84,11 @@ namespace Aldatro.Common.ZForce.Communication
         {
         }
 
+        public bool HasCapability(GadgetCapability capability)
+        {
+            return false;
+        }
+
 
         public async Task<ErrorInformation.ErrorInformation> GetErrorInformation()
         {

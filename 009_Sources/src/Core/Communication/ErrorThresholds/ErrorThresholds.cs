@@ -63,6 +63,14 @@ namespace Aldatro.Common.ZForce.Communication.ErrorThresholds
 		}
 	}
 
+	public static class ErrorThresholdsDataExtensions
+	{
+		public static ErrorThresholds CreateFromNdiType(this NDIErrorThresholdsData errorThresholds)
+		{
+			return errorThresholds == null ? null : new ErrorThresholds(errorThresholds);
+		}
+	}
+
 	public class AsicThresholds
 	{
 		public int AsicIdentifier { get; set; }

@@ -16,6 +16,11 @@ namespace Aldatro.Common.ZForce.Communication.ErrorInformation
         {
         }
 
+        public static ErrorInformation CreateFromNdiType(ErrorInformationData zForceErrorInformation)
+        {
+            return zForceErrorInformation == null ? null : new ErrorInformation(zForceErrorInformation);
+        }
+
         public ErrorInformation(ErrorInformationData zForceErrorInformation)
         {
             if (zForceErrorInformation.SystemTests != null)

@@ -1,6 +1,7 @@
 namespace Aldatro.Common.ZForce.Communication.ErrorInformation
 {
     using Aldatro.DeviceInterface.Message.ErrorInformation;
+    using SystemErrorInformationError = SystemErrorInformationErrors;
 
     public class SystemErrorInformation
     {

@@ -27,19 +27,19 @@ namespace Aldatro.Common.ZForce.Communication.ErrorNotifications
 
             switch (zForceErrorLog.ResetCause)
             {
-                case DeviceInterface.Message.ErrorNotifications.ResetCause.Hard:
+                case ResetCauses.Hard:
                     this.ResetCause = ResetCauses.Hard;
                     break;
 
-                case DeviceInterface.Message.ErrorNotifications.ResetCause.Soft:
+                case ResetCauses.Soft:
                     this.ResetCause = ResetCauses.Soft;
                     break;
 
-                case DeviceInterface.Message.ErrorNotifications.ResetCause.InternalWatchdog:
+                case ResetCauses.InternalWatchdog:
                     this.ResetCause = ResetCauses.InternalWatchdog;
                     break;
 
-                case DeviceInterface.Message.ErrorNotifications.ResetCause.BrownOut:
+                case ResetCauses.BrownOut:
                     this.ResetCause = ResetCauses.BrownOut;
                     break;
             }

@@ -7,7 +7,7 @@ using Aldatro.Workbench.Framework.Model.GadgetModel;
 
 namespace Aldatro.Workbench.Framework.Model
 {
-    public abstract class VirtualChannelComponentProjectItemBase<TParent, TMetadataContractContent, TUserStateContractContent, TCustomDataContract> : ProjectItemBase<TParent, TMetadataContractContent, TUserStateContractContent, TCustomDataContract>, IVirtualChannelComponentProjectItem
+    public abstract class VirtualChannelComponentProjectItemBase<TParent, TMetadataContractContent, TUserStateContractContent, TCustomDataContract> : ProjectItemBase<TParent, TMetadataContractContent, TUserStateContractContent, TCustomDataContract>, IVirtualChannelComponentProjectItem, IRenamableModel
         where TParent : class, IProjectItem
         where TMetadataContractContent : class
         where TUserStateContractContent : class
