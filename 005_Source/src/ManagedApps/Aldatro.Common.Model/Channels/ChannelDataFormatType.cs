@@ -12,5 +12,21 @@ namespace Aldatro.Common.Model.Channels
         Detection = 0x02,
 
         Gestures = 0x03,
+
+        // The robot measurement's names (026): its sample stores ZForce/Json/ZForceGestureContacts, its data file handler and context read them as these kinds
+        ObjectTracking = Detection,
+
+        Json = Signals,
+
+        ZForce = Detection,
+
+        ZForceGestureContacts = Gestures,
+
+        // The robot measurement test section's (027) formats of String, HexString and Int32 channels
+        Xml = 0x04,
+
+        Binary = 0x05,
+
+        Normal = 0x06,
     }
 }

@@ -11,6 +11,9 @@ namespace Aldatro.Workbench.Framework.Model.TestOperations
         Failed,
         Skipped,
         Paused,
-        Stopped
+        Stopped,
+        // The robot measurement's names (027) for the states the operations end in and stop on
+        Completed = Passed,
+        Aborted = Stopped
     }
 }

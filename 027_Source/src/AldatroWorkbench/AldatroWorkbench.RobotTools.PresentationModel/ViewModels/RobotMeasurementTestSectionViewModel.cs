@@ -12,6 +12,7 @@ namespace Aldatro.Workbench.RobotTools.PresentationModel.ViewModels
     using Aldatro.Common.Model;
     using Aldatro.Common.Model.Channels;
     using Aldatro.Common.PresentationModel.Assets;
+    using Aldatro.Workbench.Framework.Model;
     using Aldatro.Workbench.Framework.Model.TestOperations;
     using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
     using Aldatro.Workbench.RobotTools.Model.ProjectItems;

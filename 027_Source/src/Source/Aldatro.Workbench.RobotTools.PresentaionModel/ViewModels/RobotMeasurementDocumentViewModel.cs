@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using Aldatro.Workbench.Framework.Model.Services;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.RobotTools.Model.ProjectItems;
-using Aldatro.Workbench.RobotTools.Model.Services;
 
 namespace Aldatro.Workbench.RobotTools.PresentationModel.ViewModels
 {

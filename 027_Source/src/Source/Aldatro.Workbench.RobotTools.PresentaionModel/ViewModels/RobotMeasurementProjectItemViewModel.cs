@@ -2,12 +2,10 @@ using System;
 using System.ComponentModel.Composition;
 using Aldatro.Workbench.Framework.Model.Services;
 using Aldatro.Workbench.Framework.PresentationModel;
-using Aldatro.Workbench.Framework.PresentationModel.Handlers;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels.ContextMenu;
 using Aldatro.Workbench.RobotTools.Model;
 using Aldatro.Workbench.RobotTools.Model.ProjectItems;
-using Aldatro.Workbench.RobotTools.Model.Services;
 
 namespace Aldatro.Workbench.RobotTools.PresentationModel.ViewModels
 {

@@ -5,7 +5,6 @@ using Aldatro.Workbench.Framework.PresentationModel.Attributes;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels.ContextMenu;
 using Aldatro.Workbench.RobotTools.Model;
-using Aldatro.Workbench.RobotTools.Model.Services;
 
 namespace Aldatro.Workbench.RobotTools.PresentationModel.ViewModels
 {

@@ -39,7 +39,7 @@ namespace Aldatro.Workbench.RobotTools.Model
             /// Initializes a new instance of the <see cref="Factory"/> class.
             /// </summary>
             public Factory()
-                : base(ProjectId, CurrentVersion, false)
+                : base(ProjectId, RobotToolsProject.CurrentVersion, false)
             {
             }
         }

@@ -307,7 +307,7 @@ namespace Aldatro.Workbench.RobotTools.Model.ProjectItems
         public class Factory : ProjectItemFactoryBase<RobotMeasurementProjectItem>
         {
             public Factory()
-                : base(ProjectItemTypeId, CurrentVersion)
+                : base(RobotMeasurementProjectItem.ProjectItemTypeId, RobotMeasurementProjectItem.CurrentVersion)
             {
             }
         }

@@ -62,7 +62,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
             var projectExportDirectoryInfo = new DirectoryInfo(projectExportPath);
             if (projectExportDirectoryInfo.Exists)
             {
-                System.Diagnostics.Process.Start(projectExportPath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(projectExportPath) { UseShellExecute = true });
             }
         }
 
