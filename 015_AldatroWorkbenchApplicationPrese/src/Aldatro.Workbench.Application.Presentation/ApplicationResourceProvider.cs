@@ -14,7 +14,7 @@ namespace Aldatro.Workbench.Application.Presentation
 
     public IEnumerable<ResourceDictionary> GetResourceDictionaries()
     {
-      yield return new ResourceDictionary { Source = PackUriHelper.CreateUri("Assets/Resources.xaml", GetType().Assembly) };
+      yield return new ResourceDictionary { Source = PackUriHelper.CreateUri("015_AldatroWorkbenchApplicationPrese/src/Aldatro.Workbench.Application.Presentation/Assets/Resources.xaml", GetType().Assembly) };
     }
 
     #endregion

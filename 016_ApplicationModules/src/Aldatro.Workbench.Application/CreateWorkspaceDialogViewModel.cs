@@ -8,6 +8,7 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
     using Aldatro.Workbench.Framework.Model.Configuration;
 
     [Export]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
     public class CreateWorkspaceDialogViewModel : DialogViewModelBase, IPartImportsSatisfiedNotification
     {
         private string name;

@@ -26,7 +26,7 @@ namespace Aldatro.Workbench.Application.Presentation.Themes
 
     public override Uri GetResourceUri()
     {
-      return new Uri(string.Format("/Aldatro.Workbench.Application.Presentation;component/themes/{0}", relativePath), UriKind.Relative);
+      return new Uri(string.Format("/Aldatro.Workbench.Application;component/015_AldatroWorkbenchApplicationPrese/src/Aldatro.Workbench.Application.Presentation/Themes/{0}", relativePath), UriKind.Relative);
     }
 
     #endregion

@@ -4,6 +4,7 @@ using Aldatro.Common.PresentationModel.ViewModels;
 namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
 {
 	[Export]
+	[PartCreationPolicy(CreationPolicy.NonShared)]
 	public class AddCanGadgetDialogViewModel : DialogViewModelBase
 	{
 		#region Member Variables

@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using Aldatro.Common;
 using Aldatro.Common.PresentationModel.ViewModels;
-using Aldatro.Workbench.Application.PresentationModel.EventArgs;
 using Aldatro.Workbench.Framework.Model.Services;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 

@@ -1,7 +1,7 @@
 using System;
 using Aldatro.Workbench.Framework.Model;
 
-namespace Aldatro.Workbench.Application.PresentationModel.EventArgs
+namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
 {
 	public class OpenToolEventArgs : System.EventArgs
 	{

@@ -8,7 +8,6 @@ using Aldatro.Common;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.DeviceInterface.Api.Gadget;
 using Aldatro.DeviceInterface.Api.Gadget.Can;
-using Aldatro.Workbench.Framework.Model.Devices;
 
 namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
 {

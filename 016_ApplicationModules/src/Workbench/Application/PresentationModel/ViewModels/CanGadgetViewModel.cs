@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Aldatro.Common;
 using Aldatro.Common.PresentationModel.Assets;
-using Aldatro.Common.PresentationModel.Services;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.DeviceInterface.Api;
 using Aldatro.DeviceInterface.Api.Gadget;

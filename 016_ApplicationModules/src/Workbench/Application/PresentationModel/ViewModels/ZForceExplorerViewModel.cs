@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Aldatro.Common.Model;
 using Aldatro.Common.PresentationModel.Assets;
-using Aldatro.Common.PresentationModel.Services;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Common;
 using Aldatro.Common.Storage;
@@ -116,6 +115,8 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
             InvokeOnUIThread(async () =>
             {
                 canAdapterViewModels.Clear();
+                if (!zForceManager.CanAdapters.Any())
+                    return;
                 var canAdapterViewModel = ViewModelFactory.CreateViewModel<CanAdapterViewModel>(vm => vm.Setup(this, zForceManager.CanAdapters.First()));
                 canAdapterViewModels.Add(canAdapterViewModel);
 

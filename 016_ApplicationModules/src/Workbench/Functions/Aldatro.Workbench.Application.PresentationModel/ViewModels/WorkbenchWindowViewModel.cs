@@ -13,7 +13,6 @@ using System.Windows.Input;
 using Aldatro.Common.Configuration;
 using Aldatro.Common.Extensions;
 using Aldatro.Common.Logging;
-using Aldatro.Common.PresentationModel.Services;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Common.PresentationModel.ViewServices;
 using Aldatro.Common.Utils;
