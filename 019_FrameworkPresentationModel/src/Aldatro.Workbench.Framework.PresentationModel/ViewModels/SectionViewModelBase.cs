@@ -40,6 +40,11 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
             this.ParentViewModel = parentViewModel;
             this.Caption = caption ?? this.Caption;
             this.Model = model;
+            this.OnInitialized();
+        }
+
+        protected virtual void OnInitialized()
+        {
         }
     }
 }

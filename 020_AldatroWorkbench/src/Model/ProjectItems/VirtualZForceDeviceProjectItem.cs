@@ -8,7 +8,7 @@ using Aldatro.Common.Logging;
 using Aldatro.Common.Model;
 using Aldatro.Common.Model.Enums;
 using Aldatro.Common.ZForce.Communication;
-using Aldatro.Workbench.Framework.Infrastructure;
+using Aldatro.DeviceInterface.Message;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 
@@ -66,7 +66,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
             #region Construction
 
             public Factory()
-                : base(ProjectItemTypeId, CurrentVersion)
+                : base(VirtualZForceDeviceProjectItem.ProjectItemTypeId, VirtualZForceDeviceProjectItem.CurrentVersion)
             {
 
             }
@@ -139,7 +139,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 	        {
                 if (ZForceDeviceType != null)
                 {
-                    return ((ZForceDeviceType)ZForceDeviceType).ConvertToDeviceType();
+                    return DeviceTypeConverter.ToNdiDeviceType((ZForceDeviceType)ZForceDeviceType);
                 }
 
 	            return null;

@@ -41,7 +41,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
             #region Construction
 
             public Factory()
-                : base(ProjectItemTypeId, CurrentVersion)
+                : base(VirtualZForceGadgetProjectItem.ProjectItemTypeId, VirtualZForceGadgetProjectItem.CurrentVersion)
             {
 
             }

@@ -10,7 +10,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
     {
         public List<DeviceInformationListItemViewModel> Items { get; } = new List<DeviceInformationListItemViewModel>();
 
-        public DeviceInformationListViewModel(IEnumerable<string> items)
+        public DeviceInformationListViewModel(IEnumerable<string> items = null)
         {
             int i = 1;
             if (items != null && items.Any())

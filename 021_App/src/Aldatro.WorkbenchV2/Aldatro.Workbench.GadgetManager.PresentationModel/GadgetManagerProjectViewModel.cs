@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Timers;
 using Aldatro.Common.Configuration;
-using Aldatro.Common.Disposal;
 using Aldatro.Common.Extensions;
 using Aldatro.Common.Model;
 using Aldatro.Common.ZForce.Communication;
@@ -10,20 +9,16 @@ using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 using Aldatro.Workbench.Framework.Model.GadgetModel.Services;
 using Aldatro.Workbench.Framework.Model.Notifications;
-using Aldatro.Workbench.Framework.Model.ProjectItems;
 using Aldatro.Workbench.Framework.PresentationModel;
 using Aldatro.Workbench.Framework.PresentationModel.Attributes;
-using Aldatro.Workbench.Framework.PresentationModel.Services.ProjectItemViewModel;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels.ContextMenu;
 
 using Aldatro.Workbench.GadgetManager.Model;
 using Aldatro.Workbench.GadgetManager.Model.ProjectItems;
-using Aldatro.Workbench.GadgetManager.PresentationModel.Services;
 
 using System.ComponentModel.Composition;
 using Aldatro.Common.PresentationModel;
-using Aldatro.Workbench.GadgetManager.Model.Services;
 
 namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
 {

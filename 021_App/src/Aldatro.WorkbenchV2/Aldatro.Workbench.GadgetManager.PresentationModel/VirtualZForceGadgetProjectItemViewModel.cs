@@ -1,4 +1,3 @@
-using Aldatro.Workbench.Framework.Model.ProjectItems;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -8,7 +7,6 @@ using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels.ContextMenu;
 
 using Aldatro.Workbench.GadgetManager.Model.ProjectItems;
-using Aldatro.Workbench.GadgetManager.PresentationModel.Services;
 
 namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
 {

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Aldatro.Common.Logging;
 using Aldatro.Common.Model;
 using Aldatro.Common.Model.Channels;
 using Aldatro.Common.Serialization;
@@ -19,7 +20,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
     public class RecordingProjectItem : ProjectItemBase<RecorderProjectItem,
                                                          RecordingProjectItem.MetadataContractContent,
                                                          RecordingProjectItem.UserStateContractContent>,
-                                         IRenamableModel
+                                         IRenamableModel, ILoggable
     {
         public const string CurrentVersion = "1.0";
 
@@ -27,7 +28,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
         public override CustomDataStreamType CustomDataStreamType
         {
-            get { return CustomDataStreamType.Binary; }
+            get { return CustomDataStreamType.File; }
         }
 
 
@@ -357,7 +358,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
         protected override string GetCustomDataFileExtension()
         {
-            return ".dat";
+            return "dat";
         }
 
         protected override bool UnpackCustomData(Stream stream)
@@ -508,7 +509,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
         [Export(typeof (IProjectItemFactory))]
         public class Factory : ProjectItemFactoryBase<RecordingProjectItem>
         {
-            public Factory() : base(ProjectItemTypeId, CurrentVersion)
+            public Factory() : base(RecordingProjectItem.ProjectItemTypeId, RecordingProjectItem.CurrentVersion)
             {
             }
         }

@@ -260,7 +260,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
         [Export(typeof (IProjectItemFactory))]
         public class Factory : ProjectItemFactoryBase<VirtualZForceChannelProjectItem>
         {
-            public Factory() : base(ProjectItemTypeId, CurrentVersion)
+            public Factory() : base(VirtualZForceChannelProjectItem.ProjectItemTypeId, VirtualZForceChannelProjectItem.CurrentVersion)
             {
             }
         }

@@ -542,7 +542,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
         public class Factory : ProjectItemFactoryBase<RecorderProjectItem>
         {
             public Factory()
-                : base (ProjectItemTypeId, CurrentVersion)
+                : base (RecorderProjectItem.ProjectItemTypeId, RecorderProjectItem.CurrentVersion)
             {
             }
         }

@@ -529,7 +529,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
                 if (version < 15)
                     return false;
                 if (version < 16)
-                    supportedModes.Remove(DetectionMode.Sweep);
+                    supportedModes.Remove(Aldatro.DeviceInterface.Message.DetectionMode.Sweep);
 
                 if (result?.PlatformInformation == null || result.PlatformInformation?.MCUUniqueIdentifier.Length < 1)
                     return false;

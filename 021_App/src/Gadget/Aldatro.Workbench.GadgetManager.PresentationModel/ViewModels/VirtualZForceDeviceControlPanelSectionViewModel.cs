@@ -348,7 +348,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
                 get
                 {
                     return this.ViewModel.Model.GetZForceDigitizer() != null && 
-                        this.ViewModel.Model.GetZForceDigitizer().DeviceType == Common.ZForce.Communication.ZForceDeviceType.DigitizerCore;
+                        this.ViewModel.Model.GetZForceDigitizer().DeviceType == Common.ZForce.Communication.ZForceDeviceType.Core;
                 }
             }
         }

@@ -99,7 +99,7 @@ namespace Aldatro.Workbench.GadgetManager.Model
 		[Export(typeof(IProjectFactory))]
 		public class Factory : ProjectFactoryBase<GadgetManagerProject>
 		{
-			public Factory() : base("gadget-manager", CurrentVersion, true) { }
+			public Factory() : base("gadget-manager", GadgetManagerProject.CurrentVersion, true) { }
 		}
 
 		#endregion nested types

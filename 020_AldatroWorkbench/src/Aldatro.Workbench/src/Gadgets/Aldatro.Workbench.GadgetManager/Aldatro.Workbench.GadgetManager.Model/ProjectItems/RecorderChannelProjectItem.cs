@@ -12,6 +12,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 	using Aldatro.Workbench.Framework.Model;
 	using Aldatro.Workbench.Framework.Model.Components;
 	using Aldatro.Workbench.Framework.Model.GadgetModel;
+	using Aldatro.Workbench.Framework.Model.Services;
 
 	[Export]
 	[PartCreationPolicy(CreationPolicy.NonShared)]
@@ -349,7 +350,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 		[Export(typeof(IProjectItemFactory))]
 		public class Factory : ProjectItemFactoryBase<RecorderChannelProjectItem>
 		{
-			public Factory() : base(ProjectItemTypeId, CurrentVersion) { }
+			public Factory() : base(RecorderChannelProjectItem.ProjectItemTypeId, RecorderChannelProjectItem.CurrentVersion) { }
 		}
 
 		#endregion nested types
