@@ -123,6 +123,9 @@ namespace Aldatro.Workbench.Framework.Model.Components
 
         public void SubsribeToSources()
         {
+            // once: a source selected since (SelectVirtualSource*) is subscribed already
+            this.UnsubscribeFromVirtualDevice();
+            this.UnsubscribeFromVirtualChannel();
             this.SubscribeToVirtualDevice();
             this.SubscribeToVirtualChannel();
         }
