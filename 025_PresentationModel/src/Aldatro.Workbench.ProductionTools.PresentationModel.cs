@@ -188,7 +188,7 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel
                 }
                 set
                 {
-                    SetPropertyBackingField(ref name, value, "Name", null);
+                    SetPropertyBackingField(ref name, value, "Name");
                 }
             }
         }
@@ -217,7 +217,7 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel
                 }
                 set
                 {
-                    SetPropertyBackingField(ref serialNumber, value, "SerialNumber", null);
+                    SetPropertyBackingField(ref serialNumber, value, "SerialNumber");
                     if (AutoClose)
                     {
                         closeTimer.Stop();
@@ -456,7 +456,7 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel
                 }
                 set
                 {
-                    SetPropertyBackingField(ref lowerLimitFactor, value, "LowerLimitFactor", null);
+                    SetPropertyBackingField(ref lowerLimitFactor, value, "LowerLimitFactor");
                     changedLower = true;
                     UpdateCommands();
                 }
@@ -471,7 +471,7 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel
                 }
                 set
                 {
-                    SetPropertyBackingField(ref upperLimitFactor, value, "UpperLimitFactor", null);
+                    SetPropertyBackingField(ref upperLimitFactor, value, "UpperLimitFactor");
                     changedUpper = true;
                     UpdateCommands();
                 }
@@ -486,7 +486,7 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel
                 }
                 set
                 {
-                    SetPropertyBackingField(ref deviationThreshold, value, "DeviationThreshold", null);
+                    SetPropertyBackingField(ref deviationThreshold, value, "DeviationThreshold");
                     changedThreshold = true;
                     UpdateCommands();
                 }

@@ -54,5 +54,55 @@ namespace Aldatro.Workbench.ProductionTools.Model
         ///   Signifies that the current test should be redone.
         /// </summary>
         RedoTest,
+
+        /// <summary>
+        ///   No test runs: a new test may be started (the same as <see cref="NewTest" />).
+        /// </summary>
+        Idle = NewTest,
+
+        /// <summary>
+        ///   The test has passed (the same as <see cref="Passed" />).
+        /// </summary>
+        Succeeded = Passed,
+
+        /// <summary>
+        ///   The test has failed, the operator may go on (the same as <see cref="Continue" />).
+        /// </summary>
+        Fail = Continue,
+
+        /// <summary>
+        ///   The current test should be redone (the same as <see cref="RedoTest" />).
+        /// </summary>
+        Redo = RedoTest,
+
+        /// <summary>
+        ///   Connecting to the selected device.
+        /// </summary>
+        Connecting,
+
+        /// <summary>
+        ///   Reading the device's information (active area, identifiers) before the test.
+        /// </summary>
+        Warming,
+
+        /// <summary>
+        ///   Updating the device before the test.
+        /// </summary>
+        Updating,
+
+        /// <summary>
+        ///   The unit has not been tested yet.
+        /// </summary>
+        NotTested,
+
+        /// <summary>
+        ///   The unit is being tested.
+        /// </summary>
+        Testing,
+
+        /// <summary>
+        ///   Writing the result file of the test.
+        /// </summary>
+        ExportingResult,
     }
 }

@@ -5,5 +5,13 @@ namespace Aldatro.Workbench.ProductionTools.Model
         AirBarFormat,
 
         AirSensorFormat,
+
+        AirBar = AirBarFormat,
+
+        AirSensor = AirSensorFormat,
+
+        Composite,
+
+        ProductName_SensorIdentifier,
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Input;
-using Aldatro.Common.MVVM;
 using Aldatro.Common.PresentationModel.Assets;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Workbench.ProductionTools.Model;

@@ -7,9 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Aldatro.Common.Configuration;
-using Aldatro.Common.MVVM;
 using Aldatro.Common.PresentationModel.ViewModels;
-using Aldatro.Common.ViewServices.Dialogs;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.ProductionTools.Model;
 
@@ -146,8 +144,8 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel.ViewModels
 				try
 				{
 					Model.SetLimitsFromResults(
-						window.LowerLimitFactor/100,
-						window.UpperLimitFactor/100);
+						window.LowerLimitFactor/100.0,
+						window.UpperLimitFactor/100.0);
 
 					DeviationThreshold = window.DeviationThreshold;
 				}

@@ -19,5 +19,20 @@ namespace Aldatro.Workbench.ProductionTools.Model
         ///   The test was canceled.
         /// </summary>
         Cancelled,
+
+        /// <summary>
+        ///   The test passed (the same as <see cref="Passed" />).
+        /// </summary>
+        Pass = Passed,
+
+        /// <summary>
+        ///   The test failed (the same as <see cref="Failed" />).
+        /// </summary>
+        Fail = Failed,
+
+        /// <summary>
+        ///   The test was aborted (the same as <see cref="Cancelled" />).
+        /// </summary>
+        Aborted = Cancelled,
     }
 }
