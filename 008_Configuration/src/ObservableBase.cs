@@ -63,6 +63,14 @@ namespace Aldatro.Common
 			return SetPropertyBackingField(ref field, value, onChanged == null ? null : new Action<T>(_ => onChanged()), propertyName, accessLock);
 		}
 
+		protected bool SetPropertyBackingField<T>(ref T field, T value, Action onChanging, Action onChanged, [CallerMemberName] string propertyName = null)
+		{
+			if (EqualityComparer<T>.Default.Equals(field, value))
+				return false;
+			onChanging?.Invoke();
+			return SetPropertyBackingField(ref field, value, onChanged, propertyName);
+		}
+
 		protected bool SetPropertyBackingField<T>(ref T field, T value, Action<T> onChanged, [CallerMemberName] string propertyName = null, object accessLock = null)
 		{
 			T oldValue;

@@ -22,7 +22,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
         public class Factory : ProjectItemFactoryBase<AirVisualizerProjectItem>, IAnalyzerProjectItemFactory
         {
             public Factory()
-            : base(ProjectItemTypeId, CurrentVersion)
+            : base(AirVisualizerProjectItem.ProjectItemTypeId, AirVisualizerProjectItem.CurrentVersion)
             {
             }
 
@@ -40,7 +40,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
             {
                 get
                 {
-                    return new List<ChannelDataType> { ChannelDataType.Air };
+                    return new List<ChannelDataType> { ChannelDataType.Signals };
                 }
             }
 
@@ -103,7 +103,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
 
         #endregion
 
-        public override CustomDataStreamType CustomDataStreamType => CustomDataStreamType.Json;
+        public override CustomDataStreamType CustomDataStreamType => CustomDataStreamType.File;
 
 
         public void ClearHotspotsWithTextualValuesEnabled()

@@ -20,7 +20,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
         public class Factory : ProjectItemFactoryBase<CustomCanvasVisualizerProjectItem>
         {
             public Factory()
-                : base(ProjectItemTypeId, CurrentVersion)
+                : base(CustomCanvasVisualizerProjectItem.ProjectItemTypeId, CustomCanvasVisualizerProjectItem.CurrentVersion)
             {
             }
         }

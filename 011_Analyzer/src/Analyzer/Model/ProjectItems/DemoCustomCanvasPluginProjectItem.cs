@@ -15,7 +15,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
         public class Factory : ProjectItemFactoryBase<DemoCustomCanvasPluginProjectItem>
         {
             public Factory()
-            : base(ProjectItemTypeId, CurrentVersion)
+            : base(DemoCustomCanvasPluginProjectItem.ProjectItemTypeId, DemoCustomCanvasPluginProjectItem.CurrentVersion)
             {
             }
         }

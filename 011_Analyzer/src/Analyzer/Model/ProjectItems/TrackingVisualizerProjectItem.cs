@@ -324,16 +324,16 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
             if (!channels.Any())
                 return;
 
-            if (channels.Any(c => c.DataType == ChannelDataType.SecondaryTrackingData) &&
-                channels.Any(c => c.DataType == ChannelDataType.TrackingData))
+            if (channels.Any(c => c.DataType == ChannelDataType.Gesture) &&
+                channels.Any(c => c.DataType == ChannelDataType.Tracking))
             {
                 await digitizer.ApplyDetectionAndGesture();
             }
-            else if (channels.Any(c => c.DataType == ChannelDataType.TrackingData))
+            else if (channels.Any(c => c.DataType == ChannelDataType.Tracking))
             {
                 digitizer.Mode = DigitizerMode.Detection;
             }
-            else if (channels.Any(c => c.DataType == ChannelDataType.SecondaryTrackingData))
+            else if (channels.Any(c => c.DataType == ChannelDataType.Gesture))
             {
                 digitizer.Mode = DigitizerMode.Tracking;
             }
@@ -440,7 +440,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
             /// </summary>
             public Factory()
                 :
-                base(ProjectItemTypeId, CurrentVersion)
+                base(TrackingVisualizerProjectItem.ProjectItemTypeId, TrackingVisualizerProjectItem.CurrentVersion)
             {
             }
 
@@ -472,7 +472,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
                 {
                     return new List<ChannelDataType>
                            {
-                               ChannelDataType.TrackingData
+                               ChannelDataType.Tracking
                            };
                 }
             }

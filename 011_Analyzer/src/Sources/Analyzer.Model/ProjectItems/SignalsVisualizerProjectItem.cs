@@ -14,7 +14,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
         public const string CurrentVersion = "1.0";
         public const string ProjectItemTypeId = "raw-data-visualizer-item";
 
-        public override CustomDataStreamType CustomDataStreamType => CustomDataStreamType.Live;
+        public override CustomDataStreamType CustomDataStreamType => CustomDataStreamType.File;
         private double zoom = 1;
         public double Zoom
         {
@@ -122,7 +122,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
         [Export(typeof(IProjectItemFactory))]
         public class Factory : ProjectItemFactoryBase<SignalsVisualizerProjectItem>, IAnalyzerProjectItemFactory
         {
-            public Factory() : base(ProjectItemTypeId, CurrentVersion)
+            public Factory() : base(SignalsVisualizerProjectItem.ProjectItemTypeId, SignalsVisualizerProjectItem.CurrentVersion)
             {
             }
 

@@ -18,7 +18,7 @@ namespace Aldatro.Workbench.Analyzer.Model
         public class Factory : ProjectFactoryBase<AnalyzerProject>
         {
             public Factory()
-            : base("analyzer", CurrentVersion, false)
+            : base("analyzer", AnalyzerProject.CurrentVersion, false)
             {
             }
         }
