@@ -14,7 +14,6 @@ using Aldatro.Common.Model.Channels;
 using Aldatro.Common.PresentationModel;
 using Aldatro.Workbench.Analyzer.Model;
 using Aldatro.Workbench.Analyzer.Model.ProjectItems;
-using Aldatro.Workbench.Analyzer.PresentationModel.ViewModels.Files;
 using Aldatro.Workbench.Framework.Model.Components;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;

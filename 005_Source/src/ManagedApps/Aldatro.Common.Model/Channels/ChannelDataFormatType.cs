@@ -12,5 +12,7 @@ namespace Aldatro.Common.Model.Channels
         Detection = 0x02,
 
         Gestures = 0x03,
+
+        SignalsFormat = Signals,
     }
 }

@@ -13,7 +13,6 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
     using Aldatro.Common.Model.Channels;
     using Aldatro.Common.Model.Enums;
     using Aldatro.Workbench.Analyzer.Model.ProjectItems;
-    using Aldatro.Workbench.Analyzer.Model.Workspaces;
     using Aldatro.Workbench.Analyzer.PresentationModel.ViewModels.Documents;
     using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 
@@ -368,7 +367,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
                         }
 
                         var viewModel = this.ViewModelFactory.CreateViewModel<HotspotViewModel>();
-                        viewModel.Setup(this.Dimensions, direction, hotspot.X, hotspot.Y, color);
+                        viewModel.Setup(this.Dimensions, direction, (float)hotspot.X, (float)hotspot.Y, color);
                         viewModel.DetailsViewModel.Toggled += this.OnDetailsToggled;
                         this.hotspotViewModels[dataIndex] = viewModel;
                     };

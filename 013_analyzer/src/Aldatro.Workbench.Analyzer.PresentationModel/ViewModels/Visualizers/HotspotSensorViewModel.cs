@@ -5,7 +5,6 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
     using System.Windows.Input;
 
     using Aldatro.Common;
-    using Aldatro.Common.Format;
     using Aldatro.Common.Model;
     using Aldatro.Common.Model.Channels;
     using Aldatro.Common.Model.Enums;
@@ -190,7 +189,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         {
             get
             {
-                return this.Dimensions.MarginX + this.Dimensions.Spacing * this.HotspotDescriptor.X;
+                return this.Dimensions.MarginX + this.Dimensions.Spacing * (float)this.HotspotDescriptor.X;
             }
         }
 
@@ -201,7 +200,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         {
             get
             {
-                return this.Dimensions.MarginY + this.Dimensions.Spacing * (this.HotspotDescriptor.Y + 1) + this.Dimensions.SignalOffsetY;
+                return this.Dimensions.MarginY + this.Dimensions.Spacing * ((float)this.HotspotDescriptor.Y + 1) + this.Dimensions.SignalOffsetY;
             }
         }
 

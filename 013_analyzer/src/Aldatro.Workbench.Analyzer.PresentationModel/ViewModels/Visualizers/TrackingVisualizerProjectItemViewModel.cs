@@ -6,7 +6,6 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
     using Aldatro.Common.Utils;
     using Aldatro.Workbench.Analyzer.Model.ProjectItems;
     using Aldatro.Workbench.Analyzer.PresentationModel.ViewModels.Documents;
-    using Aldatro.Workbench.Framework.Model.ProjectItems;
     using Aldatro.Workbench.Framework.PresentationModel;
     using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 

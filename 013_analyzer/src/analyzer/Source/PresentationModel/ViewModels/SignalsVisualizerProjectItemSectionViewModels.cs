@@ -9,7 +9,6 @@ using Aldatro.Common.Configuration;
 using Aldatro.Common.Model;
 using Aldatro.Common.Model.Channels;
 using Aldatro.Common.Model.Enums;
-using Aldatro.Common.PresentationModel.ServiceProvider;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Workbench.Analyzer.Model;
 using Aldatro.Workbench.Analyzer.Model.ProjectItems;

@@ -6,7 +6,6 @@ using Aldatro.Common.PresentationModel;
 using Aldatro.Common.PresentationModel.Assets;
 using Aldatro.Common.PresentationModel.ViewModels;
 using Aldatro.Workbench.Analyzer.Model;
-using Aldatro.Workbench.Analyzer.Model.Base;
 using Aldatro.Workbench.Analyzer.Model.ProjectItems;
 using Aldatro.Workbench.Framework.Model.Components;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
@@ -309,6 +308,20 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
     private void OnDeviceChanging(object sender, EventArgs e)
     {
       UnsubscribeToZForceGadgetEvents();
+    }
+
+    private void SubscribeToZForceGadgetEvents()
+    {
+      var gadget = GetZForceGadget(Model.VirtualChannelsComponent.GetVirtualSourceDevice());
+      if (gadget != null)
+        gadget.ZForceGadgetConnected += OnZForceGadgetConnected;
+    }
+
+    private void UnsubscribeToZForceGadgetEvents()
+    {
+      var gadget = GetZForceGadget(Model.VirtualChannelsComponent.GetVirtualSourceDevice());
+      if (gadget != null)
+        gadget.ZForceGadgetConnected -= OnZForceGadgetConnected;
     }
 
     private void OnZForceGadgetConnected(object sender, EventArgs e)

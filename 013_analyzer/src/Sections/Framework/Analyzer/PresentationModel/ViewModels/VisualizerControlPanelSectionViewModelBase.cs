@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
-using Aldatro.Analyzer.Model.Channels;
 using Aldatro.Common;
-using Aldatro.Common.Diagnostics;
 using Aldatro.Common.Model;
 using Aldatro.Common.Model.Channels;
 using Aldatro.Common.Model.Enums;
 using Aldatro.Common.PresentationModel.Assets;
-using Aldatro.Common.PresentationModel.Ui.Layouts;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 using Aldatro.Workbench.Framework.PresentationModel.GadgetModel.ViewModels.Dialogs;

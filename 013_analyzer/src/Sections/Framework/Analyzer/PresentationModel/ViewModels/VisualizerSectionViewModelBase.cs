@@ -1,8 +1,6 @@
 using System;
-using Aldatro.Analyzer.Model.Channels;
 using Aldatro.Common.Model;
 using Aldatro.Common.Model.Channels;
-using Aldatro.Common.PresentationModel.Ui.Layouts;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 

@@ -1,0 +1,38 @@
+using Aldatro.Common.PresentationModel.ViewModels;
+using Aldatro.Workbench.Framework.Model.GadgetModel;
+using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
+
+namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
+{
+    /// <summary>
+    /// Base of the sections of the analyzer's documents: initialized as the documents are, parent and model first, then <see cref="OnInitialized"/>.
+    /// </summary>
+    public abstract class AnalyzerSectionViewModelBase<TModel> : SectionViewModelBase<TModel>, IViewModelInitialization<TModel>
+        where TModel : class
+    {
+        protected AnalyzerSectionViewModelBase(IHierarchicalViewModel parentViewModel, TModel model, string caption)
+            : base(parentViewModel, model, caption)
+        {
+        }
+
+        protected virtual void OnInitialized()
+        {
+        }
+
+        /// <summary>
+        /// The zForce gadget behind a virtual device, if it has one, whose connection the control panels follow.
+        /// </summary>
+        protected static IVirtualZForceGadget GetZForceGadget(IVirtualDevice virtualDevice)
+        {
+            return (virtualDevice as IVirtualZForceDevice)?.Gadget as IVirtualZForceGadget;
+        }
+
+        void IViewModelInitialization<TModel>.Initialize(IHierarchicalViewModel parentViewModel, TModel model, string caption)
+        {
+            // The documents create their sections without a caption; each section names its own.
+            ParentViewModel = parentViewModel;
+            Model = model;
+            OnInitialized();
+        }
+    }
+}

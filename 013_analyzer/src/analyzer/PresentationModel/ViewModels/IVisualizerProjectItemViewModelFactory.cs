@@ -1,0 +1,14 @@
+using System;
+using Aldatro.Workbench.Framework.PresentationModel;
+
+namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
+{
+    /// <summary>
+    /// A visualizer that the analyzer project offers to create.
+    /// </summary>
+    public interface IVisualizerProjectItemViewModelFactory : IProjectItemViewModelFactory
+    {
+        string Caption { get; }
+        Uri LargeIconUri { get; }
+    }
+}
