@@ -13,7 +13,7 @@ namespace Aldatro.Workbench.Analyzer.Presentation
         {
             yield return new ResourceDictionary
                 {
-                    Source = PackUriHelper.CreateUri("Assets/Resources.xaml", GetType().Assembly)
+                    Source = PackUriHelper.CreateUri("012_AldatroWorkbenchAnalyzerPresenta/src/Aldatro.Workbench.Analyzer.Presentation/Assets/Resources.xaml", GetType().Assembly)
                 };
         }
     }

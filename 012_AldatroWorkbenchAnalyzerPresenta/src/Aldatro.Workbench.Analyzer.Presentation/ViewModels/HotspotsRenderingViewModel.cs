@@ -37,7 +37,7 @@ namespace Aldatro.Workbench.Analyzer.Presentation.ViewModels
         {
             base.OnCompositionCompleted();
 
-            var stream = System.Windows.Application.GetResourceStream(CreatePackUri("Assets/Images/EllipseMask.png")).Stream;
+            var stream = System.Windows.Application.GetResourceStream(CreatePackUri("012_AldatroWorkbenchAnalyzerPresenta/src/Aldatro.Workbench.Analyzer.Presentation/Assets/Images/EllipseMask.png")).Stream;
 
             Texture = Common.Graphics.Texture.FromStream(GraphicsDevice, stream);
         }
@@ -76,7 +76,7 @@ namespace Aldatro.Workbench.Analyzer.Presentation.ViewModels
 
         protected override bool CanRender()
         {
-            return SectionViewModel.HasValidSignalLayout && SectionViewModel.IsVisible;
+            return SectionViewModel.HasValidSignalLayout && SectionViewModel.IsOpen;
         }
 
         protected override void OnRenderCustom()

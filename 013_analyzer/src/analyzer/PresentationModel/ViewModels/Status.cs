@@ -5,6 +5,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         Start,
         Update,
         Stop,
-        Invalid
+        Invalid,
+        Lost
     }
 }
