@@ -34,9 +34,14 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
             {
                 if (await DialogServices.ShowDialog(dialogViewModel))
                 {
-                    CreateProjectItemAndViewModel(visualizer.ProjectItemTypeId, dialogViewModel.Name);
+                    CreateVisualizer(visualizer, dialogViewModel.Name);
                 }
             }
+        }
+
+        internal void CreateVisualizer(IVisualizerProjectItemViewModelFactory visualizer, string name)
+        {
+            CreateProjectItemAndViewModel(visualizer.ProjectItemTypeId, name);
         }
     }
 }
