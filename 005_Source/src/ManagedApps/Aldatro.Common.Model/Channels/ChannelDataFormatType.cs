@@ -28,5 +28,7 @@ namespace Aldatro.Common.Model.Channels
         Binary = 0x05,
 
         Normal = 0x06,
+
+        SignalsFormat = Signals,
     }
 }
