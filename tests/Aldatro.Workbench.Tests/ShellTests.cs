@@ -38,7 +38,7 @@ namespace Aldatro.Workbench.Tests
 		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
 
 		// the tools whose configuration modules are not in this build yet; each name goes when its tool comes in
-		private static readonly string[] ToolModulesNotBuiltYet = { "gadget-manager", "analyzer", "diagnostics" };
+		private static readonly string[] ToolModulesNotBuiltYet = { "diagnostics" };
 
 		private readonly IWorkspaceServices workspaces;
 		private readonly WorkbenchWindowViewModel window;
@@ -209,12 +209,11 @@ namespace Aldatro.Workbench.Tests
 			return window.Workspace;
 		}
 
-		// the gadget-manager and analyzer projects are created when their tools are in the build; without them a warning is logged
-		private void AssertDefaultToolProjects(IWorkspace workspace)
+		// every new workspace gets the gadget-manager and analyzer projects
+		private static void AssertDefaultToolProjects(IWorkspace workspace)
 		{
-			var factories = parts.Container.GetExportedValues<IProjectViewModelFactory>();
-			foreach (var typeId in new[] { "gadget-manager", "analyzer" })
-				Assert.Equal(factories.Any(f => f.ProjectTypeId == typeId), workspace.HasProjectWithTypeId(typeId));
+			Assert.True(workspace.HasProjectWithTypeId("gadget-manager"));
+			Assert.True(workspace.HasProjectWithTypeId("analyzer"));
 		}
 
 		private void SetWorkspace(IWorkspace workspace)
