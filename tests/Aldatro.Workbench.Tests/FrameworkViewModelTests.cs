@@ -144,7 +144,7 @@ namespace Aldatro.Workbench.Tests
 		/// <summary>
 		/// The view services a view gives its view model, here only the dispatcher: it runs what is handed to the UI thread at once.
 		/// </summary>
-		private sealed class TestViewServices : IViewServicesProvider, IDispatcherServices
+		internal sealed class TestViewServices : IViewServicesProvider, IDispatcherServices
 		{
 			public bool IsViewServicesAvailable => true;
 
@@ -172,7 +172,7 @@ namespace Aldatro.Workbench.Tests
 			}
 		}
 
-		private sealed class TestWorkbench : IWorkbenchServices
+		internal sealed class TestWorkbench : IWorkbenchServices
 		{
 			public TaskCompletionSource<string> SelectedNodeId { get; } = new TaskCompletionSource<string>();
 

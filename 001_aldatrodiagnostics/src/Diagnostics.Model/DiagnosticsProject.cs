@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using Aldatro.Workbench.Framework.Model;
-using Aldatro.Workbench.Framework.Model.ProjectNodes;
 using Aldatro.Workbench.Framework.Model.Services;
 
 namespace Aldatro.Workbench.Diagnostics.Model
@@ -37,9 +36,8 @@ namespace Aldatro.Workbench.Diagnostics.Model
 		{
 			public Factory ()
 				: base(
-					projectId:       ProjectId,
-					projectFormatVersion: DiagnosticsProject.CurrentVersion,
-					shouldCreateServerConfiguration: false
+					ProjectId,
+					DiagnosticsProject.CurrentVersion
 				      )
 			{
 				// For DiagnosticsProject, there should be no need to create a project on the server (no remote component)

@@ -124,6 +124,16 @@ namespace System.Collections.Generic
 				self.Add(item);
 		}
 
+		/// <summary>
+		/// The middle value, or the mean of the two middle values of an even count.
+		/// </summary>
+		public static double Median(this IEnumerable<double> self)
+		{
+			var sorted = self.OrderBy(v => v).ToArray();
+			var middle = sorted.Length / 2;
+			return sorted.Length % 2 == 1 ? sorted[middle] : (sorted[middle - 1] + sorted[middle]) / 2;
+		}
+
 		#endregion Methods
 	}
 }

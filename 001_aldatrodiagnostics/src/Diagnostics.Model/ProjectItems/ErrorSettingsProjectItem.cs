@@ -12,11 +12,9 @@ using Aldatro.Common.ZForce.Communication.ErrorInformation;
 using Aldatro.Common.ZForce.Communication.ErrorNotifications;
 using Aldatro.Common.ZForce.Communication.ErrorThresholds;
 using Aldatro.Workbench.Framework.Model;
-using Aldatro.Workbench.Framework.Model.CommandManagement;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 using Aldatro.Workbench.Framework.Model.GadgetModel.Services;
 using Aldatro.Workbench.Framework.Model.Notifications;
-using Aldatro.Workbench.Framework.Model.ProjectNodes;
 
 namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 {
@@ -341,7 +339,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 		[Export(typeof(IProjectItemFactory))]
 		public class Factory : ProjectItemFactoryBase<ErrorSettingsProjectItem>
 		{
-			public Factory() : base(ProjectItemTypeId, CurrentVersion) { }
+			public Factory() : base(ErrorSettingsProjectItem.ProjectItemTypeId, ErrorSettingsProjectItem.CurrentVersion) { }
 		}
 		#endregion
 

@@ -1,13 +1,8 @@
 using System.ComponentModel.Composition;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.Components;
-using Aldatro.Workbench.Framework.Model.Communication.Provider;
-using Aldatro.Workbench.Framework.Model.Communication.Provider.Gadget;
-using Aldatro.Workbench.Framework.Model.Communication.Provider.Gadget.ValidationStrategy;
-using Aldatro.Workbench.Framework.Model.GadgetComponents;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 using Aldatro.Workbench.Framework.Model.GadgetModel.Services;
-using Aldatro.Workbench.Framework.Model.DeviceTreeNodeModel;
 
 namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 {

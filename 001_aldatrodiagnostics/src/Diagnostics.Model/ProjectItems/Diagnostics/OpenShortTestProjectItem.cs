@@ -6,7 +6,6 @@ using Aldatro.Common.ZForce.Communication;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 using Aldatro.Workbench.Framework.Model.GadgetModel.Services;
-using Aldatro.Workbench.Framework.Model.ProjectNodes;
 
 namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 {
@@ -141,7 +140,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 		[Export(typeof(IProjectItemFactory))]
 		public class Factory : ProjectItemFactoryBase<OpenShortTestProjectItem>
 		{
-			public Factory() : base(ProjectItemTypeId, CurrentVersion) { }
+			public Factory() : base(OpenShortTestProjectItem.ProjectItemTypeId, OpenShortTestProjectItem.CurrentVersion) { }
 		}
 		#endregion
 

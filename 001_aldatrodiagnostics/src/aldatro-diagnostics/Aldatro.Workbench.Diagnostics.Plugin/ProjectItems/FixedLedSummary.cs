@@ -1,6 +1,8 @@
 using Aldatro.Common.Csv;
+using Aldatro.Workbench.Framework.Model;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 

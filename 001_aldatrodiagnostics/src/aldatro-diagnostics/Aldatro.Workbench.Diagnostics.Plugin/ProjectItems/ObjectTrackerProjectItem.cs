@@ -125,7 +125,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
                 return;
             }
             
-            DetectionMode = channel.DataType == ChannelDataType.Telltale;
+            DetectionMode = channel.DataType == ChannelDataType.Tracking;
             GadgetConnected.Raise(this);
         }
 
@@ -176,7 +176,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
                 return;
             }
 
-            DetectionMode = sourceChannel.DataType == ChannelDataType.Telltale;
+            DetectionMode = sourceChannel.DataType == ChannelDataType.Tracking;
             sourceChannel.Data += OnData;
         }
 
@@ -231,7 +231,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
         public class Factory : ProjectItemFactoryBase<ObjectTrackerProjectItem>
         {
             public Factory()
-                : base(ProjectItemTypeId, CurrentVersion)
+                : base(ObjectTrackerProjectItem.ProjectItemTypeId, ObjectTrackerProjectItem.CurrentVersion)
             {
             }
         }

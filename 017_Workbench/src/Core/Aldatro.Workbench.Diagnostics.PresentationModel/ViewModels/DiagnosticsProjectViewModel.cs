@@ -33,32 +33,32 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels
 
         private void OnAddOpenShortTest()
         {
-            CreateProjectItemAndViewModel(OpenShortTestProjectItem.ProjectItemId, "Open Short Test");
+            CreateProjectItemAndViewModel(OpenShortTestProjectItem.ProjectItemTypeId, "Open Short Test");
         }
 
         private void OnAddObjectTracker()
         {
-            CreateProjectItemAndViewModel(ObjectTrackerProjectItem.ProjectItemId, "Discrete Sampler");
+            CreateProjectItemAndViewModel(ObjectTrackerProjectItem.ProjectItemTypeId, "Discrete Sampler");
         }
 
         private void OnAddErrorSettings()
         {
-            CreateProjectItemAndViewModel(ErrorSettingsProjectItem.ProjectItemId, "Error Settings");
+            CreateProjectItemAndViewModel(ErrorSettingsProjectItem.ProjectItemTypeId, "Error Settings");
         }
 
         private void OnAddLightingControl()
         {
-            CreateProjectItemAndViewModel(LightingControlProjectItem.ProjectItemId, "Lighting Control");
+            CreateProjectItemAndViewModel(LightingControlProjectItem.ProjectItemTypeId, "Lighting Control");
         }
 
         private void OnAddFixedLedSummary()
         {
-            CreateProjectItemAndViewModel(FixedLedSummaryProjectItem.ProjectItemId, "Fixed LED Summary");
+            CreateProjectItemAndViewModel(FixedLedSummaryProjectItem.ProjectItemTypeId, "Fixed LED Summary");
         }
 
         private void OnAddIrPdTest()
         {
-            CreateProjectItemAndViewModel(IrPdTestProjectItem.ProjectItemId, "IR PD Test");
+            CreateProjectItemAndViewModel(IrPdTestProjectItem.ProjectItemTypeId, "IR PD Test");
         }
     }
 

@@ -70,7 +70,7 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
             {
                 dialogViewModel.SelectedVirtualDevice = Model.VirtualChannelComponent.GetVirtualSourceDevice();
 
-                if (!await DialogServices.ShowDialog(dialogViewModel, optionalButtons: false))
+                if (!await DialogServices.ShowDialog(dialogViewModel))
                 {
                     return;
                 }

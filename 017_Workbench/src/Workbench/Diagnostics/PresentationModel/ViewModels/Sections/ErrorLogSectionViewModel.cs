@@ -97,10 +97,10 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
             if (errorEntry == null)
             {
                 return new ErrorLogViewModel(sessionIdText, 
-                    headerText: "Reset",
-                    detailsText: errorLog.ResetCause.ToString(),
-                    dateText: "",
-                    statusText: "");
+                    "Reset",
+                    errorLog.ResetCause.ToString(),
+                    "",
+                    "");
             }
 
             ErrorSettingsProjectItem.ErrorEntryTextualRepresentation errorText =
@@ -109,8 +109,8 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
             return new ErrorLogViewModel(sessionIdText,
                     errorText.Header,
                     errorText.Detail,
-                    dateText: "",
-                    statusText: errorText.Status);
+                    "",
+                    errorText.Status);
         }
 
         private ErrorLogViewModel CreateErrorLogViewModelEntry(ErrorEntry errorEntry)
@@ -121,8 +121,8 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
             return new ErrorLogViewModel(Model.CurrentSessionNumber.ToString(),
                     errorText.Header,
                     errorText.Detail,
-                    dateText: "",
-                    statusText: errorText.Status);
+                    "",
+                    errorText.Status);
         }
     }
 }

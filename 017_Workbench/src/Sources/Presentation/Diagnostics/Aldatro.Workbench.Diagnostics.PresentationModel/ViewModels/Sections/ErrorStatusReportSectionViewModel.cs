@@ -368,11 +368,11 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
                     var diodeComponentInformation = statusStringToDiodeComponentInformation(irLedNode.Status);
                     diodeComponentInformation.Index = (int)errorEntry.Asic.IrLedIndex;
 
-                    if (errorEntry.Asic.AsicError.Identifier == AsicErrors.IrLedOpenError)
+                    if (errorEntry.Asic.AsicError.Identifier == AsicErrors.Open)
                     {
                         diodeComponentInformation.Open = errorEntry.Asic.AsicError.Qualified;
                     }
-                    else if(errorEntry.Asic.AsicError.Identifier == AsicErrors.IrLedShortError)
+                    else if(errorEntry.Asic.AsicError.Identifier == AsicErrors.Short)
                     {
                         diodeComponentInformation.Short = errorEntry.Asic.AsicError.Qualified;
                     }
@@ -384,11 +384,11 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
                     var irPdNode = GetNode($"{IrPdName} {errorEntry.Asic.IrPdIndex}", asicNode);
                     var diodeComponentInformation = statusStringToDiodeComponentInformation(irPdNode.Status);
 
-                    if (errorEntry.Asic.AsicError.Identifier == AsicErrors.IrLedOpenError)
+                    if (errorEntry.Asic.AsicError.Identifier == AsicErrors.Open)
                     {
                         diodeComponentInformation.Open = errorEntry.Asic.AsicError.Qualified;
                     }
-                    else if(errorEntry.Asic.AsicError.Identifier == AsicErrors.IrLedShortError)
+                    else if(errorEntry.Asic.AsicError.Identifier == AsicErrors.Short)
                     {
                         diodeComponentInformation.Short = errorEntry.Asic.AsicError.Qualified;
                     }
@@ -425,11 +425,11 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
                     var visibleLedNode = GetNode($"{VisibleLedName} {errorEntry.VisibleLedDriver.LedChannelIndex}", visibleLedDriverNode);
                     var diodeComponentInformation = statusStringToDiodeComponentInformation(visibleLedNode.Status);
 
-                    if (errorEntry.VisibleLedDriver.VisibleLedDriverError.Identifier == VisibleLedDriverErrors.VisibleLedOpenError)
+                    if (errorEntry.VisibleLedDriver.VisibleLedDriverError.Identifier == VisibleLedDriverErrors.Open)
                     {
                         diodeComponentInformation.Open = errorEntry.VisibleLedDriver.VisibleLedDriverError.Qualified;
                     }
-                    else if(errorEntry.VisibleLedDriver.VisibleLedDriverError.Identifier == VisibleLedDriverErrors.VisibleLedShortError)
+                    else if(errorEntry.VisibleLedDriver.VisibleLedDriverError.Identifier == VisibleLedDriverErrors.Short)
                     {
                         diodeComponentInformation.Short = errorEntry.VisibleLedDriver.VisibleLedDriverError.Qualified;
                     }
