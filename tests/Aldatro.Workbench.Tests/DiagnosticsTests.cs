@@ -232,6 +232,55 @@ namespace Aldatro.Workbench.Tests
 			}
 		}
 
+		[Fact]
+		public async Task IrPdTestVerifiesEachPdsPeakAgainstTheThresholdAndExportsTheResult()
+		{
+			using (var bench = await DiagnosticsBench.StartAsync())
+			{
+				var signals = await GadgetManagerFixture.StreamSignalsAsync(bench.Air);
+				var test = bench.AddItem<IrPdTestProjectItem>("New IR PD Test", out var sections);
+				var panel = sections.OfType<IrPdTestControlPanelSectionViewModel>().Single();
+				test.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Air.Id);
+				panel.Threshold = 0;
+
+				panel.StartCommand.Execute(null);
+				await GadgetManagerFixture.NextDataAsync(signals);
+				await test.StopAndVerifyAsync();
+				var export = await bench.ExportAsync(test, "IrPdTest_*.csv");
+				panel.Threshold = 4096;
+				panel.StartCommand.Execute(null);
+				await GadgetManagerFixture.NextDataAsync(signals);
+				await test.StopAndVerifyAsync();
+
+				Assert.Equal(111, export.Length);
+				Assert.All(export.Skip(1), line => Assert.EndsWith(",0,OK,", line));
+				Assert.StartsWith("NOK: 110 PDs below threshold", panel.Status);
+				Assert.False(test.IsRunning || test.IsVerifying);
+			}
+		}
+
+		[Fact]
+		public async Task LightingControlSetsTheColorsOfTheSelectedLeds()
+		{
+			using (var bench = await DiagnosticsBench.StartAsync())
+			{
+				// the LEDs section's color editors hold WPF colors: the model is driven as the section drives it
+				bench.Device.Answers[PayloadType.Lighting] = request => request.Payload;
+				var lighting = bench.AddItem<LightingControlProjectItem>("New Lighting Control");
+				lighting.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Air.Id);
+
+				lighting.SetLedColors(new[] { 0, 2 }, new byte[] { 200 }, 0.5f);
+				await GadgetManagerFixture.WaitUntilAsync(() => bench.Device.Requests.Any(r => r.PayloadType == PayloadType.Lighting));
+
+				Assert.Equal(LightingLedMode.Monochrome, lighting.LightingLedMode);
+				Assert.Equal(new[] { 4, 2, 0, 5, 3, 1 }, lighting.Leds.Select(l => l.Index));
+				var sent = (LightingData)bench.Device.Requests.Single(r => r.PayloadType == PayloadType.Lighting).Payload;
+				Assert.Equal(new byte[] { 0b101 }, sent.Bitmask);
+				Assert.Equal(new byte[] { 200, 0, 200, 0, 0, 0 }, sent.State);
+				Assert.Equal(0.5f, sent.GlobalIntensity);
+			}
+		}
+
 		/// <summary>
 		/// The Gadget Manager fixture with an <see cref="AnsweringSimulator"/> gadget and its virtual gadget, and a Diagnostics
 		/// project in the same workspace with its view model.
@@ -284,11 +333,18 @@ namespace Aldatro.Workbench.Tests
 			/// <summary>Adds the item from the project's menu and opens its document.</summary>
 			public TItem AddItem<TItem>(string menuCaption, out ISectionViewModel[] sections)
 			{
-				projectViewModel.ContextMenuItemViewModels.First(m => m?.Caption == "Add").Cast<IContextMenuItemViewModel>()
-					.Single(m => m.Caption == menuCaption).SelectCommand.Execute(null);
+				var item = AddItem<TItem>(menuCaption);
 				var node = (IProjectItemViewModel<IProjectItem>)projectViewModel.ChildNodeViewModels.Last();
 				sections = ((IEnumerable<ISectionViewModel>)((dynamic)node.GetDocumentViewModel(true)).SectionViewModels).ToArray();
-				return (TItem)node.Model;
+				return item;
+			}
+
+			/// <summary>Adds the item from the project's menu.</summary>
+			public TItem AddItem<TItem>(string menuCaption)
+			{
+				projectViewModel.ContextMenuItemViewModels.First(m => m?.Caption == "Add").Cast<IContextMenuItemViewModel>()
+					.Single(m => m.Caption == menuCaption).SelectCommand.Execute(null);
+				return (TItem)((IProjectItemViewModel<IProjectItem>)projectViewModel.ChildNodeViewModels.Last()).Model;
 			}
 
 			/// <summary>Adds error settings; the gadget answers error information (IR LED 1 of ASIC 0 open), thresholds and the error log.</summary>
