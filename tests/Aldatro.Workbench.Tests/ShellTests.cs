@@ -38,8 +38,6 @@ namespace Aldatro.Workbench.Tests
 		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
 
 		// the tools whose configuration modules are not in this build yet; each name goes when its tool comes in
-		private static readonly string[] ToolModulesNotBuiltYet = { "diagnostics" };
-
 		private readonly IWorkspaceServices workspaces;
 		private readonly WorkbenchWindowViewModel window;
 		private readonly TestViewServices views = new TestViewServices();
@@ -179,7 +177,7 @@ namespace Aldatro.Workbench.Tests
 			Assert.Equal("Aldatro Workbench", configuration.Name);
 			var unexpected = ((JObject)JObject.Parse(json)["modules"]).Properties().Select(p => p.Name)
 				.Where(id => configuration.Modules.All(m => m.Id != id)).ToArray();
-			Assert.Empty(unexpected.Except(ToolModulesNotBuiltYet));
+			Assert.Empty(unexpected);
 		}
 
 		private CreateWorkspaceDialogViewModel FilledDialog(string name)
