@@ -5,17 +5,13 @@ using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 {
     /// <summary>
-    /// Base of the sections of the analyzer's documents: initialized as the documents are, parent and model first, then <see cref="OnInitialized"/>.
+    /// Base of the sections of the analyzer's documents.
     /// </summary>
-    public abstract class AnalyzerSectionViewModelBase<TModel> : SectionViewModelBase<TModel>, IViewModelInitialization<TModel>
+    public abstract class AnalyzerSectionViewModelBase<TModel> : SectionViewModelBase<TModel>
         where TModel : class
     {
         protected AnalyzerSectionViewModelBase(IHierarchicalViewModel parentViewModel, TModel model, string caption)
             : base(parentViewModel, model, caption)
-        {
-        }
-
-        protected virtual void OnInitialized()
         {
         }
 
@@ -25,14 +21,6 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         protected static IVirtualZForceGadget GetZForceGadget(IVirtualDevice virtualDevice)
         {
             return (virtualDevice as IVirtualZForceDevice)?.Gadget as IVirtualZForceGadget;
-        }
-
-        void IViewModelInitialization<TModel>.Initialize(IHierarchicalViewModel parentViewModel, TModel model, string caption)
-        {
-            // The documents create their sections without a caption; each section names its own.
-            ParentViewModel = parentViewModel;
-            Model = model;
-            OnInitialized();
         }
     }
 }
