@@ -22,7 +22,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
                 {
                     foreach (var visualizer in visualizerFactories)
                     {
-                        subMenu.AddMenuItem("New " + visualizer.Caption, () => OnCreateVisualizer(visualizer));
+                        subMenu.AddMenuItem("New " + visualizer.Info.Caption, () => OnCreateVisualizer(visualizer));
                     }
                 }));
             base.OnPopulateContextMenu(contextMenu);

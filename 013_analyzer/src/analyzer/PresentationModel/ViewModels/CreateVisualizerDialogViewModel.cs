@@ -28,7 +28,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         public void Setup(IVisualizerProjectItemViewModelFactory visualizer)
         {
             Visualizer = visualizer;
-            Name = visualizer.Caption;
+            Name = visualizer.Info.Caption;
         }
 
         protected override bool OnCanOk()

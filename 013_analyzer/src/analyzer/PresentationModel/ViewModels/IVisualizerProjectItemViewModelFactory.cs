@@ -1,4 +1,3 @@
-using System;
 using Aldatro.Workbench.Framework.PresentationModel;
 
 namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
@@ -8,7 +7,5 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
     /// </summary>
     public interface IVisualizerProjectItemViewModelFactory : IProjectItemViewModelFactory
     {
-        string Caption { get; }
-        Uri LargeIconUri { get; }
     }
 }

@@ -9,14 +9,8 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         where TProjectItemViewModel : class, IProjectItemViewModel<IProjectItem>
     {
         protected VisualizerProjectItemViewModelFactory(string projectItemTypeId, string caption, Uri largeIconUri)
-            : base(projectItemTypeId)
+            : base(projectItemTypeId, new ProjectItemInfo(caption, largeIconUri))
         {
-            Caption = caption;
-            LargeIconUri = largeIconUri;
         }
-
-        public string Caption { get; private set; }
-
-        public Uri LargeIconUri { get; private set; }
     }
 }
