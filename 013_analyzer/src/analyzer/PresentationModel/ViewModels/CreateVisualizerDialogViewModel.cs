@@ -4,7 +4,7 @@ using Aldatro.Common.PresentationModel.ViewModels;
 namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 {
     /// <summary>
-    /// Asks for the name of a visualizer about to be created, showing which visualizer it is.
+    /// Asks for the name of a visualizer about to be created, offering the visualizer's caption.
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.NonShared)]
@@ -17,8 +17,6 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         {
         }
 
-        public IVisualizerProjectItemViewModelFactory Visualizer { get; private set; }
-
         public string Name
         {
             get { return name; }
@@ -27,7 +25,6 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 
         public void Setup(IVisualizerProjectItemViewModelFactory visualizer)
         {
-            Visualizer = visualizer;
             Name = visualizer.Info.Caption;
         }
 
