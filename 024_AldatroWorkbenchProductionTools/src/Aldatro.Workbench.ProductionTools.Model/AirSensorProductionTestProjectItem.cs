@@ -602,7 +602,6 @@ namespace Aldatro.Workbench.ProductionTools.Model
             }
 
             result.Status = failed.Any() ? AirSensorProductionTestStatus.Failed : AirSensorProductionTestStatus.Passed;
-            result.TestResultIndex = failed.FirstOrDefault();
             testResults.Add(result);
 
             if (Configuration.SerialNumbersConfiguration.ProductSerialNumberEnabled)
@@ -637,7 +636,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
                 $"Configuration file version;{BuildConfigTitle}",
                 $"Firmware version;{result.FirmwareVersion}",
                 $"Test result;{(failed ? "FAIL" : "PASS")}",
-                $"Test result index;{result.TestResultIndexes.FirstOrDefault()}",
+                $"Test result index;{result.TestResultIndex}",
                 string.Format(CultureInfo.InvariantCulture, "Touch Stdev;{0:F3}", result.TouchStatistics?.StandardDeviation),
                 string.Format(CultureInfo.InvariantCulture, "Touch Maxdev;{0:F3}", result.TouchStatistics?.MaxDeviation),
                 $"Threshold;{testThreshold.Title}",

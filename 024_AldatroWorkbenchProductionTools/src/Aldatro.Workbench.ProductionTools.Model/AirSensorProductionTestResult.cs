@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Aldatro.Workbench.ProductionTools.Model
 {
@@ -11,9 +12,9 @@ namespace Aldatro.Workbench.ProductionTools.Model
         public AirSensorProductionTestStatus Status { get; set; }
 
         /// <summary>
-        ///   Gets or sets the first failed check (an index into the item's ProductionTestStatusTexts), 0 when the test passed.
+        ///   Gets the first failed check (an index into the item's ProductionTestStatusTexts), 0 when the test passed.
         /// </summary>
-        public int TestResultIndex { get; set; }
+        public int TestResultIndex => TestResultIndexes.FirstOrDefault();
 
         /// <summary>
         ///   Gets or sets every failed check.
