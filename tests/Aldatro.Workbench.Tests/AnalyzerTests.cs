@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Aldatro.Common.Configuration;
 using Aldatro.Common.Model;
 using Aldatro.Common.Model.Channels;
 using Aldatro.Workbench.Analyzer.Model;
@@ -38,16 +37,13 @@ namespace Aldatro.Workbench.Tests
 		{
 			parts.Container.ComposeExportedValue<IWorkbenchServices>(this);
 			workspace = parts.Get<IWorkspaceServices>().CreateWorkspace(folder, "Bench", true, true).Result;
-			var projects = parts.Get<IProjectServices>();
-			project = (AnalyzerProject)projects.CreateProject(AnalyzerProjectConstants.ProjectId, folder, "Analyzers");
-			projects.NotifyReady(project);
-			workspace.AddProject(project, workspace);
+			project = (AnalyzerProject)parts.AddProject(workspace, workspace, AnalyzerProjectConstants.ProjectId, folder, "Analyzers");
 		}
 
 		[Fact]
 		public async Task MenuOffersEachVisualizerAndCreatesTheNamedOneWithItsDocument()
 		{
-			using var tree = OpenWorkspace();
+			using var tree = parts.OpenWorkspace(workspace);
 			var analyzer = (AnalyzerProjectViewModel)tree.ProjectViewModels.Single();
 			var add = analyzer.ContextMenuItemViewModels.First(m => m?.Caption == "Add").Cast<IContextMenuItemViewModel>();
 			Assert.Equal(new[] { "New Air Visualizer", "New Core Signals Visualizer", "New Custom Canvas Visualizer", "New Tracking Visualizer" }, add.Select(m => m.Caption).OrderBy(c => c));
@@ -80,7 +76,7 @@ namespace Aldatro.Workbench.Tests
 			var canvas = (CustomCanvasVisualizerProjectItem)parts.Get<IProjectItemServices>().CreateProjectItem(CustomCanvasVisualizerProjectItem.ProjectItemTypeId, "Canvas", project, project);
 			canvas.SelectCustomCanvasPlugin(DemoCustomCanvasPluginProjectItem.ProjectItemTypeId);
 			var plugin = Assert.IsType<DemoCustomCanvasPluginProjectItem>(canvas.GetCustomCanvasPlugin());
-			using var tree = OpenWorkspace();
+			using var tree = parts.OpenWorkspace(workspace);
 			var node = (IWorkspaceNodeViewModel)tree.FindNodeViewModel(canvas.Id);
 			var document = Assert.IsType<CustomCanvasVisualizerDocumentViewModel>(node.GetDocumentViewModel(true));
 			var pluginViewModel = Assert.IsType<DemoCustomCanvasPluginViewModel>(document.SectionViewModels.OfType<CustomCanvasVisualizerPluginSectionViewModel>().Single().PluginViewModel);
@@ -128,11 +124,6 @@ namespace Aldatro.Workbench.Tests
 		void IWorkbenchServices.SelectWorkspaceNode(string nodeId)
 		{
 			selectedNodeId.TrySetResult(nodeId);
-		}
-
-		private WorkspaceViewModel OpenWorkspace()
-		{
-			return new WorkspaceViewModel(workspace, parts.Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), parts.Get<IConfigurationServices>());
 		}
 
 		/// <summary>

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Aldatro.Common.Configuration;
 using Aldatro.Common.Model.Enums;
 using Aldatro.Common.PresentationModel.ViewServices;
 using Aldatro.Common.ZForce.Communication;
@@ -44,16 +43,13 @@ namespace Aldatro.Workbench.Tests
 		{
 			parts.Container.ComposeExportedValue<IWorkbenchServices>(new FrameworkViewModelTests.TestWorkbench());
 			workspace = parts.Get<IWorkspaceServices>().CreateWorkspace(folder, "Bench", true, true).Result;
-			var projects = parts.Get<IProjectServices>();
-			project = (DiagnosticsProject)projects.CreateProject(DiagnosticsProject.ProjectId, folder, "Diagnostics");
-			projects.NotifyReady(project);
-			workspace.AddProject(project, new WorkspaceFolder("Tools") { Parent = workspace });
+			project = (DiagnosticsProject)parts.AddProject(workspace, new WorkspaceFolder("Tools") { Parent = workspace }, DiagnosticsProject.ProjectId, folder, "Diagnostics");
 		}
 
 		[Fact]
 		public void EachItemIsAddedFromTheDiagnosticsProjectsMenu()
 		{
-			var tree = new WorkspaceViewModel(workspace, parts.Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), parts.Get<IConfigurationServices>());
+			var tree = parts.OpenWorkspace(workspace);
 			var diagnostics = (DiagnosticsProjectViewModel)tree.ProjectViewModels.Single();
 			((IViewServicesTarget)diagnostics).ViewServicesProvider = new FrameworkViewModelTests.TestViewServices();
 
@@ -315,11 +311,8 @@ namespace Aldatro.Workbench.Tests
 					bench.Air = bench.Gadget.Devices.OfType<VirtualZForceDeviceProjectItem>().Single(d => d.GetZForceDigitizer() != null);
 
 					var workspace = bench.Fixture.Project.Workspace;
-					var projects = bench.Fixture.Parts.Get<IProjectServices>();
-					var project = projects.CreateProject(DiagnosticsProject.ProjectId, Path.GetDirectoryName(bench.Fixture.Project.FileInfo.DirectoryName), "Diagnostics");
-					projects.NotifyReady(project);
-					workspace.AddProject(project, workspace);
-					bench.tree = new WorkspaceViewModel(workspace, bench.Fixture.Parts.Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), bench.Fixture.Parts.Get<IConfigurationServices>());
+					bench.Fixture.Parts.AddProject(workspace, workspace, DiagnosticsProject.ProjectId, Path.GetDirectoryName(bench.Fixture.Project.FileInfo.DirectoryName), "Diagnostics");
+					bench.tree = bench.Fixture.Parts.OpenWorkspace(workspace);
 					bench.projectViewModel = bench.tree.ProjectViewModels.OfType<DiagnosticsProjectViewModel>().Single();
 					return bench;
 				}

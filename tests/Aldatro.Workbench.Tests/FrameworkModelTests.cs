@@ -16,12 +16,8 @@ namespace Aldatro.Workbench.Tests
 		public void WorkspaceIsSavedAndLoadedBackWithItsFoldersAndProjects()
 		{
 			var workspaces = parts.Get<IWorkspaceServices>();
-			var projects = parts.Get<IProjectServices>();
 			var workspace = workspaces.CreateWorkspace(folder, "Bench", true, true).Result;
-			var tools = new WorkspaceFolder("Tools") { Parent = workspace };
-			var project = projects.CreateProject(NoteProject.ProjectTypeId, workspace.FileInfo.DirectoryName, "Notes");
-			projects.NotifyReady(project);
-			workspace.AddProject(project, tools);
+			var project = parts.AddProject(workspace, new WorkspaceFolder("Tools") { Parent = workspace }, NoteProject.ProjectTypeId, workspace.FileInfo.DirectoryName, "Notes");
 			workspaces.SaveWorkspace(workspace);
 
 			var loaded = workspaces.LoadWorkspace(workspace.FileInfo.FullName).Result;

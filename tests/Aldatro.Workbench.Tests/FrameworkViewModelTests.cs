@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Aldatro.Common.Configuration;
 using Aldatro.Common.PresentationModel.ViewServices;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.Services;
@@ -32,18 +31,14 @@ namespace Aldatro.Workbench.Tests
 		{
 			parts.Container.ComposeExportedValue<IWorkbenchServices>(workbench);
 			workspace = parts.Get<IWorkspaceServices>().CreateWorkspace(folder, "Bench", true, true).Result;
-			var tools = new WorkspaceFolder("Tools") { Parent = workspace };
-			var projects = parts.Get<IProjectServices>();
-			project = (HelperProject)projects.CreateProject(HelperProject.ProjectTypeId, folder, "Helpers");
-			projects.NotifyReady(project);
-			workspace.AddProject(project, tools);
+			project = (HelperProject)parts.AddProject(workspace, new WorkspaceFolder("Tools") { Parent = workspace }, HelperProject.ProjectTypeId, folder, "Helpers");
 			generator = parts.Get<IProjectItemServices>().CreateProjectItem(MessageGeneratorProjectItem.ProjectItemTypeId, "Generator", project, project);
 		}
 
 		[Fact]
 		public void WorkspaceTreeShowsTheFolderWithItsProjectAndItem()
 		{
-			var tree = OpenWorkspace();
+			var tree = parts.OpenWorkspace(workspace);
 
 			var tools = Assert.Single(tree.SubFolderViewModels);
 			Assert.Equal("Tools", tools.Caption);
@@ -60,7 +55,7 @@ namespace Aldatro.Workbench.Tests
 		public void RenamingAFolderIsRefusedForASiblingsNameAndAcceptedOtherwise()
 		{
 			new WorkspaceFolder("Other") { Parent = workspace };
-			var tools = (WorkspaceFolderViewModel)OpenWorkspace().SubFolderViewModels.Single(f => f.Name == "Tools");
+			var tools = (WorkspaceFolderViewModel)parts.OpenWorkspace(workspace).SubFolderViewModels.Single(f => f.Name == "Tools");
 
 			tools.BeginRenameCommand.Execute(null);
 			Assert.True(tools.IsBeingRenamed);
@@ -77,7 +72,7 @@ namespace Aldatro.Workbench.Tests
 		[Fact]
 		public async Task HelperToolsMenuCreatesAMessageGeneratorThatShowsTheRequestHex()
 		{
-			var helpers = (HelperProjectViewModel)OpenWorkspace().ProjectViewModels.Single();
+			var helpers = (HelperProjectViewModel)parts.OpenWorkspace(workspace).ProjectViewModels.Single();
 			((IViewServicesTarget)helpers).ViewServicesProvider = new TestViewServices();
 
 			var add = helpers.ContextMenuItemViewModels.First(m => m?.Caption == "Add");
@@ -106,7 +101,7 @@ namespace Aldatro.Workbench.Tests
 		public void RemovedProjectItemLeavesTheTreeAndTheProject()
 		{
 			// The confirmation before (ShowYesNoMessageBox with a MessageBoxImage) needs WPF: this is what its Yes runs.
-			var tree = OpenWorkspace();
+			var tree = parts.OpenWorkspace(workspace);
 			var helpers = tree.ProjectViewModels.Single();
 			var generatorNode = (MessageGeneratorProjectItemViewModel)helpers.ChildNodeViewModels.Single();
 
@@ -121,7 +116,7 @@ namespace Aldatro.Workbench.Tests
 		[Fact]
 		public void OpeningAnItemShowsItsDocumentWithItsSectionUntilClosed()
 		{
-			var generatorNode = (MessageGeneratorProjectItemViewModel)OpenWorkspace().FindNodeViewModel(generator.Id);
+			var generatorNode = (MessageGeneratorProjectItemViewModel)parts.OpenWorkspace(workspace).FindNodeViewModel(generator.Id);
 
 			var document = Assert.IsType<MessageGeneratorDocumentViewModel>(generatorNode.GetDocumentViewModel(true));
 			Assert.Equal(generator.Id, document.DocumentId);
@@ -134,11 +129,6 @@ namespace Aldatro.Workbench.Tests
 
 			Assert.True(document.IsClosed);
 			Assert.Null(generatorNode.GetDocumentViewModel(false));
-		}
-
-		private WorkspaceViewModel OpenWorkspace()
-		{
-			return new WorkspaceViewModel(workspace, parts.Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), parts.Get<IConfigurationServices>());
 		}
 
 		/// <summary>

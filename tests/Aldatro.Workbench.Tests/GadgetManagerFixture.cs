@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-using Aldatro.Common.Configuration;
 using Aldatro.Common.Model;
 using Aldatro.Common.Storage;
 using Aldatro.Common.ZForce.Communication;
@@ -60,11 +59,8 @@ namespace Aldatro.Workbench.Tests
 			gadgets.CreateGadgetRequested += (sender, descriptor) => gadgets.CompleteCreateGadgetRequest(GadgetName, descriptor ?? Manager.GetGadgets().FirstOrDefault()?.ConnectionDescriptor);
 
 			var workspace = Parts.Get<IWorkspaceServices>().CreateWorkspace(folder, "Bench", true, true).Result;
-			var projects = Parts.Get<IProjectServices>();
-			Project = (GadgetManagerProject)projects.CreateProject(GadgetManagerProjectConstants.ProjectId, folder, "Gadget Manager");
-			projects.NotifyReady(Project);
-			workspace.AddProject(Project, workspace);
-			tree = new WorkspaceViewModel(workspace, Parts.Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), Parts.Get<IConfigurationServices>());
+			Project = (GadgetManagerProject)Parts.AddProject(workspace, workspace, GadgetManagerProjectConstants.ProjectId, folder, "Gadget Manager");
+			tree = Parts.OpenWorkspace(workspace);
 			ProjectViewModel = (GadgetManagerProjectViewModel)tree.ProjectViewModels.Single();
 		}
 

@@ -7,6 +7,10 @@ using System.Reflection;
 
 using Aldatro.Common.Configuration;
 using Aldatro.Common.Ioc;
+using Aldatro.Workbench.Framework.Model;
+using Aldatro.Workbench.Framework.Model.Services;
+using Aldatro.Workbench.Framework.PresentationModel;
+using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 
 namespace Aldatro.Workbench.Tests
 {
@@ -30,6 +34,22 @@ namespace Aldatro.Workbench.Tests
 		public T Get<T>()
 		{
 			return Container.GetExportedValue<T>();
+		}
+
+		/// <summary>Creates a project of the given type at the location, ready, and adds it to the workspace in <paramref name="parent"/> (the workspace or one of its folders).</summary>
+		public IProject AddProject(IWorkspace workspace, IWorkspaceFolder parent, string projectTypeId, string location, string name)
+		{
+			var projects = Get<IProjectServices>();
+			var project = projects.CreateProject(projectTypeId, location, name);
+			projects.NotifyReady(project);
+			workspace.AddProject(project, parent);
+			return project;
+		}
+
+		/// <summary>The workspace's tree of view models, as the program's workspace explorer builds it.</summary>
+		public WorkspaceViewModel OpenWorkspace(IWorkspace workspace)
+		{
+			return new WorkspaceViewModel(workspace, Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), Get<IConfigurationServices>());
 		}
 
 		public void Dispose()

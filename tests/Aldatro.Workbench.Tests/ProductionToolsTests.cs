@@ -40,16 +40,13 @@ namespace Aldatro.Workbench.Tests
 		{
 			parts.Container.ComposeExportedValue<IWorkbenchServices>(new FrameworkViewModelTests.TestWorkbench());
 			workspace = parts.Get<IWorkspaceServices>().CreateWorkspace(folder, "Bench", true, true).Result;
-			var projects = parts.Get<IProjectServices>();
-			project = (ProductionToolsProject)projects.CreateProject(ProductionToolsProject.ProjectTypeId, folder, "Production");
-			projects.NotifyReady(project);
-			workspace.AddProject(project, workspace);
+			project = (ProductionToolsProject)parts.AddProject(workspace, workspace, ProductionToolsProject.ProjectTypeId, folder, "Production");
 		}
 
 		[Fact]
 		public void BothTestsAreAddedFromTheProductionToolsMenu()
 		{
-			var production = (ProductionToolsProjectViewModel)OpenWorkspace().ProjectViewModels.Single();
+			var production = (ProductionToolsProjectViewModel)parts.OpenWorkspace(workspace).ProjectViewModels.Single();
 			((IViewServicesTarget)production).ViewServicesProvider = new FrameworkViewModelTests.TestViewServices();
 
 			var add = production.ContextMenuItemViewModels.First(m => m?.Caption == "Add").Cast<IContextMenuItemViewModel>().ToList();
@@ -60,7 +57,7 @@ namespace Aldatro.Workbench.Tests
 
 			Assert.Equal("Air Sensor Production Test", Assert.Single(project.Items.OfType<AirSensorProductionTestProjectItem>()).Name);
 			Assert.IsType<AirSensorProductionTestProjectItemViewModel>(Assert.Single(production.ChildNodeViewModels));
-			var nodes = OpenWorkspace().ProjectViewModels.Single().ChildNodeViewModels.ToList();
+			var nodes = parts.OpenWorkspace(workspace).ProjectViewModels.Single().ChildNodeViewModels.ToList();
 			Assert.Single(nodes.OfType<AirSensorProductionTestProjectItemViewModel>());
 			Assert.Equal("Light Guide", Assert.Single(nodes.OfType<LightGuideValidationTestProjectItemViewModel>()).Caption);
 		}
@@ -169,11 +166,6 @@ namespace Aldatro.Workbench.Tests
 			Assert.EndsWith(";PASS;500;510;490", csv[1]);
 			Assert.StartsWith("LG-2;", csv[2]);
 			Assert.EndsWith(";FAIL;500;510;490", csv[2]);
-		}
-
-		private WorkspaceViewModel OpenWorkspace()
-		{
-			return new WorkspaceViewModel(workspace, parts.Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), parts.Get<IConfigurationServices>());
 		}
 
 		private AirSensorProductionTestProjectItem CreateAirSensorTest()

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 
-using Aldatro.Common.Configuration;
 using Aldatro.Common.IO.Json;
 using Aldatro.Common.PresentationModel.ViewServices;
 using Aldatro.DeviceInterface.Api.Payloads;
@@ -31,11 +30,8 @@ namespace Aldatro.Workbench.Tests
 		{
 			parts.Container.ComposeExportedValue<IWorkbenchServices>(new FrameworkViewModelTests.TestWorkbench());
 			var workspace = parts.Get<IWorkspaceServices>().CreateWorkspace(folder, "Bench", true, true).Result;
-			var projects = parts.Get<IProjectServices>();
-			var project = projects.CreateProject(RobotToolsProject.ProjectId, folder, "Robot");
-			projects.NotifyReady(project);
-			workspace.AddProject(project, new WorkspaceFolder("Tools") { Parent = workspace });
-			var tree = new WorkspaceViewModel(workspace, parts.Container.GetExportedValues<IProjectViewModelFactory>(), new WorkspaceViewModelCallbacks(), parts.Get<IConfigurationServices>());
+			var project = parts.AddProject(workspace, new WorkspaceFolder("Tools") { Parent = workspace }, RobotToolsProject.ProjectId, folder, "Robot");
+			var tree = parts.OpenWorkspace(workspace);
 			var robot = Assert.IsType<RobotToolsProjectViewModel>(tree.ProjectViewModels.Single());
 			((IViewServicesTarget)robot).ViewServicesProvider = new FrameworkViewModelTests.TestViewServices();
 
