@@ -346,8 +346,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
                 return;
             }
 
-            var ratios = signals.Select(s => s.ActualValue / s.ReferenceValue.Value).OrderBy(r => r).ToList();
-            var median = ratios[ratios.Count / 2];
+            var median = signals.Select(s => s.ActualValue / s.ReferenceValue.Value).Median();
             foreach (var signal in signals)
             {
                 signal.AverageRatio = median > 0 ? 100 * signal.ActualValue / signal.ReferenceValue.Value / median : 0;
