@@ -35,8 +35,6 @@ namespace Aldatro.Workbench.Tests
 	{
 		private const string ShellConfiguration = @"{ ""modules"": { ""workbench-application"": { ""statusBarEnabled"": true, ""quickAccessBarEnabled"": true } } }";
 
-		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
-
 		// the tools whose configuration modules are not in this build yet; each name goes when its tool comes in
 		private readonly IWorkspaceServices workspaces;
 		private readonly WorkbenchWindowViewModel window;
@@ -224,14 +222,9 @@ namespace Aldatro.Workbench.Tests
 			typeof(WorkbenchWindowViewModel).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, null);
 		}
 
-		private static async Task Until(Func<bool> condition)
+		private static Task Until(Func<bool> condition)
 		{
-			var deadline = DateTime.UtcNow + Timeout;
-			while (!Safely(condition))
-			{
-				Assert.True(DateTime.UtcNow < deadline, "timed out");
-				await Task.Delay(20);
-			}
+			return GadgetManagerFixture.WaitUntilAsync(() => Safely(condition));
 		}
 
 		// the explorer fills its list on a worker thread: a read during the change is tried again
