@@ -1,4 +1,6 @@
-using System.Text;
+using System;
+
+using Aldatro.Workbench.Helpers.Model;
 
 namespace Aldatro.DeviceInterface.Common
 {
@@ -9,18 +11,7 @@ namespace Aldatro.DeviceInterface.Common
         /// </summary>
         public static string ToHexString(this byte[] bytes, int offset, int length)
         {
-            var sb = new StringBuilder();
-            for (var i = offset; i < offset + length; i++)
-            {
-                if (i > offset)
-                {
-                    sb.Append(' ');
-                }
-
-                sb.Append(bytes[i].ToString("X2"));
-            }
-
-            return sb.ToString();
+            return MessageFormatting.ToHexString(new ArraySegment<byte>(bytes, offset, length).ToArray(), false);
         }
     }
 }
