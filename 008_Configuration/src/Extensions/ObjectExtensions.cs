@@ -12,11 +12,6 @@ namespace System
 			handler?.Invoke(sender, EventArgs.Empty);
 		}
 
-		public static void Raise(this EventHandler handler, object sender, EventArgs args)
-		{
-			handler?.Invoke(sender, args);
-		}
-
 		public static void Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs args)
 		{
 			handler?.Invoke(sender, args);
