@@ -11,21 +11,6 @@ namespace Aldatro.Common.Logging
 			self.Write(LogLevel.Info, null, null, format, args);
 		}
 
-		public static void Warning(this ILogger self, string format, params object[] args)
-		{
-			self.Write(LogLevel.Warning, null, null, format, args);
-		}
-
-		public static void Error(this ILogger self, string format, params object[] args)
-		{
-			self.Write(LogLevel.Error, null, null, format, args);
-		}
-
-		public static void Debug(this ILogger self, string format, params object[] args)
-		{
-			self.Write(LogLevel.Debug, null, null, format, args);
-		}
-
 		#endregion Methods
 	}
 
@@ -46,11 +31,6 @@ namespace Aldatro.Common.Logging
 		public static void LogWarning(this ILoggable self, string format, params object[] args)
 		{
 			Write(self, LogLevel.Warning, null, format, args);
-		}
-
-		public static void LogWarning(this ILoggable self, Exception e, string format = null, params object[] args)
-		{
-			Write(self, LogLevel.Warning, e, format, args);
 		}
 
 		public static void LogError(this ILoggable self, string format, params object[] args)
