@@ -24,8 +24,6 @@ namespace Aldatro.Common.Model
 
         SignalsFormat = 32,
 
-        Air = 64,
-
         BaseLine = 128,
 
         ServiceData = 256,
@@ -39,8 +37,6 @@ namespace Aldatro.Common.Model
         GestureData = 4096,
 
         RawTouchData = 8192,
-
-        Telltale = 16384,
 
         Coordinates = 32768,
 
