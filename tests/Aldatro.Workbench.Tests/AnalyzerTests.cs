@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 
 using Aldatro.Common.Model;
 using Aldatro.Common.Model.Channels;
+using Aldatro.Common.PresentationModel.ViewServices;
 using Aldatro.Workbench.Analyzer.Model;
 using Aldatro.Workbench.Analyzer.Model.ProjectItems;
 using Aldatro.Workbench.Analyzer.PresentationModel.ViewModels;
@@ -14,8 +15,10 @@ using Aldatro.Workbench.Analyzer.PresentationModel.ViewModels.Documents;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.Services;
 using Aldatro.Workbench.Framework.PresentationModel;
+using Aldatro.Workbench.Framework.PresentationModel.GadgetModel.ViewModels.Dialogs;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels.ContextMenu;
+using Aldatro.Workbench.GadgetManager.Model.ProjectItems;
 
 using Xunit;
 
@@ -121,9 +124,35 @@ namespace Aldatro.Workbench.Tests
 			}
 		}
 
+		[Fact]
+		public async Task SignalsVisualizerControlPanelOffersTheSimulatedGadgetsSignalsChannel()
+		{
+			using (var fixture = await GadgetManagerFixture.StartAsync())
+			{
+				var device = fixture.CreateVirtualGadget().Model.Devices.OfType<VirtualZForceDeviceProjectItem>().Single(d => d.GetZForceDigitizer() != null);
+				// The panel's Select Channel shows this dialog (WPF dialog services) for its device, with the channel types the panel allows.
+				using (var dialog = fixture.Parts.Get<SelectVirtualChannelDialogViewModel>())
+				{
+					dialog.VirtualDeviceId = device.Id;
+					dialog.AllowedChannelTypes = new SignalsPanel().AllowedChannels;
+					((IViewServicesTarget)dialog).ViewServicesProvider = new FrameworkViewModelTests.TestViewServices();
+
+					Assert.Equal(new[] { null, device.Outputs.Single(c => c.DataType == ChannelDataType.Signals) }, dialog.SelectableChannelViewModels.Select(c => c.Model));
+				}
+			}
+		}
+
 		void IWorkbenchServices.SelectWorkspaceNode(string nodeId)
 		{
 			selectedNodeId.TrySetResult(nodeId);
+		}
+
+		/// <summary>
+		/// The signals visualizer's control panel, showing the channel types it lets its dialogs offer.
+		/// </summary>
+		private sealed class SignalsPanel : SignalsVisualizerControlPanelSectionViewModel
+		{
+			public ChannelDataType? AllowedChannels => AllowedChannelDataTypes;
 		}
 
 		/// <summary>

@@ -22,7 +22,7 @@ namespace Aldatro.Common.Model
 
         Signals = 16,
 
-        SignalsFormat = 32,
+        SignalsFormat = Signals,
 
         BaseLine = 128,
 
@@ -30,11 +30,11 @@ namespace Aldatro.Common.Model
 
         Tracking = 512,
 
-        TrackingData = 1024,
+        TrackingData = Tracking,
 
         SecondaryTrackingData = 2048,
 
-        GestureData = 4096,
+        GestureData = Gestures,
 
         RawTouchData = 8192,
 
@@ -46,10 +46,10 @@ namespace Aldatro.Common.Model
 
         VirtualImageMetadata = 262144,
 
-        Int32 = 524288,
+        Int32 = Gestures,
 
-        String = 1048576,
+        String = Tracking,
 
-        HexString = 2097152,
+        HexString = Signals,
     }
 }

@@ -22,12 +22,12 @@ namespace Aldatro.Common.Model.Channels
 
         ZForceGestureContacts = Gestures,
 
-        // The robot measurement test section's (027) formats of String, HexString and Int32 channels
-        Xml = 0x04,
+        // The robot measurement test section's (027) formats of String, HexString and Int32 channels, the names it has for Tracking, Signals and Gesture
+        Xml = Detection,
 
-        Binary = 0x05,
+        Binary = Signals,
 
-        Normal = 0x06,
+        Normal = Gestures,
 
         SignalsFormat = Signals,
     }

@@ -51,16 +51,16 @@ namespace Aldatro.Common.Model.Enums
 
         None,
 
-        Zforce,
+        Zforce = Core,
 
-        ZforceTc,
+        ZforceTc = Core,
 
-        ZforceAir,
+        ZforceAir = Air,
 
-        Hover,
+        Hover = Air,
 
-        GestureDevice,
+        GestureDevice = Core,
 
-        Duo,
+        Duo = Core,
     }
 }
