@@ -208,7 +208,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
 
             dataFileHandler.CreateRobotMeasurementConfigurationFile(configuration);
 
-            if (GetDigitizer().Gadget is ZForceGadget gadget)
+            if (GetDigitizer()?.Gadget is ZForceGadget gadget)
             {
                 var deviceInfo = await gadget.GetPlatformInformationAsync();
                 if (deviceInfo == null)
