@@ -134,7 +134,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
 
         private void OnViewContent()
         {
-            Process.Start(Model.FileInfo.FullName);
+            Process.Start(new ProcessStartInfo(Model.FileInfo.FullName) { UseShellExecute = true });
         }
 
         void IProjectViewModelInternalOperations.Initialize(IProject project, IWorkspaceFolderViewModel workspaceFolderViewModel)

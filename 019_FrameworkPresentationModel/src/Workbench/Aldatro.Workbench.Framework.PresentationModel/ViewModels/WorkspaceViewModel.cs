@@ -232,7 +232,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
 
         private void OnViewContent()
         {
-            Process.Start(this.Model.FileInfo.FullName);
+            Process.Start(new ProcessStartInfo(this.Model.FileInfo.FullName) { UseShellExecute = true });
         }
 
         private IProjectViewModelFactory FindProjectViewModelFactory(string projectTypeId)

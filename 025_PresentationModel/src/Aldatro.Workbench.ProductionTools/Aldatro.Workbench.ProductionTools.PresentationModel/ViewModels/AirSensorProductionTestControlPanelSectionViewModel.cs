@@ -302,7 +302,7 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel.ViewModels
 
         private void StartExplorer(string path)
         {
-            Process.Start(path);
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
 
         private async Task OnSetRunningSerialNumberPressed()
