@@ -38,11 +38,11 @@ namespace Aldatro.Common.Model
 
         RawTouchData = 8192,
 
-        Coordinates = 32768,
+        Coordinates = Tracking,
 
         VirtualCoordinates = 65536,
 
-        ImageMetadata = 131072,
+        ImageMetadata = Signals,
 
         VirtualImageMetadata = 262144,
 

@@ -25,18 +25,10 @@ namespace Aldatro.Common.Model
 
         None = 0x05,
 
-        PositionDetection = 0x06,
-
         HidPositionDetection = 0x07,
-
-        GestureDetection = 0x08,
 
         Tracking = 0x09,
 
-        Points = 0x0A,
-
         VirtualPoints = 0x0B,
-
-        Image = 0x0C,
     }
 }

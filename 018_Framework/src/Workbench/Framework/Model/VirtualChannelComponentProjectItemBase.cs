@@ -75,10 +75,10 @@ namespace Aldatro.Workbench.Framework.Model
             switch (channelDataType)
             {
                 case ChannelDataType.ImageMetadata:
-                    return DigitizerMode.Image;
+                    return DigitizerMode.PdSignals;
 
                 case ChannelDataType.Coordinates:
-                    return DigitizerMode.Points;
+                    return DigitizerMode.Detection;
 
                 case ChannelDataType.VirtualCoordinates:
                     return DigitizerMode.VirtualPoints;

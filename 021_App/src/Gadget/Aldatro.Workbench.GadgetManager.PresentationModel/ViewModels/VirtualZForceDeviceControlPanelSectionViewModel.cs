@@ -130,7 +130,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
             get
             {
                 var mode = this.Model.Mode;
-                return mode.HasValue ? mode.GetValueOrDefault() : DigitizerMode.PositionDetection;
+                return mode.HasValue ? mode.GetValueOrDefault() : DigitizerMode.Detection;
             }
 
             set
@@ -191,7 +191,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
 
             if (!this.configurationServices.GetModule<GadgetManagerConfiguration>().DeviceControlPanelModeDetectionEnabled)
             {
-                this.configurationModeFilter.Add(DigitizerMode.PositionDetection);
+                this.configurationModeFilter.Add(DigitizerMode.Detection);
             }
 
             if (!this.configurationServices.GetModule<GadgetManagerConfiguration>().DeviceControlPanelModePdSignalsEnabled)
@@ -206,12 +206,12 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
 
             if (!this.configurationServices.GetModule<GadgetManagerConfiguration>().DeviceControlPanelModeDetectionHidEnabled)
             {
-                this.configurationModeFilter.Add(DigitizerMode.HidPositionDetection);
+                this.configurationModeFilter.Add(DigitizerMode.DetectionHid);
             }
 
             if (!this.configurationServices.GetModule<GadgetManagerConfiguration>().DeviceControlPanelModeGesturesEnabled)
             {
-                this.configurationModeFilter.Add(DigitizerMode.GestureDetection);
+                this.configurationModeFilter.Add(DigitizerMode.Gestures);
             }
 
             this.supportedModes = this.supportedModes.Except(this.configurationModeFilter).ToList();
