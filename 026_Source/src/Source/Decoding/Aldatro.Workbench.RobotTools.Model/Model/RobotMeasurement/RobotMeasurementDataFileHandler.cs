@@ -68,7 +68,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
 
         public string GetLastWrittenLine(ChannelDataFormatType type)
         {
-            var file = dataTextFiles[ChannelDataFormatTypeToRobotMeasurementDataFileType(type)];
+            dataTextFiles.TryGetValue(ChannelDataFormatTypeToRobotMeasurementDataFileType(type), out var file);
             if (file == null)
             {
                 return "";
@@ -79,7 +79,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
 
         public uint GetNumberOfRowsWritten(ChannelDataFormatType type)
         {
-            var file = dataTextFiles[ChannelDataFormatTypeToRobotMeasurementDataFileType(type)];
+            dataTextFiles.TryGetValue(ChannelDataFormatTypeToRobotMeasurementDataFileType(type), out var file);
             if (file == null)
             {
                 return 0;
@@ -90,7 +90,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
 
         public bool WriteLine(ChannelDataFormatType type, string line)
         {
-            var file = dataTextFiles[ChannelDataFormatTypeToRobotMeasurementDataFileType(type)];
+            dataTextFiles.TryGetValue(ChannelDataFormatTypeToRobotMeasurementDataFileType(type), out var file);
             if (file == null)
             {
                 return false;
@@ -103,7 +103,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
 
         public bool WriteRobotPosition(Vector3D robotPosition, DateTime robotPositionTime)
         {
-            var file = dataTextFiles[RobotMeasurementDataFileType.RobotPositions];
+            dataTextFiles.TryGetValue(RobotMeasurementDataFileType.RobotPositions, out var file);
 
             if (file == null)
             {
