@@ -22,7 +22,7 @@ namespace Aldatro.Common.Model
 
         Signals = 16,
 
-        SignalsFormat = 32,
+        SignalsFormat = Signals,
 
         BaseLine = 128,
 
@@ -30,26 +30,26 @@ namespace Aldatro.Common.Model
 
         Tracking = 512,
 
-        TrackingData = 1024,
+        TrackingData = Tracking,
 
         SecondaryTrackingData = 2048,
 
-        GestureData = 4096,
+        GestureData = Gestures,
 
         RawTouchData = 8192,
 
-        Coordinates = 32768,
+        Coordinates = Tracking,
 
         VirtualCoordinates = 65536,
 
-        ImageMetadata = 131072,
+        ImageMetadata = Signals,
 
         VirtualImageMetadata = 262144,
 
-        Int32 = 524288,
+        Int32 = Gestures,
 
-        String = 1048576,
+        String = Tracking,
 
-        HexString = 2097152,
+        HexString = Signals,
     }
 }
