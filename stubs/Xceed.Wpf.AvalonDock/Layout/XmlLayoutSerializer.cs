@@ -1,8 +1,10 @@
-// Stand-in for Xceed AvalonDock's layout serializer: a layout is the list of its contents
-// (ContentId, IsActive), written as XML and read back from any element that has a ContentId.
+// Stand-in for Xceed AvalonDock's layout serializer: a layout is the list of the contents shown
+// (ContentId, IsActive), written as XML and read back from any element that has a ContentId; the
+// callback opens each content, which then shows through the manager's sources.
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows;
 using System.Xml.Linq;
 
 namespace Xceed.Wpf.AvalonDock.Layout.Serialization
@@ -34,21 +36,19 @@ namespace Xceed.Wpf.AvalonDock.Layout.Serialization
 
 		public void Serialize(Stream stream)
 		{
-			new XDocument(new XElement("LayoutRoot", manager.Contents.Select(c => new XElement("LayoutContent", new XAttribute("ContentId", c.ContentId ?? string.Empty), new XAttribute("IsActive", c.IsActive))))).Save(stream);
+			var shown = manager.LayoutItems.Where(i => i.Visibility == Visibility.Visible && !string.IsNullOrEmpty(i.ContentId));
+			new XDocument(new XElement("LayoutRoot", shown.Select(i => new XElement("LayoutContent", new XAttribute("ContentId", i.ContentId ?? string.Empty), new XAttribute("IsActive", ReferenceEquals(i.Model, manager.ActiveContent)))))).Save(stream);
 		}
 
 		public void Deserialize(Stream stream)
 		{
-			manager.Contents.Clear();
 			foreach (var element in XDocument.Load(stream).Descendants().Where(e => e.Attribute("ContentId") != null))
 			{
 				var model = new LayoutContent { ContentId = (string)element.Attribute("ContentId"), IsActive = (bool?)element.Attribute("IsActive") ?? false };
 				var args = new LayoutSerializationCallbackEventArgs(model);
 				LayoutSerializationCallback?.Invoke(this, args);
-				if (args.Cancel)
-					continue;
-				model.Content = args.Content;
-				manager.Contents.Add(model);
+				if (!args.Cancel)
+					model.Content = args.Content;
 			}
 		}
 	}
