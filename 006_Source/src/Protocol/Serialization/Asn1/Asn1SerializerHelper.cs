@@ -57,7 +57,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                 }
                 case PayloadType.OpenShort: {
                     TlvIdentifier tlvIdentifer = new TlvIdentifier(Class.Application, (int)ProtocolApplicationTag.OpenShort);
-                    return new Tlv(tlvIdentifer, new List<Tlv> { });
+                    return new Tlv(tlvIdentifer, OpenShortDataToTlvs((OpenShortInformationData) message.Payload));
                 }
                 case PayloadType.OperationMode: {
                     TlvIdentifier tlvIdentifier = new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.OperationMode);
@@ -101,8 +101,15 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                 }
                 case PayloadType.ErrorInformation: {
                     TlvIdentifier tlvIdentifier = new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.ErrorInformation);
-                    return new Tlv(tlvIdentifier, new List<Tlv>());
+                    ErrorInformationData payload = (ErrorInformationData) message.Payload;
+                    return new Tlv(tlvIdentifier, payload == null ? new List<Tlv>() : ErrorInformation.Serialize(payload));
                 }
+                case PayloadType.StatusNotification: {
+                    TlvIdentifier tlvIdentifier = new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.StatusNotification);
+                    return new Tlv(tlvIdentifier, StatusNotificationToTlvs((StatusNotification) message.Payload));
+                }
+                case PayloadType.Ack:
+                    return new Tlv(new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.Ack), new List<Tlv>());
                 case PayloadType.ErrorLog: {
                     TlvIdentifier tlvIdentifier = new TlvIdentifier(Class.Application, (int) ProtocolApplicationTag.ErrorLog, false);
                     return new Tlv(tlvIdentifier, Tlv.SerializeInt((int)message.Payload));
@@ -207,7 +214,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                         return new Message<SignalsLayout>(messageType, PayloadType.SignalsLayout, payload, deviceAddress, rawData);
                     }
                     case ProtocolApplicationTag.DiagnosticsSettings:
-                        return new Message<object>(messageType, PayloadType.DiagnosticsSettings, null, deviceAddress, null);
+                        return new Message<DiagnosticsSettingsData>(messageType, PayloadType.DiagnosticsSettings, TlvToDiagnosticsSettingsData(payloadTlv), deviceAddress, rawData);
                     case ProtocolApplicationTag.TouchFormat: {
                         TouchFormatData payload = TlvToTouchFormatData(payloadTlv);
                         return new Message<TouchFormatData>(messageType, PayloadType.TouchFormat, payload, deviceAddress, rawData);
@@ -217,7 +224,9 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                         return new Message<ResolutionData>(messageType, PayloadType.Resolution, payload, deviceAddress, rawData);
                     }
                     case ProtocolApplicationTag.Lighting:
-                        return new Message<LightingData>(messageType, PayloadType.Lighting, null, deviceAddress, rawData);
+                        return new Message<LightingData>(messageType, PayloadType.Lighting, TlvToLightingData(payloadTlv), deviceAddress, rawData);
+                    case ProtocolApplicationTag.Ack:
+                        return new Message<object>(messageType, PayloadType.Ack, null, deviceAddress, rawData);
                     case ProtocolApplicationTag.BootCompleteNotification:
                         return new Message<BootCompleteData>(messageType, PayloadType.BootCompleteNotification, new BootCompleteData(), deviceAddress, rawData);
                     case ProtocolApplicationTag.ErrorInformation: {
@@ -225,7 +234,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
                         return new Message<ErrorInformationData>(messageType, PayloadType.ErrorInformation, payload, deviceAddress, rawData);
                     }
                     case ProtocolApplicationTag.ErrorLog:
-                        return new Message<object>(messageType, PayloadType.ErrorLog, null, deviceAddress, rawData);
+                        return new Message<object>(messageType, PayloadType.ErrorLog, Tlv.DeserializeInt(payloadTlv.PrimitiveData), deviceAddress, rawData);
                     case ProtocolApplicationTag.OpenShort: {
                         OpenShortInformationData payload = TlvToOpenShortData(payloadTlv);
                         return new Message<object>(messageType, PayloadType.OpenShort, payload, deviceAddress, rawData);
@@ -536,6 +545,52 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
             return list;
         }
         
+        // the field of the hardware error is there when it is set
+        private static IEnumerable<Tlv> StatusNotificationToTlvs(StatusNotification statusNotification) {
+            return DeviceSetData.Fields(
+                statusNotification.HardwareError ? (object) true : null,
+                statusNotification.SingleAxisTouchError,
+                statusNotification.TouchesIgnored,
+                statusNotification.LowSignalError,
+                statusNotification.Error == null ? null : ErrorNotification.Serialize(statusNotification.Error),
+                statusNotification.ErrorLog == null ? null : ErrorLog.Serialize(statusNotification.ErrorLog));
+        }
+
+        // the fields of ProtocolOpenShort by their place; a request has none
+        private static IEnumerable<Tlv> OpenShortDataToTlvs(OpenShortInformationData openShort) {
+            if (openShort == null) {
+                return new List<Tlv>();
+            }
+
+            return DeviceSetData.Fields(
+                openShort.AsicOpenShortInformations?.Select(asic => new Tlv(new TlvIdentifier(Class.Context, 0),
+                    DeviceSetData.Fields(null, null, asic.AsicIndex, asic.LedsOpen, asic.LedsShort, asic.PdsOpen, asic.PdsShort))).ToList(),
+                openShort.TotalNumErrors);
+        }
+
+        private static LightingData TlvToLightingData(Tlv payloadTlv) {
+            Dictionary<int, Tlv> fields = DeviceSetData.ByTag(payloadTlv);
+            Tlv bitmask, state;
+            fields.TryGetValue((int) ProtocolLightingContextTag.Bitmask, out bitmask);
+            fields.TryGetValue((int) ProtocolLightingContextTag.State, out state);
+            return new LightingData {
+                Bitmask = bitmask?.PrimitiveData,
+                State = state?.PrimitiveData,
+                GlobalIntensity = DeviceSetData.Int(fields, (int) ProtocolLightingContextTag.GlobalIntensity) / (float?) ushort.MaxValue
+            };
+        }
+
+        private static DiagnosticsSettingsData TlvToDiagnosticsSettingsData(Tlv payloadTlv) {
+            Dictionary<int, Tlv> fields = DeviceSetData.ByTag(payloadTlv);
+            return new DiagnosticsSettingsData {
+                FixedStrength = DeviceSetData.Int(fields, (int) ProtocolDiagnosticsSettings.FixedStrength),
+                ForceCalibration = (DiagnosticsForceCalibration?) DeviceSetData.Int(fields, (int) ProtocolDiagnosticsSettings.ForceCalibration),
+                RawSignalFiltering = DeviceSetData.Int(fields, (int) ProtocolDiagnosticsSettings.RawSignalFiltering) is int filtering ? filtering != 0 : (bool?) null,
+                CalibrationStorageAreaInUse = DeviceSetData.Int(fields, (int) ProtocolDiagnosticsSettings.CalibrationStorageArea),
+                SignalMaximum = DeviceSetData.Int(fields, (int) ProtocolDiagnosticsSettings.SignalMaximum) is int maximum ? maximum != 0 : (bool?) null
+            };
+        }
+
         private static IEnumerable<Tlv> OperationModeDataToTlvs(OperationModeData operationModeData) {
             List<Tlv> list = new List<Tlv>();
 

@@ -28,7 +28,8 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
         TouchMode = 22,
         DoubleClickPrevention = 23,
         SnappingFilter = 24,
-        I2CAddress = 25
+        I2CAddress = 25,
+        Ack = 26
     }
 
     internal enum ProtocolNotificationContextTag {

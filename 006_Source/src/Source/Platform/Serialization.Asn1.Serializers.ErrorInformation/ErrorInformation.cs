@@ -1,6 +1,7 @@
 namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorInformation
 {
     using System.Collections.Generic;
+    using System.Linq;
 
     using Aldatro.DeviceInterface.Message.ErrorInformation;
 
@@ -63,6 +64,14 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorInformatio
             }
 
             return errorInformationData;
+        }
+
+        // the ASICs; system tests and visible LED drivers are left out
+        internal static IEnumerable<Tlv> Serialize(ErrorInformationData errorInformationData)
+        {
+            return DeviceSetData.Fields(
+                null,
+                errorInformationData.Asics?.Select(asic => new Tlv(new TlvIdentifier(Class.Context, 0), AsicInformation.Serialize(asic))).ToList());
         }
     }
 }

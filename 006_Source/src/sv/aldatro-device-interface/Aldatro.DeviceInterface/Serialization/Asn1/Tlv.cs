@@ -91,6 +91,22 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1
 
         public static string DeserializeString(byte[] data) => new ASCIIEncoding().GetString(data.ToArray());
 
+        // the unused bits of the last byte first, then the bits from the top bit of the first byte on
+        public static byte[] SerializeBitString(bool[] bits)
+        {
+            var data = new byte[1 + (bits.Length + 7) / 8];
+            data[0] = (byte)(data.Length * 8 - 8 - bits.Length);
+            for (var i = 0; i < bits.Length; i++)
+            {
+                if (bits[i])
+                {
+                    data[1 + i / 8] |= (byte)(0x80 >> (i % 8));
+                }
+            }
+
+            return data;
+        }
+
         public static bool[] DeserializeBitString(byte[] data)
         {
             if (data.Length == 0)

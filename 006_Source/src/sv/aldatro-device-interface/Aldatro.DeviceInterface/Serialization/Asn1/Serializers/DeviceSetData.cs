@@ -73,7 +73,8 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers
             return new FloatingProtection { Enabled = Bool(fields, 0), Time = Int(fields, 1) };
         }
 
-        private static IEnumerable<Tlv> Fields(params object[] values)
+        // each value a context TLV tagged by its place: a bool, a bit string, a snapping distance, children, or an integer
+        internal static IEnumerable<Tlv> Fields(params object[] values)
         {
             var tlvs = new List<Tlv>();
             for (var tag = 0; tag < values.Length; tag++)
@@ -81,6 +82,14 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers
                 if (values[tag] is bool)
                 {
                     tlvs.Add(new Tlv(new TlvIdentifier(Class.Context, tag, false), Tlv.SerializeBool((bool)values[tag])));
+                }
+                else if (values[tag] is bool[])
+                {
+                    tlvs.Add(new Tlv(new TlvIdentifier(Class.Context, tag, false), Tlv.SerializeBitString((bool[])values[tag])));
+                }
+                else if (values[tag] is IEnumerable<Tlv>)
+                {
+                    tlvs.Add(new Tlv(new TlvIdentifier(Class.Context, tag), (IEnumerable<Tlv>)values[tag]));
                 }
                 else if (values[tag] is SnappingDistance)
                 {
@@ -96,7 +105,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers
             return tlvs;
         }
 
-        private static Dictionary<int, Tlv> ByTag(Tlv tlv)
+        internal static Dictionary<int, Tlv> ByTag(Tlv tlv)
         {
             var fields = new Dictionary<int, Tlv>();
             foreach (var child in tlv.Children.Where(c => c.Identifier.Class == Class.Context))
@@ -107,12 +116,12 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers
             return fields;
         }
 
-        private static int? Int(Dictionary<int, Tlv> fields, int tag)
+        internal static int? Int(Dictionary<int, Tlv> fields, int tag)
         {
             return fields.ContainsKey(tag) ? Tlv.DeserializeInt(fields[tag].PrimitiveData) : (int?)null;
         }
 
-        private static bool? Bool(Dictionary<int, Tlv> fields, int tag)
+        internal static bool? Bool(Dictionary<int, Tlv> fields, int tag)
         {
             return fields.ContainsKey(tag) ? Tlv.DeserializeBool(fields[tag].PrimitiveData) : (bool?)null;
         }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 using Aldatro.DeviceInterface.Message.ErrorInformation;
 
 namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorInformation
@@ -97,6 +99,15 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorInformatio
             }
 
             return result;
+        }
+
+        // the index and the IR LEDs and PDs; the error flags are left out
+        internal static IEnumerable<Tlv> Serialize(AsicInformationData asicInformationData)
+        {
+            return DeviceSetData.Fields(
+                asicInformationData.Index,
+                DiodeComponentInformation.Serialize(asicInformationData.IrLeds),
+                DiodeComponentInformation.Serialize(asicInformationData.IrPds));
         }
     }
 }

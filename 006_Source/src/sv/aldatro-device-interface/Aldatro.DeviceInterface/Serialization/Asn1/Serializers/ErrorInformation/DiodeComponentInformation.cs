@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using Aldatro.DeviceInterface.Message.ErrorInformation;
 
@@ -83,6 +84,20 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorInformatio
             }
 
             return result.ToArray();
+        }
+
+        internal static IEnumerable<Tlv> Serialize(DiodeComponentInformationData[] diodes)
+        {
+            if (diodes == null)
+            {
+                return null;
+            }
+
+            return DeviceSetData.Fields(
+                diodes.Select(d => d.Open == true).ToArray(),
+                diodes.Select(d => d.OpenApplicable == true).ToArray(),
+                diodes.Select(d => d.Short == true).ToArray(),
+                diodes.Select(d => d.ShortApplicable == true).ToArray());
         }
     }
 }

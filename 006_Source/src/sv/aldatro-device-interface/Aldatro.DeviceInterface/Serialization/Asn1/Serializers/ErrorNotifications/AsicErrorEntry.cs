@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 using Aldatro.DeviceInterface.Message.ErrorNotifications;
 
 namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotifications
@@ -59,6 +61,13 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotificati
             }
 
             return result;
+        }
+
+        internal static IEnumerable<Tlv> Serialize(AsicErrorEntryData data)
+        {
+            return DeviceSetData.Fields(
+                data.Index, data.IrLedIndex, data.IrPdIndex, data.Open, data.Short, data.Offline, data.Timeout, data.OverTemperatureExternalSensor,
+                data.PorFault, data.AnalogOrVbgFault, data.MemoryOverflow, data.InternalThermalShutdown, data.ProxResultOverflow);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 
 using Aldatro.DeviceInterface.Message.ErrorNotifications;
@@ -32,6 +33,12 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotificati
             }
 
             return result;
+        }
+
+        // the ASIC entry; system test and visible LED driver entries are left out
+        internal static IEnumerable<Tlv> Serialize(ErrorEntryData data)
+        {
+            return DeviceSetData.Fields(null, data.Asic == null ? null : AsicErrorEntry.Serialize(data.Asic));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 using ResetCause = Aldatro.Common.ZForce.Communication.ErrorNotifications.ResetCauses;
 using Aldatro.DeviceInterface.Message.ErrorNotifications;
 
@@ -36,6 +38,17 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotificati
             }
 
             return result;
+        }
+
+        // the last entry is marked by the presence of its field
+        internal static IEnumerable<Tlv> Serialize(ErrorLogData data)
+        {
+            return DeviceSetData.Fields(
+                data.SessionIdentifier,
+                data.Timestamp,
+                data.IsLastEntry ? (object)true : null,
+                data.ErrorEntry == null ? null : ErrorEntry.Serialize(data.ErrorEntry),
+                data.ResetCause);
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 using Aldatro.DeviceInterface.Message.ErrorNotifications;
 
 namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotifications
@@ -23,6 +25,11 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1.Serializers.ErrorNotificati
             }
 
             return result;
+        }
+
+        internal static IEnumerable<Tlv> Serialize(ErrorNotificationData data)
+        {
+            return DeviceSetData.Fields(data.ErrorEntry == null ? null : ErrorEntry.Serialize(data.ErrorEntry));
         }
     }
 }
