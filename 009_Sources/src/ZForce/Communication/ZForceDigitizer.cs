@@ -49,17 +49,7 @@ namespace Aldatro.Common.ZForce.Communication
         public byte? FixedLedLevel
         {
             get { return fixedLedLevel; }
-            set
-            {
-                fixedLedLevel = value;
-                if (value.HasValue)
-                {
-                    DeviceOperationHelper.HandledDeviceOperationAsync(
-                        () => ndiDevice.SetDiagnosticsSettingsAsync(fixedStrength: value),
-                        DeviceCommErrorNotifier,
-                        performSafeAsync: true);
-                }
-            }
+            set { SetFixedLedLevelSafe(value); }
         }
 
         protected abstract IEnumerable<DigitizerMode> SupportedModes { get; }
@@ -91,6 +81,13 @@ namespace Aldatro.Common.ZForce.Communication
                 () => ndiDevice.SetEnableAsync(enable ? EnableOptions.Enable : EnableOptions.Disable, numSamples),
                 DeviceCommErrorNotifier);
             SetPropertyBackingField(ref isDataStreamEnabled, enable, () => IsDataStreamEnabledChanged.Raise(this), nameof(IsDataStreamEnabled));
+        }
+
+        /// <summary>Sets <see cref="FixedLedLevel"/>; done once the device applied it, failed when it does not.</summary>
+        public Task SetFixedLedLevelAsync(byte? value)
+        {
+            fixedLedLevel = value;
+            return value.HasValue ? Handled(() => ndiDevice.SetDiagnosticsSettingsAsync(fixedStrength: value)) : Task.CompletedTask;
         }
 
         public Task<ResolutionData> GetDeviceResolutionAsyncSafe() => GetSafe(ndiDevice.GetResolutionAsync);
@@ -218,6 +215,18 @@ namespace Aldatro.Common.ZForce.Communication
             try
             {
                 await ApplyOperationModesAsync(newMode, OperationModesOf(newMode).ToArray());
+            }
+            catch (Exception)
+            {
+                // reported to the device communication error notifier
+            }
+        }
+
+        private async void SetFixedLedLevelSafe(byte? value)
+        {
+            try
+            {
+                await SetFixedLedLevelAsync(value);
             }
             catch (Exception)
             {

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Aldatro.Common;
 using Aldatro.Common.Model;
+using Aldatro.Common.ZForce.Communication;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.GadgetModel;
 
@@ -14,7 +15,8 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 {
     /// <summary>
     /// Takes <see cref="SampleCount"/> samples of the device's PD/LED-level channel at each fixed LED level from
-    /// <see cref="MinValue"/> to <see cref="MaxValue"/> and gives their averages as a <see cref="FixedLedSummary"/>.
+    /// <see cref="MinValue"/> to <see cref="MaxValue"/>, once the device applied the level, and gives their averages as a
+    /// <see cref="FixedLedSummary"/>.
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.NonShared)]
@@ -54,7 +56,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
         public async Task RunAsync(CancellationToken cancellationToken)
         {
             var device = VirtualChannelComponent.GetVirtualSourceDevice();
-            var digitizer = (device as IVirtualZForceDevice)?.GetZForceDigitizer();
+            var digitizer = (device as IVirtualZForceDevice)?.GetZForceDigitizer() as ZForceDigitizer;
             var channel = device?.Outputs.FirstOrDefault(c => c.DataType == ChannelDataType.Signals
                 || c.DataType == ChannelDataType.PdSignals || c.DataType == ChannelDataType.LedLevels);
             if (digitizer == null || channel == null)
@@ -62,11 +64,13 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
                 throw new InvalidOperationException("The device has no digitizer with a PD/LED level channel.");
             }
 
-            var received = new ConcurrentQueue<IHotspotsSignalData<ushort>>();
+            // a sample's signals, by hotspot or axis after axis
+            var received = new ConcurrentQueue<ushort[]>();
             var receivedCount = new SemaphoreSlim(0);
             EventHandler<ChannelDataEventArgs<IChannelData>> onData = (sender, e) =>
             {
-                if (e.Data is IHotspotsSignalData<ushort> data)
+                var data = (e.Data as IHotspotsSignalData<ushort>)?.Samples ?? (e.Data as IAxesSignalsData<ushort>)?.Axes.SelectMany(a => a.Samples).ToArray();
+                if (data != null)
                 {
                     received.Enqueue(data);
                     receivedCount.Release();
@@ -81,13 +85,21 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
                 var measurements = new List<FixedLedMeasurement>();
                 for (var level = MinValue; level <= MaxValue; level++)
                 {
-                    digitizer.FixedLedLevel = (byte)level;
+                    try
+                    {
+                        await digitizer.SetFixedLedLevelAsync((byte)level);
+                    }
+                    catch (Exception e)
+                    {
+                        throw new InvalidOperationException("The device did not apply the fixed LED level " + level + ".", e);
+                    }
+
                     while (received.TryDequeue(out _))
                     {
                         await receivedCount.WaitAsync(cancellationToken);
                     }
 
-                    var samples = new List<IHotspotsSignalData<ushort>>();
+                    var samples = new List<ushort[]>();
                     while (samples.Count < SampleCount)
                     {
                         await receivedCount.WaitAsync(cancellationToken);
@@ -96,8 +108,8 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
                         CompletedSampleCount++;
                     }
 
-                    measurements.Add(new FixedLedMeasurement(level, samples[0].Samples.Select((_, index) =>
-                        new FixedLedSample("Signal " + index, samples.Average(s => (double)s.Samples[index])))));
+                    measurements.Add(new FixedLedMeasurement(level, samples[0].Select((_, index) =>
+                        new FixedLedSample("Signal " + index, samples.Average(s => (double)s[index])))));
                 }
 
                 var summary = new FixedLedSummary(this, DateTime.Now, SampleCount,

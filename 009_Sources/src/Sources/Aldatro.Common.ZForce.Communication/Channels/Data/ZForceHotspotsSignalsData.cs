@@ -29,13 +29,24 @@ namespace Aldatro.Common.ZForce.Communication
 
         protected override void WriteSamples(ushort[] samples, BinaryWriter writer)
         {
+            Write(samples, writer);
+        }
+
+        protected override ushort[] ReadSamples(int sampleCount, BinaryReader reader)
+        {
+            return Read(sampleCount, reader);
+        }
+
+        // the samples as 16-bit values, as the axes of ZForceAxesSignalsData write them too
+        internal static void Write(ushort[] samples, BinaryWriter writer)
+        {
             foreach (var sample in samples)
             {
                 writer.Write(sample);
             }
         }
 
-        protected override ushort[] ReadSamples(int sampleCount, BinaryReader reader)
+        internal static ushort[] Read(int sampleCount, BinaryReader reader)
         {
             var samples = new ushort[sampleCount];
             for (var i = 0; i < sampleCount; i++)
