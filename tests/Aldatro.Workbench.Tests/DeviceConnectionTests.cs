@@ -42,9 +42,11 @@ namespace Aldatro.Workbench.Tests
 					Assert.Equal(new int?[] { 4, 1, 2, 0, 1 }, new[] { count.NumDevices, count.NumCoreDevices, count.NumAirDevices, count.NumPlusDevices, count.NumLightingDevices });
 					Assert.Equal(5, gadget.Devices.Count());
 					Assert.Equal(AsicType.NN1001, information.AsicType);
-					Assert.Equal(new Version(1, 0), information.FirmwareVersion);
-					Assert.Equal("00", gadget.McuId);
+					Assert.Equal(new[] { new Version(1, 0), new Version(1, 6) }, new[] { information.FirmwareVersion, information.ProtocolVersion });
+					Assert.Equal(24, gadget.McuId.Length);
 					Assert.Equal(11, layout.Hotspots.GetLength(0));
+					// acknowledged, or it fails after 3 s
+					await gadget.Lighting.SetLightingAsync(new byte[] { 1 }, new byte[] { 200, 200, 200 }, 1);
 				}
 			}
 
@@ -82,7 +84,7 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
-		public async Task SettingsWrittenToTheSimulatedDevicesAreReadBack()
+		public async Task SettingsWrittenToTheSimulatedDevicesAreReadBackWithTheFieldsTheyDidNotCarryKept()
 		{
 			var services = new DeviceInterfaceServices();
 			using (services.SimulatorConfiguration.CreateSimulator("settings", numCoreDevices: 1))
@@ -91,8 +93,9 @@ namespace Aldatro.Workbench.Tests
 				var core = gadget.Core;
 				await core.SetTouchModeAsync(TouchMode.ClickOnTouch, 300, 12);
 				await core.SetDoubleClickPreventionAsync(true, 250, 8);
+				await core.SetDoubleClickPreventionAsync(time: 400);
 				await core.SetSnappingFilterAsync(true, new SnappingDistance { Inner = 1, Outer = 2 }, null, null, new SnappingDistance { Outer = 9 });
-				await core.SetDeviceConfigurationAsync(numberOfTrackedTouches: 5, floatingProtection: new FloatingProtection { Enabled = true, Time = 40 });
+				await core.SetDeviceConfigurationAsync(numberOfTrackedTouches: 5, floatingProtection: new FloatingProtection { Time = 40 });
 
 				var touchMode = await core.GetTouchModeAsync();
 				var doubleClick = await core.GetDoubleClickPreventionAsync();
@@ -100,11 +103,10 @@ namespace Aldatro.Workbench.Tests
 				var configuration = await core.GetDeviceConfigurationAsync();
 
 				Assert.Equal(new object[] { TouchMode.ClickOnTouch, 300, 12 }, new object[] { touchMode.CurrentTouchMode, touchMode.ClickOnTouchTime, touchMode.ClickOnTouchRadius });
-				Assert.Equal(new object[] { true, 250, 8 }, new object[] { doubleClick.Enabled, doubleClick.Time, doubleClick.Radius });
-				Assert.Equal(new int?[] { 1, 2, null, 9 }, new[] { snapping.Left.Inner, snapping.Left.Outer, snapping.Bottom.Inner, snapping.Bottom.Outer });
-				Assert.Null(snapping.Right);
-				Assert.Equal(5, configuration.NumberOfTrackedTouches);
-				Assert.Equal(40, configuration.FloatingProtection.Time);
+				Assert.Equal(new object[] { true, 400, 8 }, new object[] { doubleClick.Enabled, doubleClick.Time, doubleClick.Radius });
+				Assert.Equal(new int?[] { 1, 2, 0, 0, 0, 9 }, new[] { snapping.Left.Inner, snapping.Left.Outer, snapping.Right.Inner, snapping.Right.Outer, snapping.Bottom.Inner, snapping.Bottom.Outer });
+				Assert.Equal(new int?[] { 5, 2 }, new[] { configuration.NumberOfTrackedTouches, configuration.NumberOfReportedTouches });
+				Assert.Equal(new object[] { false, 40 }, new object[] { configuration.FloatingProtection.Enabled, configuration.FloatingProtection.Time });
 				Assert.NotNull((await gadget.Platform.GetI2CAddressAsync()).Address);
 			}
 		}

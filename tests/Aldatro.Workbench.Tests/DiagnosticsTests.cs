@@ -6,15 +6,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
+using Aldatro.Common.Model;
 using Aldatro.Common.Model.Enums;
 using Aldatro.Common.PresentationModel.ViewServices;
 using Aldatro.Common.ZForce.Communication;
-using Aldatro.DeviceInterface.Api.Device;
-using Aldatro.DeviceInterface.Api.Payloads;
-using Aldatro.DeviceInterface.Message;
-using Aldatro.DeviceInterface.Message.ErrorInformation;
-using Aldatro.DeviceInterface.Message.ErrorNotifications;
-using Aldatro.DeviceInterface.Message.ErrorThresholds;
+using Aldatro.DeviceInterface.Simulator;
 using Aldatro.Workbench.Diagnostics.Model;
 using Aldatro.Workbench.Diagnostics.Model.ProjectItems;
 using Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels;
@@ -71,13 +67,11 @@ namespace Aldatro.Workbench.Tests
 	}
 
 	/// <summary>
-	/// The jobs of the Diagnostics items, each added from the project's menu, over the Gadget Manager's virtual gadget of
-	/// an <see cref="AnsweringSimulator"/>: the simulator streams, its transport answers what needs a real device.
+	/// The jobs of the Diagnostics items, each added from the project's menu, over the Gadget Manager's virtual gadgets of the
+	/// simulated air and core gadgets that the program's ZForceManager starts from its configuration.
 	/// </summary>
 	public class DiagnosticsJobTests
 	{
-		private static readonly DeviceAddress Platform = new DeviceAddress(DeviceType.Platform, 0);
-
 		[Fact]
 		public async Task DiscreteSamplerCollectsPdSamplesFromTheChannelAndExportsThem()
 		{
@@ -105,14 +99,13 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
-		public async Task FixedLedSummaryTakesSamplesAtEachLevelAndExportsTheSummaryOrStopsWhenCancelled()
+		public async Task FixedLedSummaryTakesTheLedLevelsAtEachLevelTheDeviceAppliedAndExportsTheSummaryOrStopsWhenCancelled()
 		{
 			using (var bench = await DiagnosticsBench.StartAsync())
 			{
-				bench.Device.Answers[PayloadType.DiagnosticsSettings] = request => request.Payload;
-				await GadgetManagerFixture.StreamSignalsAsync(bench.Air);
+				await GadgetManagerFixture.StreamSignalsAsync(bench.Core, DigitizerMode.LedLevels);
 				var summary = bench.AddItem<FixedLedSummaryProjectItem>("New Fixed LED Summary", out var sections);
-				summary.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Air.Id);
+				summary.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Core.Id);
 				var completed = new List<FixedLedSummary>();
 				summary.SummaryCompleted += (sender, e) => completed.Add(e.Summary);
 				summary.MinValue = 10;
@@ -123,11 +116,13 @@ namespace Aldatro.Workbench.Tests
 				var csv = File.ReadAllLines(await Assert.Single(completed).ExportToCsvAsync());
 
 				Assert.Equal(6, summary.CompletedSampleCount);
-				Assert.Equal(new[] { 10, 11, 12 }, bench.Device.Requests.Select(r => r.Payload).OfType<DiagnosticsSettingsData>().Select(s => s.FixedStrength.Value));
 				var shown = Assert.Single(sections.OfType<FixedLedSummaryResultsSectionViewModel>().Single().SummaryViewModels);
-				Assert.Equal(new[] { 10, 12, 2, 110 }, new[] { shown.MinValue, shown.MaxValue, shown.SampleCount, shown.LedCount });
+				Assert.Equal(new[] { 10, 12, 2, 64 }, new[] { shown.MinValue, shown.MaxValue, shown.SampleCount, shown.LedCount });
 				Assert.StartsWith(@"\META", csv[0]);
-				Assert.Equal(new[] { "10", "11", "12" }, csv.Skip(Array.FindIndex(csv, l => l.StartsWith(@"\DATA")) + 2).Select(l => l.Split(',')[0]));
+				// each LED at the level the device was set to
+				var rows = csv.Skip(Array.FindIndex(csv, l => l.StartsWith(@"\DATA")) + 2).Select(l => l.Split(',')).ToArray();
+				Assert.Equal(new[] { "10", "11", "12" }, rows.Select(r => r[0]));
+				Assert.All(rows, r => Assert.Equal(Enumerable.Repeat(r[0], 64), r.Skip(1).Take(64)));
 
 				summary.SampleCount = 1000;
 				using (var cancellation = new CancellationTokenSource())
@@ -144,58 +139,86 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
-		public async Task ErrorSettingsReadErrorInformationAndThresholdsAndWriteThresholdsBack()
+		public async Task FixedLedSummaryStopsWithItsMessageWhenTheDeviceDoesNotApplyTheLevel()
 		{
 			using (var bench = await DiagnosticsBench.StartAsync())
 			{
-				var settings = bench.AddErrorSettings(out var sections);
-				var report = sections.OfType<ErrorStatusReportSectionViewModel>().Single();
+				// an air device has no fixed LED level: it does not answer the request within the message layer's 3 s
+				await GadgetManagerFixture.StreamSignalsAsync(bench.Air);
+				var summary = bench.AddItem<FixedLedSummaryProjectItem>("New Fixed LED Summary");
+				summary.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Air.Id);
+				summary.MinValue = 10;
+				summary.MaxValue = 10;
+				var completed = false;
+				summary.SummaryCompleted += (sender, e) => completed = true;
 
-				settings.SelectVirtualSourceGadget(bench.Gadget.Id);
-				await GadgetManagerFixture.WaitUntilAsync(() => report.ErrorThresholdViewModels.Any());
-				report.ErrorThresholdViewModels.Single(t => t.Name == "IR Led Open Threshold").High = 250;
-				settings.SaveThresholds();
-				await GadgetManagerFixture.WaitUntilAsync(() => bench.Device.Requests.Any(r => r.Payload is ErrorThresholdsData));
+				var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => summary.RunAsync(CancellationToken.None));
 
-				var root = Assert.Single(report.ErrorInformationViewModels);
-				Assert.Equal("NOK", root.Status);
-				var asic = root.ChildViewModels.Single(n => n.Name == "Asic Information").ChildViewModels.Single();
-				Assert.Equal("Asic 0", asic.Name);
-				Assert.Equal(new[] { "Open:OK, Short:OK", "Open:NOK, Short:OK" }, asic.ChildViewModels.Single(n => n.Name == "IR Leds").ChildViewModels.Select(n => n.Status));
-				Assert.Equal(5, report.ErrorThresholdViewModels.Single(t => t.Name == "IR Led Open Threshold").Low);
-				var written = (ErrorThresholdsData)bench.Device.Requests.Single(r => r.Payload is ErrorThresholdsData).Payload;
-				Assert.Equal(new int?[] { 5, 250 }, new[] { written.AsicsThresholds[0].IrLedOpenThresholds.Low, written.AsicsThresholds[0].IrLedOpenThresholds.High });
+				Assert.Equal("The device did not apply the fixed LED level 10.", refused.Message);
+				Assert.Equal(0, summary.CompletedSampleCount);
+				Assert.False(summary.IsRunning || completed);
 			}
 		}
 
 		[Fact]
-		public async Task ErrorNotificationAddsALogRowAWorkbenchNotificationAndAFileRow()
+		public async Task ErrorSettingsReadErrorInformationAndThresholdsAndWriteThresholdsTheDeviceReadsBack()
 		{
 			using (var bench = await DiagnosticsBench.StartAsync())
 			{
-				var settings = bench.AddErrorSettings(out var sections);
+				var settings = bench.AddItem<ErrorSettingsProjectItem>("New Error Settings", out var sections);
+				var report = sections.OfType<ErrorStatusReportSectionViewModel>().Single();
+
+				settings.SelectVirtualSourceGadget(bench.Gadget.Id);
+				await GadgetManagerFixture.WaitUntilAsync(() => report.ErrorThresholdViewModels.Any());
+				var root = Assert.Single(report.ErrorInformationViewModels);
+				var asic = root.ChildViewModels.Single(n => n.Name == "Asic Information").ChildViewModels.Single();
+				var irLeds = asic.ChildViewModels.Single(n => n.Name == "IR Leds").ChildViewModels.Select(n => n.Status).ToArray();
+				var shortThreshold = report.ErrorThresholdViewModels.Single(t => t.Name == "IR Led Short Threshold");
+				shortThreshold.High = 250;
+				settings.SaveThresholds();
+				var written = settings.ErrorThresholds;
+				settings.UpdateDeviceErroStatus();
+				await GadgetManagerFixture.WaitUntilAsync(() => settings.ErrorThresholds != written);
+
+				Assert.Equal("NOK", root.Status);
+				Assert.Equal("Asic 0", asic.Name);
+				Assert.Equal(new[] { "Open:OK, Short:OK", "Open:NOK, Short:OK", "Open:OK, Short:OK", "Open:OK, Short:OK" }, irLeds);
+				var read = settings.ErrorThresholds.AsicsThresholds.Single();
+				Assert.Equal(new int?[] { 5, 250, 5, 200 }, new[] { read.IrLedShortThresholds.Low, read.IrLedShortThresholds.High, read.IrLedOpenThresholds.Low, read.IrLedOpenThresholds.High });
+			}
+		}
+
+		[Fact]
+		public async Task ErrorLogListsTheDevicesLogAndALedThatAThresholdOpensIsNotifiedLoggedAndWrittenToTheFile()
+		{
+			using (var bench = await DiagnosticsBench.StartAsync())
+			{
+				var settings = bench.AddItem<ErrorSettingsProjectItem>("New Error Settings", out var sections);
+				var log = sections.OfType<ErrorLogSectionViewModel>().Single();
 				var published = new TaskCompletionSource<BasicNotification>();
 				bench.Fixture.Parts.Get<INotificationServices>().NotificationPublished += (sender, e) =>
 				{
 					if (e.Notification is BasicNotification notification && notification.ProjectItemId == settings.Id)
 						published.TrySetResult(notification);
 				};
-				settings.SelectVirtualSourceGadget(bench.Gadget.Id);
-				await GadgetManagerFixture.WaitUntilAsync(() => settings.ErrorThresholds != null);
 
-				bench.Device.Notify(PayloadType.StatusNotification, new StatusNotification
-				{
-					Error = new ErrorNotificationData { ErrorEntry = new ErrorEntryData { Asic = new AsicErrorEntryData { Index = 0, IrLedIndex = 0, Open = true } } }
-				}, Platform);
+				// selecting the gadget switches the error log on
+				settings.SelectVirtualSourceGadget(bench.Gadget.Id);
+				await GadgetManagerFixture.WaitUntilAsync(() => settings.ErrorThresholds != null && log.ErrorLogRows.Count() == 2);
+				var logged = log.ErrorLogRows.Select(r => new[] { r.SessionNumber, r.Type, r.Name, r.Status }).ToArray();
+				// IR LED 2 reads 118: below this, it is open
+				settings.ErrorThresholds.AsicsThresholds.Single().IrLedOpenThresholds.Low = 119;
+				settings.SaveThresholds();
 
 				var notification = await published.Task.WaitAsync(GadgetManagerFixture.Timeout);
 				Assert.Equal("Hardware Status Changed", notification.Title);
-				Assert.Contains(bench.Device.Requests, r => r.PayloadType == PayloadType.ErrorLog && (int)r.Payload == -2);
-				var row = Assert.Single(sections.OfType<ErrorLogSectionViewModel>().Single().ErrorLogRows);
-				Assert.Equal(new[] { "Asic 0, Led 0", "Open", "NOK" }, new[] { row.Type, row.Name, row.Status });
+				Assert.Equal(new[] { new[] { "1", "Asic 0, Led 1", "Open", "NOK" }, new[] { "1", "Reset", "Hard", "" } }, logged);
+				await GadgetManagerFixture.WaitUntilAsync(() => log.ErrorLogRows.Count() == 3);
+				var row = log.ErrorLogRows.First();
+				Assert.Equal(new[] { "Asic 0, Led 2", "Open", "NOK" }, new[] { row.Type, row.Name, row.Status });
 				var file = await bench.ExportAsync(settings, "mcu_*_notified_errors.csv");
 				Assert.StartsWith("\"Time\";\"Session\";\"Header\";\"Detail\";\"Status\"", file[0]);
-				Assert.Contains(";\"Asic 0, Led 0\";\"Open\";\"NOK\"", file[1]);
+				Assert.Contains(";\"Asic 0, Led 2\";\"Open\";\"NOK\"", file[1]);
 			}
 		}
 
@@ -204,14 +227,6 @@ namespace Aldatro.Workbench.Tests
 		{
 			using (var bench = await DiagnosticsBench.StartAsync())
 			{
-				bench.Device.Answers[PayloadType.OpenShort] = request => new OpenShortInformationData
-				{
-					TotalNumErrors = 2,
-					AsicOpenShortInformations = new[]
-					{
-						new AsicOpenShortInformation { AsicIndex = 0, LedsOpen = new[] { false, true }, LedsShort = new[] { false, false }, PdsOpen = new[] { false }, PdsShort = new[] { true } }
-					}
-				};
 				var test = bench.AddItem<OpenShortTestProjectItem>("New Open Short Test", out var sections);
 				var section = sections.OfType<OpenShortTestSectionViewModel>().Single();
 				test.SelectVirtualSourceGadget(bench.Gadget.Id);
@@ -219,12 +234,12 @@ namespace Aldatro.Workbench.Tests
 				sections.OfType<OpenShortTestControlPanelSectionViewModel>().Single().PerformOpenShortTestCommand.Execute(null);
 				await GadgetManagerFixture.WaitUntilAsync(() => section.OpenShortTestResultViewModel != null);
 
-				Assert.Equal(2, section.OpenShortTestResultViewModel.TotalNumErrors);
+				Assert.Equal(1, section.OpenShortTestResultViewModel.TotalNumErrors);
 				var asic = Assert.Single(section.OpenShortTestResultViewModel.AsicOpenShortInformations);
 				Assert.Equal(0, asic.AsicIndex);
-				Assert.Equal(new[] { false, true }, asic.LedsOpen.Select(s => s.Status));
-				Assert.Equal(new[] { false, false }, asic.LedsShort.Select(s => s.Status));
-				Assert.Equal(new[] { true }, asic.PdsShort.Select(s => s.Status));
+				Assert.Equal(new[] { false, true, false, false }, asic.LedsOpen.Select(s => s.Status));
+				Assert.Equal(new[] { false, false, false, false }, asic.LedsShort.Select(s => s.Status));
+				Assert.Equal(new[] { false, false, false, false }, asic.PdsShort.Select(s => s.Status));
 			}
 		}
 
@@ -256,30 +271,28 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
-		public async Task LightingControlSetsTheColorsOfTheSelectedLeds()
+		public async Task LightingControlSetsTheColorsOfTheSelectedLedsOfTheGadgetsLightingDevice()
 		{
 			using (var bench = await DiagnosticsBench.StartAsync())
 			{
 				// the LEDs section's color editors hold WPF colors: the model is driven as the section drives it
-				bench.Device.Answers[PayloadType.Lighting] = request => request.Payload;
 				var lighting = bench.AddItem<LightingControlProjectItem>("New Lighting Control");
 				lighting.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Air.Id);
+				var device = bench.SimulatedLighting(bench.Fixture.Gadget);
 
 				lighting.SetLedColors(new[] { 0, 2 }, new byte[] { 200 }, 0.5f);
-				await GadgetManagerFixture.WaitUntilAsync(() => bench.Device.Requests.Any(r => r.PayloadType == PayloadType.Lighting));
+				await GadgetManagerFixture.WaitUntilAsync(() => device.State.Any(b => b != 0));
 
 				Assert.Equal(LightingLedMode.Monochrome, lighting.LightingLedMode);
 				Assert.Equal(new[] { 4, 2, 0, 5, 3, 1 }, lighting.Leds.Select(l => l.Index));
-				var sent = (LightingData)bench.Device.Requests.Single(r => r.PayloadType == PayloadType.Lighting).Payload;
-				Assert.Equal(new byte[] { 0b101 }, sent.Bitmask);
-				Assert.Equal(new byte[] { 200, 0, 200, 0, 0, 0 }, sent.State);
-				Assert.Equal(0.5f, sent.GlobalIntensity);
+				Assert.Equal(new byte[] { 200, 0, 200, 0, 0, 0 }, device.State);
+				Assert.Equal(0.5f, device.GlobalIntensity, 0.001f);
 			}
 		}
 
 		/// <summary>
-		/// The Gadget Manager fixture with an <see cref="AnsweringSimulator"/> gadget and its virtual gadget, and a Diagnostics
-		/// project in the same workspace with its view model.
+		/// The Gadget Manager fixture with virtual gadgets of the simulated air and core gadgets, and a Diagnostics project in
+		/// the same workspace with its view model.
 		/// </summary>
 		private sealed class DiagnosticsBench : IDisposable
 		{
@@ -288,27 +301,21 @@ namespace Aldatro.Workbench.Tests
 
 			public GadgetManagerFixture Fixture { get; private set; }
 
-			public AnsweringSimulator Device { get; private set; }
-
+			/// <summary>The virtual gadget of the simulated air gadget.</summary>
 			public VirtualZForceGadgetProjectItem Gadget { get; private set; }
 
 			public VirtualZForceDeviceProjectItem Air { get; private set; }
+
+			public VirtualZForceDeviceProjectItem Core { get; private set; }
 
 			public static async Task<DiagnosticsBench> StartAsync()
 			{
 				var bench = new DiagnosticsBench { Fixture = await GadgetManagerFixture.StartAsync() };
 				try
 				{
-					var connected = new TaskCompletionSource<IZForceGadget>();
-					bench.Fixture.Manager.GadgetConnected += (sender, e) =>
-					{
-						if (e.Gadget.Name.StartsWith(AnsweringSimulator.Description))
-							connected.TrySetResult(e.Gadget);
-					};
-					bench.Device = new AnsweringSimulator(bench.Fixture.Manager);
-					bench.Fixture.Project.RequestCreateGadget((await connected.Task.WaitAsync(GadgetManagerFixture.Timeout)).ConnectionDescriptor);
-					bench.Gadget = (VirtualZForceGadgetProjectItem)bench.Fixture.Project.VirtualGadgets.Last();
-					bench.Air = bench.Gadget.Devices.OfType<VirtualZForceDeviceProjectItem>().Single(d => d.GetZForceDigitizer() != null);
+					bench.Core = Digitizer(bench.Fixture.CreateVirtualGadget(bench.Fixture.CoreGadget).Model);
+					bench.Gadget = bench.Fixture.CreateVirtualGadget().Model;
+					bench.Air = Digitizer(bench.Gadget);
 
 					var workspace = bench.Fixture.Project.Workspace;
 					bench.Fixture.Parts.AddProject(workspace, workspace, DiagnosticsProject.ProjectId, Path.GetDirectoryName(bench.Fixture.Project.FileInfo.DirectoryName), "Diagnostics");
@@ -340,29 +347,10 @@ namespace Aldatro.Workbench.Tests
 				return (TItem)((IProjectItemViewModel<IProjectItem>)projectViewModel.ChildNodeViewModels.Last()).Model;
 			}
 
-			/// <summary>Adds error settings; the gadget answers error information (IR LED 1 of ASIC 0 open), thresholds and the error log.</summary>
-			public ErrorSettingsProjectItem AddErrorSettings(out ISectionViewModel[] sections)
+			/// <summary>The lighting device of a simulated gadget, as its simulator keeps it.</summary>
+			public SimulatorLightingDevice SimulatedLighting(IZForceGadget gadget)
 			{
-				var thresholds = new ErrorThresholdsData
-				{
-					AsicsThresholds = new[] { new AsicThresholdsData { AsicIdentifier = 0, IrLedOpenThresholds = new ThresholdsData { Low = 5, High = 200 }, IrLedShortThresholds = new ThresholdsData(), IrPdOpenThresholds = new ThresholdsData(), IrPdShortThresholds = new ThresholdsData() } },
-					VisibleLedDriversThresholds = new VisibleLedDriverThresholdsData[0]
-				};
-				Device.Answers[PayloadType.ErrorThresholds] = request => request.Payload ?? thresholds;
-				Device.Answers[PayloadType.ErrorLog] = request => null;
-				Device.Answers[PayloadType.ErrorInformation] = request => new ErrorInformationData
-				{
-					Asics = new[]
-					{
-						new AsicInformationData
-						{
-							Index = 0,
-							IrLeds = new[] { Diode(0, false), Diode(1, true) },
-							IrPds = new[] { Diode(0, false) }
-						}
-					}
-				};
-				return AddItem<ErrorSettingsProjectItem>("New Error Settings", out sections);
+				return Fixture.Manager.Simulators.Cast<Simulator>().Single(s => gadget.Name.StartsWith(s.Description)).Devices.OfType<SimulatorLightingDevice>().Single();
 			}
 
 			/// <summary>The lines of the item's one export that matches the pattern, once written.</summary>
@@ -376,13 +364,12 @@ namespace Aldatro.Workbench.Tests
 			public void Dispose()
 			{
 				tree?.Dispose();
-				Device?.Dispose();
 				Fixture.Dispose();
 			}
 
-			private static DiodeComponentInformationData Diode(int index, bool open)
+			private static VirtualZForceDeviceProjectItem Digitizer(VirtualZForceGadgetProjectItem gadget)
 			{
-				return new DiodeComponentInformationData { Index = index, Open = open, OpenApplicable = true, Short = false, ShortApplicable = true };
+				return gadget.Devices.OfType<VirtualZForceDeviceProjectItem>().Single(d => d.GetZForceDigitizer() != null);
 			}
 		}
 	}

@@ -21,9 +21,10 @@ using Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels;
 namespace Aldatro.Workbench.Tests
 {
 	/// <summary>
-	/// The program's parts with the air simulator on (serial, USB HID and CAN off), a workspace in a temporary folder with the
-	/// Gadget Manager project and its view model, and the simulated gadget once connected. It answers the create-gadget
-	/// request as the shell's dialog does: the requested gadget (or the connected one), named <see cref="GadgetName"/>.
+	/// The program's parts with the core and air simulators on, as the shipped configuration has them (serial, USB HID and
+	/// CAN off), a workspace in a temporary folder with the Gadget Manager project and its view model, and the simulated
+	/// gadgets once connected. It answers the create-gadget request as the shell's dialog does: the requested gadget (or a
+	/// connected one), named <see cref="GadgetName"/>.
 	/// </summary>
 	internal sealed class GadgetManagerFixture : IDisposable
 	{
@@ -31,7 +32,7 @@ namespace Aldatro.Workbench.Tests
 
 		public const string Configuration =
 			@"{ ""modules"": {
-				""zforce-manager"": { ""airSimulator"": true, ""serialConnectionEnabled"": false, ""hidConnectionEnabled"": false, ""canConnectionEnabled"": false },
+				""zforce-manager"": { ""coreSimulator"": true, ""airSimulator"": true, ""serialConnectionEnabled"": false, ""hidConnectionEnabled"": false, ""canConnectionEnabled"": false },
 				""gadget-manager"": { ""sizeRestrictionEnabled"": true, ""detectionModeEnabled"": true, ""deviceInformationSectionEnabled"": true,
 					""deviceControlPanelDeviceSelectionEnabled"": true, ""deviceControlPanelModeDetectionEnabled"": true, ""deviceControlPanelModePdSignalsEnabled"": true,
 					""deviceControlPanelModeLedLevelsEnabled"": true, ""deviceControlPanelModeDetectionHidEnabled"": true, ""deviceControlPanelModeGesturesEnabled"": true,
@@ -49,7 +50,7 @@ namespace Aldatro.Workbench.Tests
 			Parts.Container.ComposeExportedValue<IApplicationStoreServices>(new ApplicationStoreServices(Path.Combine(folder, "store.json")));
 			Parts.Container.ComposeExportedValue<IWorkbenchServices>(new Workbench());
 			Manager = Parts.Get<ZForceManager>();
-			Manager.GadgetConnected += (sender, e) => GadgetConnected.TrySetResult(e.Gadget);
+			Manager.GadgetConnected += (sender, e) => (e.Gadget.Name.StartsWith("zForce Core") ? CoreGadgetConnected : GadgetConnected).TrySetResult(e.Gadget);
 			Parts.Get<INotificationServices>().NotificationPublished += (sender, e) =>
 			{
 				if ((e.Notification as BasicNotification)?.IsActivatable == true)
@@ -75,18 +76,24 @@ namespace Aldatro.Workbench.Tests
 		/// <summary>The simulated air gadget, once connected.</summary>
 		public IZForceGadget Gadget { get; private set; }
 
+		/// <summary>The simulated core gadget, once connected.</summary>
+		public IZForceGadget CoreGadget { get; private set; }
+
 		/// <summary>The first notification the Gadget Manager posts that creates a virtual gadget when activated.</summary>
 		public TaskCompletionSource<BasicNotification> NewGadgetNotification { get; } = new TaskCompletionSource<BasicNotification>();
 
 		private TaskCompletionSource<IZForceGadget> GadgetConnected { get; } = new TaskCompletionSource<IZForceGadget>();
 
-		/// <summary>Starts the fixture and waits for the simulated gadget to connect.</summary>
+		private TaskCompletionSource<IZForceGadget> CoreGadgetConnected { get; } = new TaskCompletionSource<IZForceGadget>();
+
+		/// <summary>Starts the fixture and waits for the simulated gadgets to connect.</summary>
 		public static async Task<GadgetManagerFixture> StartAsync()
 		{
 			var fixture = new GadgetManagerFixture();
 			try
 			{
-				fixture.Gadget = fixture.Manager.GetGadgets().FirstOrDefault() ?? await fixture.GadgetConnected.Task.WaitAsync(Timeout);
+				fixture.Gadget = await fixture.ConnectedAsync(fixture.GadgetConnected, "zForce Air");
+				fixture.CoreGadget = await fixture.ConnectedAsync(fixture.CoreGadgetConnected, "zForce Core");
 				return fixture;
 			}
 			catch
@@ -96,20 +103,20 @@ namespace Aldatro.Workbench.Tests
 			}
 		}
 
-		/// <summary>Requests a virtual gadget for the connected gadget and gives its node: the devices, their channels and a recorder are made with it.</summary>
-		public VirtualZForceGadgetProjectItemViewModel CreateVirtualGadget()
+		/// <summary>Requests a virtual gadget for the connected gadget (the air one unless given) and gives its node: the devices, their channels and a recorder are made with it.</summary>
+		public VirtualZForceGadgetProjectItemViewModel CreateVirtualGadget(IZForceGadget gadget = null)
 		{
-			Project.RequestCreateGadget(Gadget.ConnectionDescriptor);
+			Project.RequestCreateGadget((gadget ?? Gadget).ConnectionDescriptor);
 			return ProjectViewModel.ChildNodeViewModels.OfType<VirtualZForceGadgetProjectItemViewModel>().Last();
 		}
 
-		/// <summary>Switches the device's hotspot signals on and gives the virtual channel they arrive on.</summary>
-		public static async Task<VirtualZForceChannelProjectItem> StreamSignalsAsync(VirtualZForceDeviceProjectItem device)
+		/// <summary>Switches the device's signals (PD signals unless given) on and gives the virtual channel they arrive on.</summary>
+		public static async Task<VirtualZForceChannelProjectItem> StreamSignalsAsync(VirtualZForceDeviceProjectItem device, DigitizerMode mode = DigitizerMode.PdSignals)
 		{
 			var signals = device.Outputs.OfType<VirtualZForceChannelProjectItem>().Single(c => c.DataType == ChannelDataType.Signals);
 			var active = new TaskCompletionSource<bool>();
 			signals.IsActiveChanged += (sender, e) => { if (signals.IsActive) active.TrySetResult(true); };
-			device.SetMode(DigitizerMode.PdSignals);
+			device.SetMode(mode);
 			await active.Task.WaitAsync(Timeout);
 			device.SetEnabled(true);
 			return signals;
@@ -139,6 +146,11 @@ namespace Aldatro.Workbench.Tests
 					throw new TimeoutException();
 				await Task.Delay(10);
 			}
+		}
+
+		private async Task<IZForceGadget> ConnectedAsync(TaskCompletionSource<IZForceGadget> connected, string name)
+		{
+			return Manager.GetGadgets().FirstOrDefault(g => g.Name.StartsWith(name)) ?? await connected.Task.WaitAsync(Timeout);
 		}
 
 		public void Dispose()

@@ -6,7 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Aldatro.Common.Model;
+using Aldatro.Common.Model.Channels;
 using Aldatro.Common.ZForce.Communication;
+using Aldatro.DeviceInterface.Message;
 using Aldatro.Workbench.Framework.Model;
 using Aldatro.Workbench.Framework.Model.Services;
 using Aldatro.Workbench.Framework.PresentationModel.ViewModels;
@@ -18,7 +20,8 @@ using Xunit;
 namespace Aldatro.Workbench.Tests
 {
 	/// <summary>
-	/// The Gadget Manager over the simulated air gadget: virtual gadgets, device control and information, the recorder.
+	/// The Gadget Manager over the simulated air and core gadgets: virtual gadgets, device control, information and
+	/// configuration, the recorder.
 	/// </summary>
 	public class GadgetManagerTests
 	{
@@ -34,15 +37,18 @@ namespace Aldatro.Workbench.Tests
 				var gadget = Assert.IsType<VirtualZForceGadgetProjectItem>(Assert.Single(fixture.Project.VirtualGadgets));
 				Assert.Equal(GadgetManagerFixture.GadgetName, gadget.Name);
 				Assert.True(gadget.HasPhysicalGadget);
-				var device = Assert.Single(gadget.Devices.OfType<VirtualZForceDeviceProjectItem>());
-				var digitizer = Assert.Single(fixture.Gadget.Digitizers);
-				Assert.Same(digitizer, device.GetZForceDigitizer());
+				// a device for each of the gadget's, its lighting device too
+				var physical = fixture.Manager.GetGadgetFromConnectionDescriptor(gadget.ZForceGadgetConnectionDescriptor);
+				var devices = gadget.Devices.OfType<VirtualZForceDeviceProjectItem>().ToArray();
+				Assert.Equal(physical.Devices, devices.Select(d => d.GetZForceDevice()));
+				var digitizer = Assert.Single(physical.Digitizers);
+				var device = devices.Single(d => d.GetZForceDigitizer() == digitizer);
 				Assert.Equal(digitizer.Outputs.Select(c => c.Name), device.Outputs.Select(c => c.Name));
 				var recorder = Assert.Single(gadget.Devices.OfType<RecorderProjectItem>());
-				Assert.Equal(device.Outputs, recorder.ChannelsProjectItems.Select(c => c.SourceChannel));
+				Assert.Equal(devices.SelectMany(d => d.Outputs), recorder.ChannelsProjectItems.Select(c => c.SourceChannel));
 
 				var node = Assert.IsType<VirtualZForceGadgetProjectItemViewModel>(Assert.Single(fixture.ProjectViewModel.ChildNodeViewModels));
-				Assert.Equal(new[] { device.Id, recorder.Id }, node.ChildNodeViewModels.Select(n => n.Id));
+				Assert.Equal(devices.Select(d => d.Id).Append(recorder.Id), node.ChildNodeViewModels.Select(n => n.Id));
 				var recorderNode = Assert.IsType<RecorderProjectItemViewModel>(node.ChildNodeViewModels.Last());
 				Assert.Equal(recorder.ChannelsProjectItems.Select(c => c.Id), recorderNode.ChildNodeViewModels.Select(n => n.Id));
 			}
@@ -53,7 +59,7 @@ namespace Aldatro.Workbench.Tests
 		{
 			using (var fixture = await GadgetManagerFixture.StartAsync())
 			{
-				var deviceNode = fixture.CreateVirtualGadget().ChildNodeViewModels.OfType<VirtualZForceDeviceProjectItemViewModel>().Single();
+				var deviceNode = Digitizer(fixture.CreateVirtualGadget());
 				var panel = Sections(deviceNode).OfType<VirtualZForceDeviceControlPanelSectionViewModel>().Single();
 				Assert.Equal(new[] { DigitizerMode.Detection, DigitizerMode.PdSignals }, panel.SupportedModes);
 				var signals = deviceNode.Model.Outputs.Single(c => c.DataType == ChannelDataType.Signals);
@@ -74,7 +80,7 @@ namespace Aldatro.Workbench.Tests
 			using (var fixture = await GadgetManagerFixture.StartAsync())
 			{
 				var gadgetNode = fixture.CreateVirtualGadget();
-				var deviceNode = gadgetNode.ChildNodeViewModels.OfType<VirtualZForceDeviceProjectItemViewModel>().Single();
+				var deviceNode = Digitizer(gadgetNode);
 
 				var device = Sections(deviceNode).OfType<VirtualZForceDeviceInformationSectionViewModel>().Single();
 				var gadget = Sections(gadgetNode).OfType<VirtualZForceGadgetInformationSectionViewModel>().Single();
@@ -82,9 +88,65 @@ namespace Aldatro.Workbench.Tests
 
 				Assert.Equal("100", device.PhysicalWidth);
 				Assert.Equal(new[] { "110" }, device.NumSignalsPerAxis.Items.Select(i => i.Value));
-				Assert.Equal("1.0", gadget.ProtocolVersion);
-				Assert.Equal("00", gadget.MCUIdentifier);
+				Assert.Equal("1.6", gadget.ProtocolVersion);
+				Assert.Equal(12, gadget.MCUIdentifier.Split(' ').Length);
 				Assert.NotEmpty(gadget.I2CAddress);
+			}
+		}
+
+		[Fact]
+		public async Task DeviceConfigurationSectionShowsTheDevicesConfigurationAndSendsTheEditedOne()
+		{
+			using (var fixture = await GadgetManagerFixture.StartAsync())
+			{
+				var deviceNode = Digitizer(fixture.CreateVirtualGadget());
+				var section = Sections(deviceNode).OfType<VirtualZForceDeviceConfigurationSectionViewModel>().Single();
+				var digitizer = (ZForceDigitizer)deviceNode.Model.GetZForceDigitizer();
+
+				await GadgetManagerFixture.WaitUntilAsync(() => section.DeviceConfigurationAvailable);
+				var shown = new object[] { section.NumberOfTrackedTouches, section.UpperBoundX, section.FingerFrequency, section.SnappingFilterLeftOuter };
+				section.NumberOfTrackedTouches = 5;
+				section.SnappingFilterLeftOuter = 30;
+				section.SendDeviceConfigurationCommand.Execute(null);
+				await GadgetManagerFixture.WaitUntilAsync(() => deviceNode.Model.DeviceConfiguration != null);
+
+				Assert.Equal(new object[] { 2, 4000, 100, 0 }, shown);
+				Assert.Contains(DetectionMode.Sweep, section.DetectionModes);
+				Assert.EndsWith("(" + deviceNode.Model.CurrentMcuId.Replace(" ", "") + ")", fixture.Gadget.Name);
+				Assert.Equal(2, deviceNode.Model.OriginalDeviceConfiguration.NumberOfTrackedTouches);
+				Assert.Equal(5, (await digitizer.GetDeviceConfigurationAsyncSafe()).NumberOfTrackedTouches);
+				Assert.Equal(30, (await digitizer.GetSnappingFilterAsyncSafe()).Left.Outer);
+			}
+		}
+
+		[Fact]
+		public async Task CoreDeviceControlPanelStreamsThePdSignalsOrTheFixedLedLevelsByAxis()
+		{
+			using (var fixture = await GadgetManagerFixture.StartAsync())
+			{
+				var deviceNode = Digitizer(fixture.CreateVirtualGadget(fixture.CoreGadget));
+				var panel = Sections(deviceNode).OfType<VirtualZForceDeviceControlPanelSectionViewModel>().Single();
+				var signals = deviceNode.Model.Outputs.Single(c => c.DataType == ChannelDataType.Signals);
+				IChannelData last = null;
+				signals.Data += (sender, e) => last = e.Data;
+				await GadgetManagerFixture.WaitUntilAsync(() => panel.SupportedModes.Any());
+				Assert.Equal(new[] { DigitizerMode.Detection, DigitizerMode.Gestures, DigitizerMode.PdSignals, DigitizerMode.LedLevels }, panel.SupportedModes);
+
+				panel.SelectedMode = DigitizerMode.PdSignals;
+				await GadgetManagerFixture.WaitUntilAsync(() => signals.IsActive);
+				var data = GadgetManagerFixture.NextDataAsync(signals);
+				panel.IsEnabled = true;
+				var pdSignals = Assert.IsType<ZForceAxesSignalsData>(await data);
+				panel.FixedLedLevel = 42;
+				panel.UseFixedLedLevel = true;
+				panel.SelectedMode = DigitizerMode.LedLevels;
+				await GadgetManagerFixture.WaitUntilAsync(() => last is ZForceAxesSignalsData levels && levels.Axes.All(a => a.Samples.All(s => s == 42)));
+
+				Assert.Equal(Enumerable.Repeat(8, 8), pdSignals.Axes.Select(a => a.Samples.Length));
+				Assert.All(pdSignals.Axes.SelectMany(a => a.Samples), s => Assert.InRange(s, 100, 129));
+				var format = Assert.IsType<AxesSignalsFormatDescriptor>(signals.DataFormatDescriptor);
+				Assert.Equal(Enumerable.Repeat(8, 8), format.AxisDescriptors.Select(a => a.SampleCount));
+				Assert.Equal(format, pdSignals.FormatDescriptor);
 			}
 		}
 
@@ -147,9 +209,9 @@ namespace Aldatro.Workbench.Tests
 			{
 				var descriptor = fixture.Gadget.ConnectionDescriptor;
 				var gone = new TaskCompletionSource<bool>();
-				fixture.Manager.GadgetDisconnected += (sender, e) => gone.TrySetResult(true);
-				Assert.Single(fixture.Manager.Simulators).Dispose();
-				await gone.Task.WaitAsync(Timeout);
+				fixture.Manager.GadgetDisconnected += (sender, e) => gone.TrySetResult(e.Gadget == fixture.Gadget);
+				fixture.Manager.Simulators.Single(s => fixture.Gadget.Name.StartsWith(s.Description)).Dispose();
+				Assert.True(await gone.Task.WaitAsync(Timeout));
 
 				fixture.Project.RequestCreateGadget(descriptor);
 
@@ -163,6 +225,12 @@ namespace Aldatro.Workbench.Tests
 			}
 		}
 
+		// the node of the gadget's digitizer, beside its lighting device's
+		private static VirtualZForceDeviceProjectItemViewModel Digitizer(VirtualZForceGadgetProjectItemViewModel gadgetNode)
+		{
+			return gadgetNode.ChildNodeViewModels.OfType<VirtualZForceDeviceProjectItemViewModel>().Single(n => n.Model.GetZForceDigitizer() != null);
+		}
+
 		private static IEnumerable<ISectionViewModel> Sections<TModel>(GadgetManagerProjectItemViewModelBase<TModel> node) where TModel : class, IProjectItem
 		{
 			return ((SectionBasedWorkspaceNodeDocumentViewModelBase<TModel>)node.GetDocumentViewModel(true)).SectionViewModels;
@@ -172,7 +240,7 @@ namespace Aldatro.Workbench.Tests
 		private static async Task<Recorded> RecordAndSaveSignalsAsync(GadgetManagerFixture fixture)
 		{
 			var gadgetNode = fixture.CreateVirtualGadget();
-			var device = gadgetNode.Model.Devices.OfType<VirtualZForceDeviceProjectItem>().Single();
+			var device = Digitizer(gadgetNode).Model;
 			var signals = await GadgetManagerFixture.StreamSignalsAsync(device);
 			var recorderNode = gadgetNode.ChildNodeViewModels.OfType<RecorderProjectItemViewModel>().Single();
 			var document = (RecorderDocumentViewModel)recorderNode.GetDocumentViewModel(true);

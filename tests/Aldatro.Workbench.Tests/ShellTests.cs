@@ -117,7 +117,7 @@ namespace Aldatro.Workbench.Tests
 				var manager = simulated.Get<ZForceManager>();
 				var notifications = simulated.Get<INotificationServices>();
 
-				await Until(() => explorer.GadgetViewModels.Any(g => g.Name == "zForce Air Simulator (00)" && g.IsEnabled));
+				await Until(() => explorer.GadgetViewModels.Any(g => g.Name.StartsWith("zForce Air Simulator (") && g.IsEnabled));
 				Assert.True(explorer.IsScanningEnabled);
 				explorer.IsScanningEnabled = false;
 				Assert.False(manager.IsScanningEnabled);

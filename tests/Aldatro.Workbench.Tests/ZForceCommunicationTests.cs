@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -6,12 +7,14 @@ using System.Threading.Tasks;
 using Aldatro.Common.Model;
 using Aldatro.Common.ZForce.Communication;
 
+using Newtonsoft.Json.Linq;
+
 using Xunit;
 
 namespace Aldatro.Workbench.Tests
 {
 	/// <summary>
-	/// The program's ZForceManager with the air simulator switched on through its configuration module (serial, USB HID and CAN off).
+	/// The program's ZForceManager with the simulators switched on through its configuration module (serial, USB HID and CAN off).
 	/// </summary>
 	public class ZForceCommunicationTests
 	{
@@ -19,6 +22,28 @@ namespace Aldatro.Workbench.Tests
 			@"{ ""modules"": { ""zforce-manager"": { ""airSimulator"": true, ""serialConnectionEnabled"": false, ""hidConnectionEnabled"": false, ""canConnectionEnabled"": false } } }";
 
 		private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
+
+		[Fact]
+		public async Task ShippedConfigurationStartsTheSimulatedCoreAndAirGadgetsEachWithALightingDevice()
+		{
+			// the shipped configuration with serial, USB HID and CAN off, so that no port of the machine is probed
+			JObject configuration;
+			using (var reader = new StreamReader(typeof(ZForceManager).Assembly.GetManifestResourceStream("Aldatro.Workbench.Application.config.json")))
+				configuration = JObject.Parse(reader.ReadToEnd());
+			foreach (var connection in new[] { "serialConnectionEnabled", "hidConnectionEnabled", "canConnectionEnabled" })
+				configuration["modules"]["zforce-manager"][connection] = false;
+
+			using (var parts = new Parts(configuration.ToString()))
+			{
+				var manager = parts.Get<ZForceManager>();
+				await GadgetManagerFixture.WaitUntilAsync(() => manager.GetGadgets().Count() == 2);
+
+				var gadgets = manager.GetGadgets().OrderBy(g => g.Name).ToArray();
+				Assert.Equal(new[] { "zForce Air Simulator", "zForce Core Simulator" }, gadgets.Select(g => g.Name.Substring(0, g.Name.IndexOf(" ("))));
+				Assert.Equal(new[] { typeof(ZForceAirDigitizer), typeof(ZForceLightingDevice) }, gadgets[0].Devices.Select(d => d.GetType()));
+				Assert.Equal(new[] { typeof(ZForceCoreDigitizer), typeof(ZForceLightingDevice) }, gadgets[1].Devices.Select(d => d.GetType()));
+			}
+		}
 
 		[Fact]
 		public async Task ConnectedAirGadgetStreamsHotspotSignalsOnItsChannelUntilTheStreamIsSwitchedOff()
@@ -91,7 +116,7 @@ namespace Aldatro.Workbench.Tests
 			manager.GadgetConnected += (sender, e) => connected.TrySetResult(e.Gadget);
 
 			var gadget = await connected.Task.WaitAsync(Timeout);
-			Assert.Equal("zForce Air Simulator (00)", gadget.Name);
+			Assert.StartsWith("zForce Air Simulator (", gadget.Name);
 			return gadget;
 		}
 	}

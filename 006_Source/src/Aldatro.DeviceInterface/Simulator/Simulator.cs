@@ -92,13 +92,17 @@ namespace Aldatro.DeviceInterface.Simulator
                 }
             }
 
-            foreach (var request in requests.Where(r => r.MessageType == MessageType.Request))
+            // apart from the streaming, so that what was streamed before an answer arrives before it
+            lock (tickLock)
             {
-                var device = devices.FirstOrDefault(d => d.GetDeviceAddress().Equals(request.DeviceAddress));
-                if (device == null)
-                    LogManager.Get().LogWarning("Simulator " + Description + " has no device " + request.DeviceAddress + " for " + request);
-                else if (!device.HandleMessage(request))
-                    LogManager.Get().LogWarning("Simulator " + Description + " does not answer " + request);
+                foreach (var request in requests.Where(r => r.MessageType == MessageType.Request))
+                {
+                    var device = devices.FirstOrDefault(d => d.GetDeviceAddress().Equals(request.DeviceAddress));
+                    if (device == null)
+                        LogManager.Get().LogWarning("Simulator " + Description + " has no device " + request.DeviceAddress + " for " + request);
+                    else if (!device.HandleMessage(request))
+                        LogManager.Get().LogWarning("Simulator " + Description + " does not answer " + request);
+                }
             }
         }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Aldatro.DeviceInterface.Api.Device;
 using Aldatro.DeviceInterface.Message;
 
@@ -25,5 +27,24 @@ namespace Aldatro.DeviceInterface.Simulator
 
         // answers a request through Simulator.SendMessage; false when the device can't answer it
         protected abstract bool HandleDeviceMessage(IMessage message);
+
+        protected IMessage Response<T>(PayloadType payloadType, T payload)
+        {
+            return new Message<T>(MessageType.Response, payloadType, payload, GetDeviceAddress());
+        }
+
+        // a setting written: the fields it carries replace the stored ones, a nested value's fields the same way
+        protected static object Merge(object stored, object written)
+        {
+            foreach (var property in written.GetType().GetProperties().Where(p => p.CanWrite))
+            {
+                var value = property.GetValue(written);
+                var current = property.GetValue(stored);
+                if (value != null)
+                    property.SetValue(stored, current == null || value is ValueType || value is Array ? value : Merge(current, value));
+            }
+
+            return stored;
+        }
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Aldatro.DeviceInterface.Api.Payloads;
 using Aldatro.DeviceInterface.Message;
-using Aldatro.DeviceInterface.Serialization.Asn1;
 
 namespace Aldatro.DeviceInterface.Simulator
 {
@@ -19,15 +18,24 @@ namespace Aldatro.DeviceInterface.Simulator
         };
 
         private readonly Dictionary<OperationMode, bool> operationModes = new Dictionary<OperationMode, bool>();
-        // the settings a request without fields reads and a request with fields replaces
+        // the settings a request reads; the fields a request carries are written first
         private readonly Dictionary<PayloadType, object> settings = new Dictionary<PayloadType, object>
         {
             { PayloadType.Resolution, new ResolutionData { X = 4000, Y = 4000, Z = 0 } },
             { PayloadType.Frequency, new FrequencyData { Finger = 100, Stylus = 100, Idle = 10 } },
-            { PayloadType.DeviceConfiguration, new DeviceConfigurationData { NumberOfTrackedTouches = 2, NumberOfReportedTouches = 2, FloatingProtection = new FloatingProtection { Enabled = false, Time = 0 } } },
+            {
+                PayloadType.DeviceConfiguration, new DeviceConfigurationData
+                {
+                    NumberOfTrackedTouches = 2, TrackingMinDistanceMove = 0, ReferenceSignalConfig = 0, DetectionMode = DetectionMode.Default, NumberOfReportedTouches = 2,
+                    SubTouchActiveArea = new SubTouchActiveArea { LowBoundX = 0, LowBoundY = 0, HighBoundX = 4000, HighBoundY = 4000, ReverseX = false, ReverseY = false, FlipXY = false, OffsetX = 0, OffsetY = 0 },
+                    SizeRestriction = new SizeRestriction { MaxSizeEnabled = false, MaxSize = 0, MinSizeEnabled = false, MinSize = 0 },
+                    HidDisplaySize = new HidDisplaySize { X = 4000, Y = 4000 },
+                    FloatingProtection = new FloatingProtection { Enabled = false, Time = 0 }
+                }
+            },
             { PayloadType.TouchMode, new TouchModeData { CurrentTouchMode = TouchMode.Normal, ClickOnTouchTime = 0, ClickOnTouchRadius = 0 } },
             { PayloadType.DoubleClickPrevention, new DoubleClickPreventionData { Enabled = false, Time = 0, Radius = 0 } },
-            { PayloadType.SnappingFilter, new SnappingFilterData { Enabled = false, Left = new SnappingDistance(), Right = new SnappingDistance(), Top = new SnappingDistance(), Bottom = new SnappingDistance() } }
+            { PayloadType.SnappingFilter, new SnappingFilterData { Enabled = false, Left = Distance(), Right = Distance(), Top = Distance(), Bottom = Distance() } }
         };
         private bool enabled;
         private int remainingSamples;
@@ -97,11 +105,6 @@ namespace Aldatro.DeviceInterface.Simulator
             }
         }
 
-        private IMessage Response<T>(PayloadType payloadType, T payload)
-        {
-            return new Message<T>(MessageType.Response, payloadType, payload, GetDeviceAddress());
-        }
-
         private EnableData HandleEnable(EnableData request)
         {
             lock (operationModes)
@@ -138,11 +141,12 @@ namespace Aldatro.DeviceInterface.Simulator
         private object HandleSetting(IMessage request)
         {
             lock (settings)
-            {
-                if (Asn1SerializerHelper.MessagePayloadToTlv(request).Children.Any())
-                    settings[request.PayloadType] = request.Payload;
-                return settings[request.PayloadType];
-            }
+                return Merge(settings[request.PayloadType], request.Payload);
+        }
+
+        private static SnappingDistance Distance()
+        {
+            return new SnappingDistance { Inner = 0, Outer = 0 };
         }
 
         private DeviceInformationData GetDeviceInformation()

@@ -178,6 +178,9 @@ namespace Aldatro.DeviceInterface.Simulator
         {
         }
 
+        // the level of every LED while the diagnostics settings fix it; else each LED adjusts its own
+        public int? FixedStrength { get; set; }
+
         public override PayloadType MessagePayloadType
         {
             get { return PayloadType.LedLevels; }
@@ -191,7 +194,7 @@ namespace Aldatro.DeviceInterface.Simulator
                 data.Axes[i] = new CoreSignalAxis(8, new ushort[8]);
                 for (int j = 0; j < 8; ++j)
                 {
-                    data.Axes[i].Data[j] = (ushort)(100 + random.Next(30));
+                    data.Axes[i].Data[j] = (ushort)(FixedStrength ?? 100 + random.Next(30));
                 }
             }
 

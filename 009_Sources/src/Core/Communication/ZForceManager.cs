@@ -167,11 +167,11 @@ namespace Aldatro.Common.ZForce.Communication
 			HidConnectionEnabled = configurationServices.GetModule<ZForceManagerConfiguration>().HidConnectionEnabled;
 			CanConnectionEnabled = configurationServices.GetModule<ZForceManagerConfiguration>().CanConnectionEnabled;
 
-			// the project's own simulated gadgets, where the configuration asks for them
+			// the project's own simulated gadgets, where the configuration asks for them, each with the lighting device of its kind
 			if (configurationServices.GetModule<ZForceManagerConfiguration>().CoreSimulator)
-				simulators.Add(deviceInterfaceServices.SimulatorConfiguration.CreateSimulator("zForce Core Simulator", numCoreDevices: 1));
+				simulators.Add(deviceInterfaceServices.SimulatorConfiguration.CreateSimulator("zForce Core Simulator", numCoreDevices: 1, numLightingDevices: 1));
 			if (configurationServices.GetModule<ZForceManagerConfiguration>().AirSimulator)
-				simulators.Add(deviceInterfaceServices.SimulatorConfiguration.CreateSimulator("zForce Air Simulator", numAirDevices: 1));
+				simulators.Add(deviceInterfaceServices.SimulatorConfiguration.CreateSimulator("zForce Air Simulator", numAirDevices: 1, numLightingDevices: 1));
 
 			IsScanningEnabled = true;
 		}
