@@ -271,22 +271,32 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
-		public async Task LightingControlSetsTheColorsOfTheSelectedLedsOfTheGadgetsLightingDevice()
+		public async Task LightingControlSetsTheColorsOfTheSelectedLedsOfASwitchOrARim()
 		{
 			using (var bench = await DiagnosticsBench.StartAsync())
 			{
 				// the LEDs section's color editors hold WPF colors: the model is driven as the section drives it
 				var lighting = bench.AddItem<LightingControlProjectItem>("New Lighting Control");
 				lighting.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Air.Id);
-				var device = bench.SimulatedLighting(bench.Fixture.Gadget);
-
+				var switchLeds = bench.SimulatedLighting(bench.Fixture.Gadget);
 				lighting.SetLedColors(new[] { 0, 2 }, new byte[] { 200 }, 0.5f);
-				await GadgetManagerFixture.WaitUntilAsync(() => device.State.Any(b => b != 0));
+				await GadgetManagerFixture.WaitUntilAsync(() => switchLeds.State.Any(b => b != 0));
+				var switchMode = lighting.LightingLedMode;
+				var switchOrder = lighting.Leds.Select(l => l.Index).ToArray();
 
-				Assert.Equal(LightingLedMode.Monochrome, lighting.LightingLedMode);
-				Assert.Equal(new[] { 4, 2, 0, 5, 3, 1 }, lighting.Leds.Select(l => l.Index));
-				Assert.Equal(new byte[] { 200, 0, 200, 0, 0, 0 }, device.State);
-				Assert.Equal(0.5f, device.GlobalIntensity, 0.001f);
+				// a gadget with a touch controller (the core device) is a rim
+				lighting.VirtualChannelComponent.SelectVirtualSourceDevice(bench.Core.Id);
+				var rimLeds = bench.SimulatedLighting(bench.Fixture.CoreGadget);
+				lighting.SetLedColors(new[] { 1 }, new byte[] { 10, 20, 30 }, 1);
+				await GadgetManagerFixture.WaitUntilAsync(() => rimLeds.State.Any(b => b != 0));
+
+				Assert.Equal(LightingLedMode.Monochrome, switchMode);
+				Assert.Equal(new[] { 4, 2, 0, 5, 3, 1 }, switchOrder);
+				Assert.Equal(new byte[] { 200, 0, 200, 0, 0, 0 }, switchLeds.State);
+				Assert.Equal(0.5f, switchLeds.GlobalIntensity, 0.001f);
+				Assert.Equal(LightingLedMode.Rgb, lighting.LightingLedMode);
+				Assert.Equal(Enumerable.Range(0, 64), lighting.Leds.Select(l => l.Index));
+				Assert.Equal(new byte[] { 0, 0, 0, 10, 20, 30, 0 }, rimLeds.State.Take(7));
 			}
 		}
 

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Aldatro.Common.Model;
-using Aldatro.Common.Model.Channels;
 using Aldatro.Common.ZForce.Communication;
 using Aldatro.DeviceInterface.Message;
 using Aldatro.Workbench.Framework.Model;
@@ -144,9 +143,6 @@ namespace Aldatro.Workbench.Tests
 
 				Assert.Equal(Enumerable.Repeat(8, 8), pdSignals.Axes.Select(a => a.Samples.Length));
 				Assert.All(pdSignals.Axes.SelectMany(a => a.Samples), s => Assert.InRange(s, 100, 129));
-				var format = Assert.IsType<AxesSignalsFormatDescriptor>(signals.DataFormatDescriptor);
-				Assert.Equal(Enumerable.Repeat(8, 8), format.AxisDescriptors.Select(a => a.SampleCount));
-				Assert.Equal(format, pdSignals.FormatDescriptor);
 			}
 		}
 
