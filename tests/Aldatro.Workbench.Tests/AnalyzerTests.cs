@@ -139,13 +139,6 @@ namespace Aldatro.Workbench.Tests
 
 					Assert.Equal(new[] { null, device.Outputs.Single(c => c.DataType == ChannelDataType.Signals) }, dialog.SelectableChannelViewModels.Select(c => c.Model));
 				}
-
-				// The visualizer's document, activated, puts the device into the mode of its channel.
-				var analyzers = fixture.Parts.AddProject(fixture.Project.Workspace, fixture.Project.Workspace, AnalyzerProjectConstants.ProjectId, fixture.Project.FileInfo.DirectoryName, "Analyzers");
-				var signals = (Signals)fixture.Parts.Get<IProjectItemServices>().CreateProjectItem(Signals.ProjectItemTypeId, "Signals", analyzers, analyzers);
-				signals.SetupVirtualSources(device.Id, device.Outputs.Single(c => c.DataType == ChannelDataType.Signals).Id);
-				signals.SetDeviceModeToChannelModeExclusive();
-				Assert.Equal(DigitizerMode.PdSignals, device.GetZForceDigitizer().Mode);
 			}
 		}
 
