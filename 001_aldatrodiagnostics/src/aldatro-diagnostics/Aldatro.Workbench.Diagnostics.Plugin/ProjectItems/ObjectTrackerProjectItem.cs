@@ -20,6 +20,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 
         private readonly List<IChannelData> collectedData = new List<IChannelData>();
         private bool isSampling;
+        private Timer samplingTimer;
 
         public event EventHandler DataSamplingComplete;
         public event EventHandler SourceChannelChanged;
@@ -49,6 +50,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
             isSampling = true;
 
             var timer = new Timer { Interval = 500, AutoReset = false };
+            samplingTimer = timer;
             timer.Elapsed += SamplingTimeout;
             timer.Start();
         }
@@ -187,7 +189,7 @@ namespace Aldatro.Workbench.Diagnostics.Model.ProjectItems
 
         private void SamplingTimeout(object sender, ElapsedEventArgs e)
         {
-            if (!isSampling)
+            if (!isSampling || !ReferenceEquals(sender, samplingTimer))
             {
                 return;
             }
