@@ -308,7 +308,7 @@ namespace Aldatro.Common.PresentationModel.ViewModels
 				viewServicesProvider.ViewServicesUnavailable += HandleViewServicesUnavailable;
 
 				if (viewServicesProvider.IsViewServicesAvailable)
-					OnViewServicesAvailable();
+					HandleViewServicesAvailable(viewServicesProvider, EventArgs.Empty);
 			}
 		}
 
