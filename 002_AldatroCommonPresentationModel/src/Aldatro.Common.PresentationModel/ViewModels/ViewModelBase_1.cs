@@ -105,7 +105,9 @@ namespace Aldatro.Common.PresentationModel.ViewModels
 
 		protected virtual void OnModelPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			if (GetType().GetProperty(e.PropertyName) != null || 
+			if (string.IsNullOrEmpty(e.PropertyName))
+				NotifyChange();
+			else if (GetType().GetProperty(e.PropertyName) != null || 
                 dynamicallyAccessedMemberNames.Contains(e.PropertyName))
 			{
 				NotifyPropertyChanged(e.PropertyName);
