@@ -12,7 +12,7 @@ namespace SharpDX.Direct3D9
 
     public enum PresentInterval { Immediate }
 
-    public enum SwapEffect { Discard }
+    public enum SwapEffect { Discard, Copy }
 
     [Flags]
     public enum PresentFlags { None = 0, LockableBackBuffer = 1 }

@@ -29,7 +29,7 @@ namespace Aldatro.Common.Graphics
                     DeviceWindowHandle = windowHandle,
                     EnableAutoDepthStencil = true,
                     PresentationInterval = PresentInterval.Immediate,
-                    SwapEffect = SwapEffect.Discard,
+                    SwapEffect = SwapEffect.Copy,
                     Windowed = true,
                     PresentFlags = PresentFlags.LockableBackBuffer
                 };
