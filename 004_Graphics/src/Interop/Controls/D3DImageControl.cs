@@ -80,7 +80,7 @@ namespace Aldatro.Common.Graphics.Interop.Controls
 
             if (SystemInformation.TerminalServerSession)
             {
-                ((ImageBrush)Background).ImageSource = d3dImageSource.GetBitmap();
+                Background = new ImageBrush(d3dImageSource.GetBitmap());
                 GC.Collect();
             }
         }
