@@ -21,7 +21,7 @@ public static class SamplePrecisionExtensions
                 return 4096;
 
             case SamplePrecision.Precision16Bits:
-                return 4096;
+                return 65536;
 
             default:
                 return 256;
