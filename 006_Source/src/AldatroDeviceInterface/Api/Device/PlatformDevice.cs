@@ -46,8 +46,16 @@ namespace Aldatro.DeviceInterface.Api.Device
                 throw new DeviceInterfaceException("ErrorLog already streaming.");
             }
             errorLogIsStreaming = true;
-            await messageLayer.SendRequest<int>(new Message<int>(MessageType.Request, PayloadType.ErrorLog,
+            try
+            {
+                await messageLayer.SendRequest<int>(new Message<int>(MessageType.Request, PayloadType.ErrorLog,
                                                                                sessionNumber, DeviceDescriptor.Address)).ConfigureAwait(false);
+            }
+            catch
+            {
+                errorLogIsStreaming = false;
+                throw;
+            }
         }
 
         public async Task<ErrorThresholdsData> GetErrorThresholdsAsync()
