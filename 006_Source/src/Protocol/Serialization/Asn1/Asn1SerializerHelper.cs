@@ -351,7 +351,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
             Tlv shapeTlv = new Tlv(new TlvIdentifier(Class.Context, (int)ProtocolVectorContextTag.Shape), dataShapesTlvs);
             signalsLayoutTlvs.Add(shapeTlv);
 
-            byte[] dataBytes = Converters.IntegralDataToBytes(16, vector.Data);
+            byte[] dataBytes = Converters.IntegralDataToBytes(ConvertToResolution(vector.DataType), vector.Data);
             signalsLayoutTlvs.Add(new Tlv(new TlvIdentifier(Class.Context, (int) ProtocolVectorContextTag.Data, false), dataBytes));
             
             return signalsLayoutTlvs;
