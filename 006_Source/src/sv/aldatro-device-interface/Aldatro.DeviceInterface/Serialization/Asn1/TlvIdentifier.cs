@@ -48,7 +48,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1
 
                     tag <<= 7;
                     b2 = buffer[position++];
-                    tag += b2;
+                    tag += b2 & 0x7f;
                 } while ((b2 & 0x80) != 0);
             }
 
@@ -73,7 +73,7 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1
             var tmpBuffer = new List<byte> { b };
             do
             {
-                tmpBuffer.Insert(1, (byte)rem);
+                tmpBuffer.Insert(1, (byte)((rem & 0x7f) | (tmpBuffer.Count > 1 ? 0x80 : 0)));
                 rem >>= 7;
             } while (rem != 0);
 
