@@ -48,7 +48,9 @@ namespace Aldatro.Common.IO
 				}
 			}
 
-			var device = new DirectoryInfo("/sys/class/tty/" + Path.GetFileName(portName) + "/device/..");
+			var link = new DirectoryInfo("/sys/class/tty/" + Path.GetFileName(portName) + "/device");
+			var target = link.Exists ? link.ResolveLinkTarget(true) : null;
+			var device = new DirectoryInfo(Path.Combine((target ?? link).FullName, ".."));
 			Func<string, string> read = file => File.Exists(Path.Combine(device.FullName, file)) ? File.ReadAllText(Path.Combine(device.FullName, file)).Trim() : null;
 			return string.Equals(read("idVendor"), vendorId, StringComparison.OrdinalIgnoreCase) && string.Equals(read("idProduct"), productId, StringComparison.OrdinalIgnoreCase);
 		}
