@@ -69,7 +69,7 @@ namespace Aldatro.Common.IO.Storage
 
 		public void SetMetadata(string name, object value)
 		{
-			using (var stream = OpenStream(CreateMetadataPath(name), FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+			using (var stream = OpenStream(CreateMetadataPath(name), FileMode.Create, FileAccess.Write, FileShare.None))
 			{
 				JsonHelper.Serialize(value, stream);
 			}
