@@ -119,7 +119,7 @@ namespace Calibration
                     for ( int i = 0; i < ledOffset.Count(); i++ )
                     {
                         Trace.Write( string.Format( "\n  LED {0} X: {1:0.00}mm limit {2:0.00}mm", i, ledOffset[ i ], limit ) );
-                        if ( ledOffset[ i ] > limit )
+                        if ( Math.Abs( ledOffset[ i ] ) > limit )
                         {
                             outDelegate( string.Format( "LED {0} X deviation from median {2:0}% ({1:0.00}mm) over limit(=100%)", i, ledOffset[ i ], CalibrationUtils.ToPercent( ledOffset[ i ], limit ) ) );
                             pass = false;
