@@ -135,7 +135,8 @@ namespace Aldatro.Common.ZForce.Communication
 			try
 			{
 				var gadgetDescriptor = deviceInterfaceServices.GetAvailableGadgets()
-					.FirstOrDefault(g => g.GadgetConnectionDescriptor.Connector.Contains(port));
+					.FirstOrDefault(g => g.GadgetConnectionDescriptor.Connector == port
+						|| g.GadgetConnectionDescriptor.Connector == "serial://" + port);
 				if (gadgetDescriptor == null)
 					return null;
 				return deviceInterfaceServices.ConnectAsync(gadgetDescriptor.GadgetConnectionDescriptor).Result;
@@ -154,7 +155,6 @@ namespace Aldatro.Common.ZForce.Communication
 				if (!gadgets.TryGetValue(port, out gadget))
 					return;
 
-				(gadgets[port] as ZForceGadget)?.Dispose();
 				gadgets.Remove(port);
 			}
 
