@@ -24,12 +24,7 @@ namespace Aldatro.Domain.Robot.Model
 
             MoveStarted.Raise(this);
 
-            if (!absolute)
-            {
-                position = position + Origin;
-            }
-
-            await InternalSetPositionAsync(position);
+            await InternalSetPositionAsync(absolute ? position : position + Origin);
 
             MoveEnded.Raise(this);
             PositionUpdated.Raise(this, position);
