@@ -335,7 +335,7 @@ namespace Aldatro.Workbench.Analyzer.Model.ProjectItems
             }
             else if (channels.Any(c => c.DataType == ChannelDataType.Gesture))
             {
-                digitizer.Mode = DigitizerMode.Tracking;
+                digitizer.Mode = DigitizerMode.Gesture;
             }
             digitizer.IsDataStreamEnabled = true;
         }
