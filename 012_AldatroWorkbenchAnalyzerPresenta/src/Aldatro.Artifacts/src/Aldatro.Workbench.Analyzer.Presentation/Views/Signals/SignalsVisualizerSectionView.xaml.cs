@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Aldatro.Common.Graphics.Interop.Controls;
@@ -14,6 +15,7 @@ namespace Aldatro.Workbench.Analyzer.Presentation.Views
     public partial class SignalsVisualizerSectionView : UserControl, ISignalVisualizerViewSizeServices
     {
         private SignalsRenderingViewModel signalRenderingViewModel;
+        private readonly List<SignalView> pendingSignalViews = new List<SignalView>();
 
         public SignalsVisualizerSectionView()
         {
@@ -33,6 +35,9 @@ namespace Aldatro.Workbench.Analyzer.Presentation.Views
                 signalRenderingViewModel = container.Resolve<SignalsRenderingViewModel>();
                 signalRenderingViewModel.GridCanvas = gridCanvas;
                 d3dImageControl.DataContext = signalRenderingViewModel;
+                foreach (var pending in pendingSignalViews)
+                    signalRenderingViewModel.AddSignalView(pending);
+                pendingSignalViews.Clear();
 
                 ((SignalsVisualizerSectionViewModel)DataContext).Model.ZoomChanged += (i, n) =>
                 {
@@ -45,6 +50,11 @@ namespace Aldatro.Workbench.Analyzer.Presentation.Views
 
         public void AddSignalView(SignalView signalView)
         {
+            if (signalRenderingViewModel == null)
+            {
+                pendingSignalViews.Add(signalView);
+                return;
+            }
             signalRenderingViewModel.AddSignalView(signalView);
         }
 
