@@ -74,6 +74,8 @@ namespace Aldatro.Workbench.Analyzer.Presentation
 
             informationItems = informationItems.OrderBy(o => o.Id).ToList();
 
+            informationContentStackPanel.Children.Clear();
+
             // Add the recognized touch information entries.
             foreach (var item in informationItems)
             {
