@@ -337,10 +337,11 @@ namespace Aldatro.Workbench.Analyzer.Presentation.ViewModels
                     }
                 }
 
+                var maxY = itemViewModels.Max(i => i.Y);
                 foreach (var itemViewModel in itemViewModels)
                 {
                     var tempX = itemViewModel.X - minX;
-                    itemViewModel.X = itemViewModel.Y - minY + minX;
+                    itemViewModel.X = maxY - itemViewModel.Y + minX;
                     itemViewModel.Y = tempX + minY;
                 }
             });
