@@ -12,6 +12,7 @@ namespace Aldatro.Workbench.Analyzer.Presentation.Views
         public BasicLineChart()
         {
             InitializeComponent();
+            canvas.SizeChanged += (s, e) => UpdateTransformedPoints();
         }
 
         #region Properties
@@ -84,20 +85,20 @@ namespace Aldatro.Workbench.Analyzer.Presentation.Views
 
         public static readonly DependencyProperty MinXProperty =
             DependencyProperty.Register("MinX", typeof (double), typeof (BasicLineChart),
-                                        new PropertyMetadata());
+                                        new PropertyMetadata(0.0, OnPointsChanged));
 
         public static readonly DependencyProperty MinYProperty =
             DependencyProperty.Register("MinY", typeof (double), typeof (BasicLineChart),
-                                        new PropertyMetadata());
+                                        new PropertyMetadata(0.0, OnPointsChanged));
 
         public static readonly DependencyProperty MaxXProperty =
             DependencyProperty.Register("MaxX", typeof (double), typeof (BasicLineChart),
-                                        new PropertyMetadata());
+                                        new PropertyMetadata(0.0, OnPointsChanged));
 
 
         public static readonly DependencyProperty MaxYProperty =
             DependencyProperty.Register("MaxY", typeof (double), typeof (BasicLineChart),
-                                        new PropertyMetadata());
+                                        new PropertyMetadata(0.0, OnPointsChanged));
 
         public static readonly DependencyProperty DeepColorProperty =
             DependencyProperty.Register("DeepColor", typeof (Color), typeof (BasicLineChart),
