@@ -144,6 +144,8 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         {
             base.OnSubscribeToModel();
             visualFeedbackEnabled = Model.IsVisualFeedbackEnabled;
+            if (visualFeedbackEnabled && !sendLightingRunning)
+                OnIsFeedbackEnabledChanged(this, EventArgs.Empty);
             Model.ActiveAreaWidthChanged += OnActiveAreaWidthChanged;
             Model.ActiveAreaHeightChanged += OnActiveAreaHeightChanged;
             Model.IsVisualFeedbackEnabledChanged += OnIsFeedbackEnabledChanged;
