@@ -160,7 +160,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         {
             get
             {
-                return this.hotspotViewModels;
+                return this.hotspotViewModels.Where(h => h != null);
             }
         }
 
@@ -172,6 +172,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
             get
             {
                 return this.hotspotViewModels
+                           .Where(h => h != null)
                            .Select(h => h.DetailsViewModel)
                            .OrderBy(d => d.Caption);
             }
@@ -261,7 +262,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 
                 for (var i = 0; i < hotspotsSignalData.Samples.Length; i++)
                 {
-                    var hotspotViewModel = this.hotspotViewModels[i];
+                    var hotspotViewModel = i < this.hotspotViewModels.Length ? this.hotspotViewModels[i] : null;
                     if (hotspotViewModel == null)
                     {
                         continue;
@@ -334,7 +335,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
                 {
                     if (this.hotspotViewModels != null)
                     {
-                        foreach (var hotspotViewModel in this.hotspotViewModels)
+                        foreach (var hotspotViewModel in this.hotspotViewModels.Where(h => h != null))
                         {
                             hotspotViewModel.DetailsViewModel.Toggled -= this.OnDetailsToggled;
                             hotspotViewModel.Dispose();
@@ -400,7 +401,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 
         private void OnDetailsToggled(object sender, EventArgs eventArgs)
         {
-            this.IsDetailsBarOpen = this.hotspotViewModels.Any(h => h.DetailsViewModel.IsOpen);
+            this.IsDetailsBarOpen = this.hotspotViewModels.Any(h => h != null && h.DetailsViewModel.IsOpen);
         }
 
         private void SetupLedViewModels(HotspotsSignalsFormatDescriptor formatDescriptor)
