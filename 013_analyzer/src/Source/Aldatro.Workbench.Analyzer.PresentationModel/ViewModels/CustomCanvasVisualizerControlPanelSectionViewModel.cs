@@ -76,7 +76,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 
                 if (!confirmation)
                 {
-                    selectedSelectablePluginId = oldSelectablePluginId;
+                    SetPropertyBackingField(ref selectedSelectablePluginId, oldSelectablePluginId, nameof(SelectedPluginId));
                     return;
                 }
             }
