@@ -93,10 +93,10 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
             private set => SetPropertyBackingField(ref maxValue, value);
         }
 
-        private int totalValueSum = 0;
+        private long totalValueSum = 0;
         private int totalValueCount = 0;
         [PresentableProperty("Avg")]
-        public int AverageValue => totalValueCount == 0 ? 0 : totalValueSum / totalValueCount;
+        public int AverageValue => totalValueCount == 0 ? 0 : (int)(totalValueSum / totalValueCount);
 
         [PresentableProperty("Diff")]
         public int MinMaxDifference => MaxValue - MinValue;
