@@ -152,7 +152,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 
         private void OnCollapseAll()
         {
-            foreach (SignalViewModel svm in this.SignalViewModels.Where(svm => svm.DetailsViewModel.IsExpanded))
+            foreach (SignalViewModel svm in (this.SignalViewModels ?? Enumerable.Empty<SignalViewModel>()).Where(svm => svm.DetailsViewModel.IsExpanded))
             {
                 svm.DetailsViewModel.IsExpanded = false;
             }
@@ -160,7 +160,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 
         private void OnResetAll()
         {
-            foreach (SignalViewModel svm in this.SignalViewModels)
+            foreach (SignalViewModel svm in this.SignalViewModels ?? Enumerable.Empty<SignalViewModel>())
             {
                 svm.DetailsViewModel.Reset();
             }
