@@ -117,11 +117,11 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
                 canAdapterViewModels.Clear();
                 if (!zForceManager.CanAdapters.Any())
                     return;
-                var canAdapterViewModel = ViewModelFactory.CreateViewModel<CanAdapterViewModel>(vm => vm.Setup(this, zForceManager.CanAdapters.First()));
-                canAdapterViewModels.Add(canAdapterViewModel);
 
                 foreach (CanAdapter canAdapter in zForceManager.CanAdapters)
                 {
+                    var canAdapterViewModel = ViewModelFactory.CreateViewModel<CanAdapterViewModel>(vm => vm.Setup(this, canAdapter));
+                    canAdapterViewModels.Add(canAdapterViewModel);
                     if (CanAdaptersGadgets.Adapters.ContainsKey(canAdapter.Id.ToLower()))
                     {
                         foreach (CanGadgetContract gadget in CanAdaptersGadgets.Adapters[canAdapter.Id.ToLower()])
