@@ -438,6 +438,7 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
                         Workspace = await workspaceServices.CreateWorkspace(dialogViewModel.Location, dialogViewModel.Name, dialogViewModel.ShouldCreateFolder, dialogViewModel.ShouldCreateGitIgnoreFile);
                         CreateDefaultGadgetManager();
                         CreateDefaultAnalyzer();
+                        UpdateCommands();
                         return;
                     }
                 }
