@@ -67,7 +67,7 @@ namespace Aldatro.Workbench.Framework.Model.Services
             base.DisposeManaged();
         }
 
-        private async void ProcessJobs()
+        private void ProcessJobs()
         {
             while (true)
             {
@@ -78,7 +78,7 @@ namespace Aldatro.Workbench.Framework.Model.Services
                 Func<Task> job;
                 while (this.jobs.TryDequeue(out job))
                 {
-                    await job();
+                    job().Wait();
                 }
             }
         }
