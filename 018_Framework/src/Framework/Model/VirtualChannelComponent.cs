@@ -87,6 +87,8 @@ namespace Aldatro.Workbench.Framework.Model.Components
 
             this.RaiseVirtualDeviceChanging();
 
+            this.UnsubscribeFromVirtualChannel();
+
             this.VirtualSourceChannelId = null;
             
             this.UnsubscribeFromVirtualDevice();
