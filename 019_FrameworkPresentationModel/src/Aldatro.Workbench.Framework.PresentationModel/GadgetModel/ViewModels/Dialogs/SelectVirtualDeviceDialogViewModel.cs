@@ -143,10 +143,13 @@ namespace Aldatro.Workbench.Framework.PresentationModel.GadgetModel.ViewModels.D
             this.UpdateSelectedDeviceViewModel();
         }
 
-        private void OnShowAllDevicesChanged()
+        private async void OnShowAllDevicesChanged()
         {
             this.applicationStoreServices.SetValue("showAllDevices", this.ShowAllDevices);
-            this.UpdateSelectableDevices();
+            var device = this.SelectedVirtualDevice;
+            await this.UpdateSelectableDevices();
+            this.SelectedVirtualDevice = device;
+            await this.UpdateSelectedDeviceViewModel();
         }
 
         private System.Threading.Tasks.Task UpdateSelectedDeviceViewModel()
