@@ -93,7 +93,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
                 category.AddMenuItem("Rename", OnRename);
             }
 
-            if (IsRemovable)
+            if (IsRemovable && CanBeRemoved())
             {
                 category.AddMenuItem("Remove", OnRemove);
             }
@@ -101,7 +101,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
 
         protected virtual async void OnRemove()
         {
-            if (!IsRemovable)
+            if (!IsRemovable || !CanBeRemoved())
             {
                 return;
             }
@@ -134,7 +134,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
         private bool HasModelParentSiblingWithName(string name)
         {
             var parentViewModel = ParentViewModel;
-            return parentViewModel != null && parentViewModel.ChildNodeViewModels.Any(child => string.Equals(child.Caption, name, StringComparison.OrdinalIgnoreCase));
+            return parentViewModel != null && parentViewModel.ChildNodeViewModels.Any(child => !ReferenceEquals(child, this) && string.Equals(child.Caption, name, StringComparison.OrdinalIgnoreCase));
         }
 
         private void OnBeginRename()
