@@ -224,7 +224,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
 
         private void OnCreateProject()
         {
-            if (this.callbacks.OnCreateProject != null)
+            if (this.callbacks != null && this.callbacks.OnCreateProject != null)
             {
                 this.callbacks.OnCreateProject();
             }
@@ -232,7 +232,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
 
         private void OnAddExistingProject()
         {
-            if (this.callbacks.OnAddExistingProject != null)
+            if (this.callbacks != null && this.callbacks.OnAddExistingProject != null)
             {
                 this.callbacks.OnAddExistingProject();
             }
@@ -240,7 +240,7 @@ namespace Aldatro.Workbench.Framework.PresentationModel.ViewModels
 
         private void OnCreateWorkspaceFolder()
         {
-            if (this.callbacks.OnCreateWorkspaceFolder != null)
+            if (this.callbacks != null && this.callbacks.OnCreateWorkspaceFolder != null)
             {
                 this.callbacks.OnCreateWorkspaceFolder();
             }
