@@ -145,6 +145,8 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 		protected override void DisposeManaged()
 		{
 			VirtualChannelComponent.IsVirtualSourceChannelActiveChanged -= OnVirtualSourceChannelIsActiveChanged;
+			taskCT?.Cancel();
+			playbackEvent?.Set();
 			base.DisposeManaged();
 		}
 
