@@ -97,6 +97,8 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
         private RecordedSampleStream[] sampleStreams;
 
+        private bool finalExportDone;
+
         public void SetupStreams(IEnumerable<RecorderChannelProjectItem> recorders)
         {
             sampleStreams = recorders.Select(r => new RecordedSampleStream()
@@ -107,6 +109,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
                 ).ToArray();
 
             Duration = TimeSpan.FromSeconds(0);
+            finalExportDone = false;
 
             foreach (var r in recorders)
             {
@@ -156,14 +159,15 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
                     // Handle memory problems by clearing the queue and signal that we are missing data
                     foreach (var copyStream in sampleStreams)
                     {
-                        var copy = copyStream.Select(sample1 => new RecordedSample(sample1.Data, sample1.Timestamp)).ToList();
+                        List<RecordedSample> copy;
+                        lock (copyStream)
+                        {
+                            copy = copyStream.Select(sample1 => new RecordedSample(sample1.Data, sample1.Timestamp)).ToList();
+                            copyStream.Clear();
+                        }
                         ExportPartialRecordedStreamToCsvAsync(copy, copyStream.Name);
                     }
 
-                    foreach (var r in sampleStreams)
-                    {
-                        r.Clear();
-                    }
                     IsMissingData = true;
                     numberOfPartialExports++;
                 }
@@ -176,6 +180,12 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
             {
                 lock (sampleStreams)
                 {
+                    if (finalExportDone)
+                    {
+                        return;
+                    }
+                    finalExportDone = true;
+
                     // Just export the stream one more time to make sure we dont miss anything
                     foreach (var copyStream in sampleStreams)
                     {
