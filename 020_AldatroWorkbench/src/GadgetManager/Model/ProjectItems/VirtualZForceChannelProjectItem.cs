@@ -89,6 +89,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
                 device.ZForceDeviceConnected -= OnZForceDeviceConnected;
                 device.ZForceDeviceDisconnected -= OnZForceDeviceDisconnected;
                 device.ZForceDeviceChanged -= OnZForceDeviceChanged;
+                UnsubscribeFromChannelData();
                 var gadget = device.ParentItem;
                 if (gadget != null)
                 {
@@ -189,6 +190,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
             channel.IsActiveChanged -= OnChannelIsActiveChanged;
             channel.Data -= OnChannelData;
+            channel.DataFormatDescriptorChanged -= OnChannelFormatDescriptorChanged;
         }
 
         public event EventHandler IsActiveChanged;
