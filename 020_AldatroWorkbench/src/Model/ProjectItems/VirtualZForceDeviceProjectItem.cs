@@ -87,6 +87,8 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
         private DateTime lastFixedLevelApplicationTime = DateTime.UtcNow;
 
+        private IZForceDigitizer subscribedDigitizer;
+
         #endregion Members
 
         #region Events
@@ -225,6 +227,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 		{
 			ZForceDeviceType = deviceType;
 			ZForceDeviceIndex = deviceIndex;
+			SubscribeToDigitizerEvents();
 			OnZForceDeviceChanged(remapDevice);
 		}
 
@@ -363,22 +366,25 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
         private void SubscribeToDigitizerEvents()
         {
+            UnsubscribeToDigitizerEvents();
             var digitizer = GetZForceDigitizer();
             if (digitizer != null)
             {
                 digitizer.ModeChanged += OnModeChanged;
                 digitizer.IsDataStreamEnabledChanged += OnIsDataStreamEnabledChanged;
+                subscribedDigitizer = digitizer;
             }
         }
 
 	    private void UnsubscribeToDigitizerEvents()
 	    {
-	        var digitizer = GetZForceDigitizer();
+	        var digitizer = subscribedDigitizer;
 	        if (digitizer != null)
 	        {
 	            digitizer.ModeChanged -= OnModeChanged;
 	            digitizer.IsDataStreamEnabledChanged -= OnIsDataStreamEnabledChanged;
 	        }
+	        subscribedDigitizer = null;
 	    }
 
 	    private void OnIsDataStreamEnabledChanged(object sender, EventArgs eventArgs)
@@ -490,6 +496,8 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 			}
 
 			SubscribeToDigitizerEvents();
+
+			IsAvailable = true;
 
 			RaisePhysicalDeviceConnected();
 		}
