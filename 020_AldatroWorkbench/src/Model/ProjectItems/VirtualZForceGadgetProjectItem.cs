@@ -83,6 +83,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
                 RaiseZForceGadgetChanging();
                 zForceGadgetConnectionDescriptor = value;
+                IsConnected = HasPhysicalGadget;
                 RaiseZForceGadgetChanged();
             }
         }
