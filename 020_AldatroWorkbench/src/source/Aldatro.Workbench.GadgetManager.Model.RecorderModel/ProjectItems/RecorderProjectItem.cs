@@ -115,6 +115,13 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
             recording.SavedStateChanged -= OnRecordingSaveStateChanged;
 
+            if (recording == SelectedRecording)
+            {
+                IsPlaying = false;
+                IsRecording = false;
+                SelectedRecording = null;
+            }
+
             Project.RemoveItem(recordingId);
             RaiseRecordingRemoved(recording);
         }
@@ -194,7 +201,7 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
             foreach (var recording in unsavedRecordings)
             {
-                Project.RemoveItem(recording.Id);
+                RemoveRecording(recording.Id);
             }
         }
 
