@@ -112,7 +112,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
 
             foreach (var gadget in this.zForceManager.GetGadgets())
             {
-                var displayName = gadget.Name.Substring(0, Math.Min(16, gadget.Name.Length - 1));
+                var displayName = gadget.Name.Substring(0, Math.Min(16, gadget.Name.Length));
                 var gadgetconnected = (BasicNotification)this.notificationServices.CreateNotification("basic-notification",
                     NotificationCategory.Normal, $@"Gadget Connected", $@"{displayName}... connected");
                 gadgetconnected.Duration = TimeSpan.FromMilliseconds(3000);
@@ -155,7 +155,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
         {
             if (this.HasVirtualGadgetForZForceGadget(e.Gadget))
             {
-                var displayName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length - 1));
+                var displayName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length));
                 var gadgetconnected = (BasicNotification)this.notificationServices.CreateNotification("basic-notification",
                     NotificationCategory.Normal, $@"Gadget Connected", $@"{displayName}... connected");
                 gadgetconnected.Duration = TimeSpan.FromMilliseconds(3000);
@@ -170,7 +170,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
 
             if (!this.createGadgetNotificationEnabled)
             {
-                var displayName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length - 1));
+                var displayName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length));
                 var gadgetconnected = (BasicNotification)this.notificationServices.CreateNotification("basic-notification",
                     NotificationCategory.Normal, $@"Gadget Connected", $@"{displayName}... connected");
                 gadgetconnected.Duration = TimeSpan.FromMilliseconds(3000);
