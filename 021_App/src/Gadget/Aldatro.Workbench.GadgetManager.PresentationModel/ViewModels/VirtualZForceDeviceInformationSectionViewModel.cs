@@ -158,7 +158,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
         /// <param name="deviceInfo">True when information is succesfully updated</param>
         private void ChangeDeviceInfoState(bool deviceInfo)
         {
-            if (deviceInfo == this.DeviceInformationAvailable)
+            if (!deviceInfo && !this.DeviceInformationAvailable)
             {
                 return;
             }
