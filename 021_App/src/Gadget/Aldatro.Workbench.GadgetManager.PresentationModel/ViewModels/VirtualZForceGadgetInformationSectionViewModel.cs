@@ -118,7 +118,15 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
                 return null;
             }
 
-            return await gadget.NdiGadget.Platform.GetI2CAddressAsync();
+            try
+            {
+                return await gadget.NdiGadget.Platform.GetI2CAddressAsync();
+            }
+            catch (Exception e)
+            {
+                System.Console.WriteLine("Exception in VirtualZForceGadgetInformationSectionViewModel.GetI2CAddressAsync: " + e);
+                return null;
+            }
         }
 
         /// <summary>
@@ -128,6 +136,7 @@ namespace Aldatro.Workbench.GadgetManager.PresentationModel.ViewModels
         {
             var data = await this.GetI2CAddressAsync();
             this.I2CAddress = data == null ? "" : data.Address.ToString();
+            this.NotifyAllPropertiesChanged();
         }
 
         /// <summary>
