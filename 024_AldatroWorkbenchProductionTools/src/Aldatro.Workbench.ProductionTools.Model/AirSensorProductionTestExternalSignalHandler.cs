@@ -22,6 +22,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
         private bool connected;
         private Task sendSignalTask;
         private CancellationTokenSource sendSignalCT;
+        private readonly object sendSignalLock = new object();
 
         public AirSensorProductionTestExternalSignalHandler(string productType, string deivceId, string passedSignalChannelId, string failedSignalChannelId, string startSignalChannelId, int sendSignalDelay, int sendSignalDuration)
         {
@@ -66,14 +67,19 @@ namespace Aldatro.Workbench.ProductionTools.Model
 
             Task.Run(() =>
             {
-                sendSignalCT?.Cancel();
-                sendSignalTask?.Wait();
-                sendSignalCT = new CancellationTokenSource();
-
-                sendSignalTask = Task.Run(() =>
+                lock (sendSignalLock)
                 {
-                    SendSignal(sendSignalCT.Token, channel);
-                }, sendSignalCT.Token);
+                    sendSignalCT?.Cancel();
+                    sendSignalTask?.Wait();
+                    var cts = new CancellationTokenSource();
+                    sendSignalCT = cts;
+
+                    sendSignalTask = Task.Run(() =>
+                    {
+                        if (!cts.Token.IsCancellationRequested)
+                            SendSignal(cts.Token, channel);
+                    });
+                }
             });
 
             return true;
@@ -95,14 +101,19 @@ namespace Aldatro.Workbench.ProductionTools.Model
 
             Task.Run(() =>
             {
-                sendSignalCT?.Cancel();
-                sendSignalTask?.Wait();
-                sendSignalCT = new CancellationTokenSource();
-
-                sendSignalTask = Task.Run(() =>
+                lock (sendSignalLock)
                 {
-                    SendSignal(sendSignalCT.Token, channel);
-                }, sendSignalCT.Token);
+                    sendSignalCT?.Cancel();
+                    sendSignalTask?.Wait();
+                    var cts = new CancellationTokenSource();
+                    sendSignalCT = cts;
+
+                    sendSignalTask = Task.Run(() =>
+                    {
+                        if (!cts.Token.IsCancellationRequested)
+                            SendSignal(cts.Token, channel);
+                    });
+                }
             });
 
             return true;
