@@ -427,6 +427,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
         // reads the selected device's area and identifiers and streams its signals and touches into the item
         private async Task PrepareDeviceAsync(Run startedRun)
         {
+            var prepared = true;
             if (VirtualChannelsComponent.GetVirtualSourceDevice() is IVirtualZForceDevice device)
             {
                 try
@@ -467,6 +468,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
                 {
                     this.LogError(e, "Failed to prepare the device for the production test");
                     ReportDeviceStatus("The device did not answer", false);
+                    prepared = false;
                 }
             }
 
@@ -474,7 +476,15 @@ namespace Aldatro.Workbench.ProductionTools.Model
             {
                 if (run == startedRun)
                 {
-                    SetStatus(AirSensorProductionTestStatus.GettingSignals);
+                    if (prepared)
+                    {
+                        SetStatus(AirSensorProductionTestStatus.GettingSignals);
+                    }
+                    else
+                    {
+                        run = null;
+                        SetStatus(AirSensorProductionTestStatus.Idle);
+                    }
                 }
             }
         }
