@@ -172,7 +172,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
                 this.isValid = false;
             }
             
-            var sampleOk = (this.ActualValue >= this.LowerLimit && this.ActualValue <= this.UpperLimit);
+            var sampleOk = this.samples.Any() && (this.ActualValue >= this.LowerLimit && this.ActualValue <= this.UpperLimit);
             
             this.LimitsOk = sampleOk;
             this.IsValid = sampleOk;
