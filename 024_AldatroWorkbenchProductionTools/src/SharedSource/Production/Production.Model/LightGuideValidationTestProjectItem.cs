@@ -245,7 +245,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
                     .Distinct().OrderBy(c => c.Axis).ThenBy(c => c.Signal).ToList();
                 var lines = new List<string> { "Serial Number;Timestamp;Result;" + string.Join(";", columns.Select(c => $"A{c.Axis} S{c.Signal}")) };
                 lines.AddRange(exported.Select(r => string.Join(";", new[] { r.SerialNumber, r.Timestamp.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), StatusText(r.Status) }
-                    .Concat(columns.Select(c => r.AxisResults.FirstOrDefault(a => a.Index == c.Axis) is AxisResult a && c.Signal - a.FirstSignalIndex < a.Values.Length ? a.Values[c.Signal - a.FirstSignalIndex].ToString(CultureInfo.InvariantCulture) : "")))));
+                    .Concat(columns.Select(c => r.AxisResults.FirstOrDefault(a => a.Index == c.Axis) is AxisResult a && c.Signal >= a.FirstSignalIndex && c.Signal - a.FirstSignalIndex < a.Values.Length ? a.Values[c.Signal - a.FirstSignalIndex].ToString(CultureInfo.InvariantCulture) : "")))));
 
                 var file = System.IO.Path.Combine(folder, $"LightGuideValidation_{DateTime.Now:yyyyMMdd_HHmmss}.csv");
                 Directory.CreateDirectory(folder);
