@@ -269,6 +269,9 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel.ViewModels
             if (config != null)
             {
                 this.Model = config;
+                this.UpdateArticles();
+                this.UpdateCustomInputDataHeaders();
+                this.UpdateCustomInputDataRowTable();
             }
         }
 
