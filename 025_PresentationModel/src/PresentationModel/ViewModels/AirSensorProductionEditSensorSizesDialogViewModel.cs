@@ -45,7 +45,7 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel.ViewModels
 
         private void OnRemoveSensorSizePressed()
         {
-            if (SelectedSensorSize == 0 || !Model.SensorSizes.Contains(SelectedSensorSize))
+            if (SelectedSensorSize == 0 || Model.SensorSizes == null || !Model.SensorSizes.Contains(SelectedSensorSize))
             {
                 return;
             }
@@ -55,11 +55,12 @@ namespace Aldatro.Workbench.ProductionTools.PresentationModel.ViewModels
 
         private void OnAddSensorSizePressed()
         {
-            if (SizeToAdd == 0 || Model.SensorSizes.Contains(SizeToAdd))
+            if (SizeToAdd == 0 || Model.SensorSizes?.Contains(SizeToAdd) == true)
             {
                 return;
             }
 
+            Model.SensorSizes = Model.SensorSizes ?? new List<int>();
             Model.SensorSizes.Add(SizeToAdd);
             UpdateSensorSizes();
         }
