@@ -83,6 +83,10 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
             var decimalStart = (long)(start * 10);
             var decimalStop = (long)(stop * 10);
             var decimalStepSize = (long)(size * 10);
+            if (decimalStepSize == 0)
+            {
+                return 1;
+            }
 
             return (uint)(Math.Abs((decimalStop - decimalStart) / decimalStepSize) + 1);
         }
