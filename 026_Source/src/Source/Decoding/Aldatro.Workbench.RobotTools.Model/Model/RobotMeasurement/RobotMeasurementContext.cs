@@ -63,11 +63,12 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
             var tcs = new TaskCompletionSource<RobotMeasurementSample>();
 
             var dataLock = new object();
+            var timedOut = false;
             onDataAction = data =>
             {
                 lock (dataLock)
                 {
-                    if (sample.Data.Count() == types.Count() * sampleCount)
+                    if (timedOut || sample.Data.Count() == types.Count() * sampleCount)
                     {
                         return;
                     }
@@ -101,6 +102,18 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
             Task.Factory.StartNew(async () =>
             {
                 await Task.Delay(timeout);
+                lock (dataLock)
+                {
+                    if (sample.Data.Count() == types.Count() * sampleCount)
+                    {
+                        return;
+                    }
+
+                    timedOut = true;
+                }
+
+                onDataAction = null;
+                digitizer.IsDataStreamEnabled = false;
                 tcs.TrySetCanceled();
             });
 
@@ -152,7 +165,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
                     var lineToWrite = "";
                     for (int j = 0; j < sampleCount; j++)
                     {
-                        lineToWrite += robotPositionTime.ToFileNameFriendlyString() + ";";
+                        lineToWrite = robotPositionTime.ToFileNameFriendlyString() + ";";
 
                         for (int i = 1; i < list.Length; i++)
                         {
