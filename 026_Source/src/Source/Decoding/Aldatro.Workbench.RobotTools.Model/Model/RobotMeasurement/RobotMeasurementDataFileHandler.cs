@@ -124,7 +124,7 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
                 projectExportDirectoryInfo.Create();
             }
 
-            string mcuId = ByteConverter.ToHexString(deviceInfo.PlatformInformation.MCUUniqueIdentifier);
+            string mcuId = deviceInfo.PlatformInformation != null ? ByteConverter.ToHexString(deviceInfo.PlatformInformation.MCUUniqueIdentifier) : null;
 
             var infoFile = new RobotMeasurementDataTextFile();
             infoFile.CreateFile(projectExportDirectoryInfo.FullName, "DeviceInformation");
