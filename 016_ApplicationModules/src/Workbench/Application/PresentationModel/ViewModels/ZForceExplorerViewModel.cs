@@ -180,7 +180,7 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
         {
             Task.Factory.StartNew(UpdateGadgetViewModels);
 
-            var publicName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length-1));
+            var publicName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length));
 
             var notification = (BasicNotification)notificationServices.CreateNotification("basic-notification", NotificationCategory.Info,
                 "Gadget Disconnected", publicName+"... disconnected");
