@@ -53,6 +53,26 @@ namespace Aldatro.Workbench.Tests
 			Assert.Equal(VectorDataType.uint16, signals.DataType);
 			Assert.Equal(new[] { 2, 3 }, signals.Shape);
 			Assert.Equal(Signals().Data, signals.Data);
+
+			// 8-bit signals are packed as 8-bit, as their data type says
+			var eightBit = new Vector { DataType = VectorDataType.uint8, Shape = new[] { 1, 3 }, Data = new ushort[] { 1, 2, 255 } };
+			var eightBitBytes = Bytes(new Message<Vector>(MessageType.Notification, PayloadType.AirSignals, eightBit, Air));
+			Assert.Equal(eightBit.Data, ((Vector)Decode(eightBitBytes).Payload).Data);
+		}
+
+		[Fact]
+		public void IdentifierWithATagNumberAbove127IsReadBackAsWritten()
+		{
+			var bytes = new byte[4];
+			var length = 0;
+			new TlvIdentifier(Class.Context, 200).Serialize(bytes, ref length);
+
+			var position = 0;
+			var identifier = TlvIdentifier.Deserialize(bytes, ref position, length);
+
+			Assert.Equal(new byte[] { 0xBF, 0x81, 0x48 }, bytes.Take(length));
+			Assert.Equal(200, identifier.Tag);
+			Assert.Equal(length, position);
 		}
 
 		[Fact]

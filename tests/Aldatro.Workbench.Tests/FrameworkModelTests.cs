@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 
 using Aldatro.Workbench.Framework.Model;
@@ -109,6 +111,19 @@ namespace Aldatro.Workbench.Tests
 			Assert.True(received.IsPublished);
 			Assert.Equal("Title", received.Title);
 			Assert.Same(notification, notifications.GetNotifications().Single());
+		}
+
+		[Fact]
+		public async Task JobThatRunsAJobOfItsOwnAfterAnEarlierJobAwaitedIsDone()
+		{
+			// the recorder channels subscribe their sources through such jobs
+			var scheduling = parts.Get<IWorkspaceSchedulingServices>();
+			await scheduling.EnqueueJob(() => Task.Delay(10));
+
+			var ran = false;
+			await scheduling.EnqueueJob(() => scheduling.RunJob(() => ran = true)).WaitAsync(TimeSpan.FromSeconds(5));
+
+			Assert.True(ran);
 		}
 
 		[Fact]

@@ -99,11 +99,17 @@ namespace Aldatro.Workbench.Tests
 				var gadget = await ConnectedGadget(parts);
 				var manager = parts.Get<ZForceManager>();
 				var disconnected = new TaskCompletionSource<IZForceGadget>();
-				manager.GadgetDisconnected += (sender, e) => disconnected.TrySetResult(e.Gadget);
+				var disposedWhenHandedOver = true;
+				manager.GadgetDisconnected += (sender, e) =>
+				{
+					disposedWhenHandedOver = ((ZForceGadget)e.Gadget).IsDisposed;
+					disconnected.TrySetResult(e.Gadget);
+				};
 
 				Assert.Single(manager.Simulators).Dispose();
 
 				Assert.Same(gadget, await disconnected.Task.WaitAsync(Timeout));
+				Assert.False(disposedWhenHandedOver);
 				Assert.Empty(manager.GetGadgets(true));
 			}
 		}
