@@ -117,11 +117,11 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
                 canAdapterViewModels.Clear();
                 if (!zForceManager.CanAdapters.Any())
                     return;
-                var canAdapterViewModel = ViewModelFactory.CreateViewModel<CanAdapterViewModel>(vm => vm.Setup(this, zForceManager.CanAdapters.First()));
-                canAdapterViewModels.Add(canAdapterViewModel);
 
                 foreach (CanAdapter canAdapter in zForceManager.CanAdapters)
                 {
+                    var canAdapterViewModel = ViewModelFactory.CreateViewModel<CanAdapterViewModel>(vm => vm.Setup(this, canAdapter));
+                    canAdapterViewModels.Add(canAdapterViewModel);
                     if (CanAdaptersGadgets.Adapters.ContainsKey(canAdapter.Id.ToLower()))
                     {
                         foreach (CanGadgetContract gadget in CanAdaptersGadgets.Adapters[canAdapter.Id.ToLower()])
@@ -180,7 +180,7 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
         {
             Task.Factory.StartNew(UpdateGadgetViewModels);
 
-            var publicName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length-1));
+            var publicName = e.Gadget.Name.Substring(0, Math.Min(16, e.Gadget.Name.Length));
 
             var notification = (BasicNotification)notificationServices.CreateNotification("basic-notification", NotificationCategory.Info,
                 "Gadget Disconnected", publicName+"... disconnected");
