@@ -84,8 +84,7 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
             if (errorLogRows.Count == 0)
                 return;
             
-            string latestSessionNumberText = errorLogRows.Max(el => int.Parse(el.SessionNumber)).ToString();
-            int latestSessionNumber = int.Parse(latestSessionNumberText);
+            int latestSessionNumber = errorLogRows.Max(el => int.Parse(el.SessionNumber));
             Model.CurrentSessionNumber = latestSessionNumber;
         }
 
