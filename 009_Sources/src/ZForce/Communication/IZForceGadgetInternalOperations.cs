@@ -1,6 +1,0 @@
-namespace Aldatro.Common.ZForce.Communication
-{
-    public interface IZForceGadgetInternalOperations
-    {
-    }
-}

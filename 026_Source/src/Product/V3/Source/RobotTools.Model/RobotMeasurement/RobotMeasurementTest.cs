@@ -1,8 +1,0 @@
-namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
-{
-    public class RobotMeasurementTest
-    {
-        public RobotMeasurementConfiguration Configuration { get; set; }
-
-    }
-}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Windows;
+using Aldatro.Common.Presentation.Resources;
+using Aldatro.Common.Utils;
+
+namespace Aldatro.Workbench.Helpers.PresentationModel
+{
+    [Export(typeof(IResourceDictionaryProvider))]
+    public class HelpersResourceProvider : IResourceDictionaryProvider
+    {
+        public IEnumerable<ResourceDictionary> GetResourceDictionaries()
+        {
+            yield return new ResourceDictionary
+                {
+                    Source = PackUriHelper.CreateUri("src/Aldatro.Workbench.Helpers.PresentationModel/Assets/Resources.xaml", GetType().Assembly)
+                };
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Windows;
+using Aldatro.Common.Presentation.Resources;
+using Aldatro.Common.Utils;
+
+namespace Aldatro.Workbench.RobotTools.Presentation
+{
+    [Export(typeof(IResourceDictionaryProvider))]
+    public class RobotToolsResourceProvider : IResourceDictionaryProvider
+    {
+        public IEnumerable<ResourceDictionary> GetResourceDictionaries()
+        {
+            yield return new ResourceDictionary
+                {
+                    Source = PackUriHelper.CreateUri("src/Aldatro.Workbench.RobotTools.Presentation/Assets/Resources.xaml", GetType().Assembly)
+                };
+        }
+    }
+}
