@@ -171,8 +171,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
         {
             get
             {
-                return this.hotspotViewModels
-                           .Where(h => h != null)
+                return this.HotspotViewModels
                            .Select(h => h.DetailsViewModel)
                            .OrderBy(d => d.Caption);
             }
@@ -335,7 +334,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
                 {
                     if (this.hotspotViewModels != null)
                     {
-                        foreach (var hotspotViewModel in this.hotspotViewModels.Where(h => h != null))
+                        foreach (var hotspotViewModel in this.HotspotViewModels)
                         {
                             hotspotViewModel.DetailsViewModel.Toggled -= this.OnDetailsToggled;
                             hotspotViewModel.Dispose();
@@ -401,7 +400,7 @@ namespace Aldatro.Workbench.Analyzer.PresentationModel.ViewModels
 
         private void OnDetailsToggled(object sender, EventArgs eventArgs)
         {
-            this.IsDetailsBarOpen = this.hotspotViewModels.Any(h => h != null && h.DetailsViewModel.IsOpen);
+            this.IsDetailsBarOpen = this.HotspotViewModels.Any(h => h.DetailsViewModel.IsOpen);
         }
 
         private void SetupLedViewModels(HotspotsSignalsFormatDescriptor formatDescriptor)
