@@ -162,26 +162,21 @@ namespace Aldatro.Workbench.RobotTools.Model.RobotMeasurement
                 foreach (var pairs in lastLines)
                 {
                     var list = pairs.Value.Split(';');
-                    var lineToWrite = "";
-                    for (int j = 0; j < sampleCount; j++)
+                    var lineToWrite = robotPositionTime.ToFileNameFriendlyString() + ";";
+                    for (int i = 1; i < list.Length; i++)
                     {
-                        lineToWrite = robotPositionTime.ToFileNameFriendlyString() + ";";
-
-                        for (int i = 1; i < list.Length; i++)
+                        if ((i == list.Length - 1) && (string.IsNullOrEmpty(list[i])))
                         {
-                            if ((i == list.Length - 1) && (string.IsNullOrEmpty(list[i])))
-                            {
-                                break;
-                            }
+                            break;
+                        }
 
-                            if (list[i].All(char.IsDigit))
-                            {
-                                lineToWrite += "0;";
-                            }
-                            else
-                            {
-                                lineToWrite += "invalid;";
-                            }
+                        if (list[i].All(char.IsDigit))
+                        {
+                            lineToWrite += "0;";
+                        }
+                        else
+                        {
+                            lineToWrite += "invalid;";
                         }
                     }
 
