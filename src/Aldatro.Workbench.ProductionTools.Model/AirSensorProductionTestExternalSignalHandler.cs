@@ -65,22 +65,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
 
             var channel = result ? passedSignalChannel : failedSignalChannel;
 
-            Task.Run(() =>
-            {
-                lock (sendSignalLock)
-                {
-                    sendSignalCT?.Cancel();
-                    sendSignalTask?.Wait();
-                    var cts = new CancellationTokenSource();
-                    sendSignalCT = cts;
-
-                    sendSignalTask = Task.Run(() =>
-                    {
-                        if (!cts.Token.IsCancellationRequested)
-                            SendSignal(cts.Token, channel);
-                    });
-                }
-            });
+            StartSendingSignal(channel);
 
             return true;
         }
@@ -99,22 +84,7 @@ namespace Aldatro.Workbench.ProductionTools.Model
 
             var channel = startSignalChannel;
 
-            Task.Run(() =>
-            {
-                lock (sendSignalLock)
-                {
-                    sendSignalCT?.Cancel();
-                    sendSignalTask?.Wait();
-                    var cts = new CancellationTokenSource();
-                    sendSignalCT = cts;
-
-                    sendSignalTask = Task.Run(() =>
-                    {
-                        if (!cts.Token.IsCancellationRequested)
-                            SendSignal(cts.Token, channel);
-                    });
-                }
-            });
+            StartSendingSignal(channel);
 
             return true;
         }
@@ -133,6 +103,27 @@ namespace Aldatro.Workbench.ProductionTools.Model
         public void StopSendingSignal()
         {
             sendSignalCT?.Cancel();
+        }
+
+        // cancels the signal being sent and sends this one after it, one at a time
+        private void StartSendingSignal(string channel)
+        {
+            Task.Run(() =>
+            {
+                lock (sendSignalLock)
+                {
+                    sendSignalCT?.Cancel();
+                    sendSignalTask?.Wait();
+                    var cts = new CancellationTokenSource();
+                    sendSignalCT = cts;
+
+                    sendSignalTask = Task.Run(() =>
+                    {
+                        if (!cts.Token.IsCancellationRequested)
+                            SendSignal(cts.Token, channel);
+                    });
+                }
+            });
         }
 
         private void SendSignal(CancellationToken cancellationToken, string channel)
