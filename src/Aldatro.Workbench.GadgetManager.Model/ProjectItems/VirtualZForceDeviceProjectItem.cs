@@ -523,7 +523,6 @@ namespace Aldatro.Workbench.GadgetManager.Model.ProjectItems
 
         private void OnZForceGadgetChanged(object sender, EventArgs e)
         {
-            SubscribeToDigitizerEvents();
             SelectDevice(ZForceDeviceType, ZForceDeviceIndex, true);
         }
 
