@@ -58,6 +58,13 @@ namespace Aldatro.Workbench.Tests
 			var eightBit = new Vector { DataType = VectorDataType.uint8, Shape = new[] { 1, 3 }, Data = new ushort[] { 1, 2, 255 } };
 			var eightBitBytes = Bytes(new Message<Vector>(MessageType.Notification, PayloadType.AirSignals, eightBit, Air));
 			Assert.Equal(eightBit.Data, ((Vector)Decode(eightBitBytes).Payload).Data);
+
+			// core signals keep the resolution of each axis
+			var core = new RawData { Axes = new[] { new CoreSignalAxis(12, new ushort[] { 1, 300, 4000 }), new CoreSignalAxis(8, new ushort[] { 7 }) } };
+			var coreBytes = Bytes(new Message<CoreSignalsData>(MessageType.Notification, PayloadType.CoreSignals, new CoreSignalsData { RawData = core }, Air));
+			var axes = ((CoreSignalsData)Decode(coreBytes).Payload).RawData.Axes;
+			Assert.Equal(new[] { 12, 8 }, axes.Select(a => a.ResolutionBits));
+			Assert.Equal(new ushort[] { 1, 300, 4000 }, axes[0].Data);
 		}
 
 		[Fact]

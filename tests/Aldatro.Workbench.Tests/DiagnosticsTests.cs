@@ -10,6 +10,10 @@ using Aldatro.Common.Model;
 using Aldatro.Common.Model.Enums;
 using Aldatro.Common.PresentationModel.ViewServices;
 using Aldatro.Common.ZForce.Communication;
+using Aldatro.Common.ZForce.Communication.ErrorNotifications;
+using Aldatro.DeviceInterface.Api.Payloads;
+using Aldatro.DeviceInterface.Message;
+using Aldatro.DeviceInterface.Message.ErrorNotifications;
 using Aldatro.DeviceInterface.Simulator;
 using Aldatro.Workbench.Diagnostics.Model;
 using Aldatro.Workbench.Diagnostics.Model.ProjectItems;
@@ -167,12 +171,22 @@ namespace Aldatro.Workbench.Tests
 			{
 				var settings = bench.AddItem<ErrorSettingsProjectItem>("New Error Settings", out var sections);
 				var report = sections.OfType<ErrorStatusReportSectionViewModel>().Single();
+				// a notification before the error information has no tree to go to
+				var shortLed1 = new ErrorNotificationData { ErrorEntry = new ErrorEntryData { Asic = new AsicErrorEntryData { Index = 0, IrLedIndex = 1, Short = true } } };
+				settings.OnErrorNotification(null, new ErrorNotificationEventArgs(new ErrorNotification(shortLed1)));
 
 				settings.SelectVirtualSourceGadget(bench.Gadget.Id);
 				await GadgetManagerFixture.WaitUntilAsync(() => report.ErrorThresholdViewModels.Any());
 				var root = Assert.Single(report.ErrorInformationViewModels);
 				var asic = root.ChildViewModels.Single(n => n.Name == "Asic Information").ChildViewModels.Single();
 				var irLeds = asic.ChildViewModels.Single(n => n.Name == "IR Leds").ChildViewModels.Select(n => n.Status).ToArray();
+				// the open LED reports a short too: it keeps its open part
+				var simulator = bench.Fixture.Manager.Simulators.Cast<Simulator>().Single(s => bench.Fixture.Gadget.Name.StartsWith(s.Description));
+				simulator.SendMessage(new Message<StatusNotification>(MessageType.Notification, PayloadType.StatusNotification, new StatusNotification { Error = shortLed1 },
+					simulator.Devices.OfType<SimulatorPlatformDevice>().Single().GetDeviceAddress()));
+				var led1 = asic.ChildViewModels.Single(n => n.Name == "IR Leds").ChildViewModels.ElementAt(1);
+				await GadgetManagerFixture.WaitUntilAsync(() => led1.Status.Contains("Short:NOK"));
+				Assert.Equal("Open:NOK, Short:NOK", led1.Status);
 				var shortThreshold = report.ErrorThresholdViewModels.Single(t => t.Name == "IR Led Short Threshold");
 				shortThreshold.High = 250;
 				settings.SaveThresholds();

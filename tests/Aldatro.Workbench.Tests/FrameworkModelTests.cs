@@ -79,6 +79,10 @@ namespace Aldatro.Workbench.Tests
 			Assert.Equal("Note", loadedNote.Name);
 			Assert.Equal("remember", loadedNote.Text);
 			Assert.Same(loaded, loadedNote.Parent);
+
+			// a project whose file can't be written is not created
+			Directory.CreateDirectory(Path.Combine(folder, "Blocked", "Blocked.nwp"));
+			Assert.Null(projects.CreateProject(NoteProject.ProjectTypeId, folder, "Blocked"));
 		}
 
 		[Fact]

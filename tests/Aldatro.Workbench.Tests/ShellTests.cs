@@ -78,6 +78,21 @@ namespace Aldatro.Workbench.Tests
 		}
 
 		[Fact]
+		public void CreateProjectDialogTakesAFolderAsItsLocation()
+		{
+			var file = Path.Combine(folder, "note.txt");
+			File.WriteAllText(file, "");
+			using (var dialog = new CreateProjectDialogViewModel(new IProjectViewModelFactory[0]))
+			{
+				Assert.Equal(new[] { "Name", "Location" }, dialog.Fields.Select(f => f.Caption));
+				dialog.Location = folder;
+				Assert.True(dialog.OkCommand.CanExecute(null));
+				dialog.Location = file;
+				Assert.False(dialog.OkCommand.CanExecute(null));
+			}
+		}
+
+		[Fact]
 		public async Task SavedWorkspaceIsOpenedFromItsFileAndAgainFromTheDashboardsRecentList()
 		{
 			var path = (await CreateAsTheCommandDoes(FilledDialog("Bench"))).FileInfo.FullName;
@@ -119,15 +134,17 @@ namespace Aldatro.Workbench.Tests
 
 				await Until(() => explorer.GadgetViewModels.Any(g => g.Name.StartsWith("zForce Air Simulator (") && g.IsEnabled));
 				Assert.True(explorer.IsScanningEnabled);
-				explorer.IsScanningEnabled = false;
-				Assert.False(manager.IsScanningEnabled);
-				explorer.IsScanningEnabled = true;
 				Assert.Empty(explorer.CanAdapterViewModels);
 
 				Assert.Single(manager.Simulators).Dispose();
 
 				await Until(() => !explorer.GadgetViewModels.Any());
 				Assert.Equal("Gadget Disconnected", Assert.Single(notifications.GetNotifications()).Title);
+				// scanning switched off and on again
+				explorer.IsScanningEnabled = false;
+				Assert.False(manager.IsScanningEnabled);
+				explorer.IsScanningEnabled = true;
+				Assert.True(manager.IsScanningEnabled);
 			}
 		}
 

@@ -27,7 +27,7 @@ namespace Aldatro.Workbench.Application.PresentationModel.ViewModels
 			set { SetPropertyBackingField(ref name, value, "Name"); }
         }
 
-        [PresentableProperty("Location", 2, "", IsRequired = true, Usage = PresentableUsage.IpAddress)]
+        [PresentableProperty("Location", 2, "", IsRequired = true, Usage = PresentableUsage.DirectoryPath)]
         public string Location
         {
             get { return location; }

@@ -52,7 +52,10 @@ namespace Aldatro.Workbench.Framework.Model.Services
 
                 projectImpl.NotifyCreated();
 
-                this.SaveProject(project);
+                if (!this.SaveProject(project, project.FileInfo.FullName))
+                {
+                    return null;
+                }
 
                 return project;
             }
@@ -131,7 +134,7 @@ namespace Aldatro.Workbench.Framework.Model.Services
             return new FileInfo(tempFilePath);
         }
 
-        private void SaveProject(IProject project, string fullFileName)
+        private bool SaveProject(IProject project, string fullFileName)
         {
             try
             { 
@@ -140,7 +143,7 @@ namespace Aldatro.Workbench.Framework.Model.Services
                 if (projectImpl == null)
                 {
                     this.LogError("Project impl: {0} does not implement interface: {1} which is a requirement", project.GetType(), typeof(IProjectInternalOperations));
-                    return;
+                    return false;
                 }
 
                 projectImpl.NotifySaving();
@@ -159,10 +162,12 @@ namespace Aldatro.Workbench.Framework.Model.Services
                 projectImpl.SaveCustomData();
 
                 projectImpl.NotifySaved();
+                return true;
             }
             catch (Exception e)
             {
                 this.LogError(e, "Failed to save project to file: \"{0}\"", project.FileInfo.FullName);
+                return false;
             }
         }
 

@@ -498,12 +498,10 @@ namespace Aldatro.DeviceInterface.Serialization.Asn1 {
             List<Tlv> signalTlvs = new List<Tlv>();
 
             foreach (var axiSignals in coreSignals.Axes) {
-                byte[] data = new byte[axiSignals.Data.Length];
-
-                for (int i = 0; i < axiSignals.Data.Length; i++) {
-                    data[i] = Convert.ToByte(axiSignals.Data[i]);
-                }
-                Tlv axisTlv = new Tlv(new TlvIdentifier(Class.Context, (int) ProtocolCoreSignalsContextTag.Axis, false), data);
+                byte[] data = Converters.IntegralDataToBytes(axiSignals.ResolutionBits, axiSignals.Data);
+                int axisTag = axiSignals.ResolutionBits == 12 ? (int) ProtocolVectorContextTag.Data12bits
+                    : axiSignals.ResolutionBits == 16 ? (int) ProtocolVectorContextTag.Data16bits : (int) ProtocolCoreSignalsContextTag.Axis;
+                Tlv axisTlv = new Tlv(new TlvIdentifier(Class.Context, axisTag, false), data);
                 signalTlvs.Add(axisTlv);
             }
 

@@ -357,7 +357,11 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
         }
         private void UpdateErrorStatusTree(ErrorEntry errorEntry)
         {
-            var root = errorInformationViewModels.First();
+            var root = errorInformationViewModels.FirstOrDefault();
+            if (root == null)
+            { // Do not notify if no error information has been received (no tree exists at the moment)
+                return;
+            }
             if (errorEntry.Asic != null)
             {
                 var asicNode = GetNode($"{AsicName} {errorEntry.Asic.Index}", root);
@@ -504,18 +508,28 @@ namespace Aldatro.Workbench.Diagnostics.PresentationModel.ViewModels.Sections
             if (status.Contains("Open:N/A"))
             {
                 fakeDiodeComponentInformation.OpenApplicable = false;
+                fakeDiodeComponentInformation.Open = false;
             }
             if (status.Contains("Open:OK"))
             {
                 fakeDiodeComponentInformation.Open = false;
             }
+            if (status.Contains("Open:NOK"))
+            {
+                fakeDiodeComponentInformation.Open = true;
+            }
             if (status.Contains("Short:N/A"))
             {
                 fakeDiodeComponentInformation.ShortApplicable = false;
+                fakeDiodeComponentInformation.Short = false;
             }
             if (status.Contains("Short:OK"))
             {
                 fakeDiodeComponentInformation.Short = false;
+            }
+            if (status.Contains("Short:NOK"))
+            {
+                fakeDiodeComponentInformation.Short = true;
             }
 
             return fakeDiodeComponentInformation;
