@@ -2,6 +2,7 @@ namespace Aldatro.Workbench.Framework.Model.Components
 {
     using System;
     using System.ComponentModel.Composition;
+    using System.Runtime.CompilerServices;
 
     using Aldatro.Common.Model;
 
@@ -79,6 +80,7 @@ namespace Aldatro.Workbench.Framework.Model.Components
             return sourceDevice.GetOutput(this.VirtualSourceChannelId);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SelectVirtualSourceDevice(string virtualDeviceId)
         {
             if (virtualDeviceId == VirtualSourceDeviceId) return;
@@ -103,6 +105,7 @@ namespace Aldatro.Workbench.Framework.Model.Components
                 this.RaiseIsVirtualSourceChannelActiveChanged();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SelectVirtualSourceChannel(string virtualChannelId)
         {
             if (virtualChannelId == VirtualSourceChannelId) return;
@@ -123,6 +126,9 @@ namespace Aldatro.Workbench.Framework.Model.Components
                 this.RaiseIsVirtualSourceChannelActiveChanged();
         }
 
+        // one at a time with the selections: a selection on another thread between the drop and the subscription here
+        // would subscribe the channel a second time
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SubsribeToSources()
         {
             // once: a source selected since (SelectVirtualSource*) is subscribed already
