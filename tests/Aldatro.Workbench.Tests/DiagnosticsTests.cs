@@ -181,7 +181,7 @@ namespace Aldatro.Workbench.Tests
 				var asic = root.ChildViewModels.Single(n => n.Name == "Asic Information").ChildViewModels.Single();
 				var irLeds = asic.ChildViewModels.Single(n => n.Name == "IR Leds").ChildViewModels.Select(n => n.Status).ToArray();
 				// the open LED reports a short too: it keeps its open part
-				var simulator = bench.Fixture.Manager.Simulators.Cast<Simulator>().Single(s => bench.Fixture.Gadget.Name.StartsWith(s.Description));
+				var simulator = bench.Simulated(bench.Fixture.Gadget);
 				simulator.SendMessage(new Message<StatusNotification>(MessageType.Notification, PayloadType.StatusNotification, new StatusNotification { Error = shortLed1 },
 					simulator.Devices.OfType<SimulatorPlatformDevice>().Single().GetDeviceAddress()));
 				var led1 = asic.ChildViewModels.Single(n => n.Name == "IR Leds").ChildViewModels.ElementAt(1);
@@ -374,7 +374,13 @@ namespace Aldatro.Workbench.Tests
 			/// <summary>The lighting device of a simulated gadget, as its simulator keeps it.</summary>
 			public SimulatorLightingDevice SimulatedLighting(IZForceGadget gadget)
 			{
-				return Fixture.Manager.Simulators.Cast<Simulator>().Single(s => gadget.Name.StartsWith(s.Description)).Devices.OfType<SimulatorLightingDevice>().Single();
+				return Simulated(gadget).Devices.OfType<SimulatorLightingDevice>().Single();
+			}
+
+			/// <summary>The simulator of a simulated gadget.</summary>
+			public Simulator Simulated(IZForceGadget gadget)
+			{
+				return Fixture.Manager.Simulators.Cast<Simulator>().Single(s => gadget.Name.StartsWith(s.Description));
 			}
 
 			/// <summary>The lines of the item's one export that matches the pattern, once written.</summary>
